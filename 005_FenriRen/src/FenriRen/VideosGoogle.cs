@@ -1,0 +1,306 @@
+using System;
+using System.Threading;
+using System.Net;
+using System.Xml.Serialization;
+using System.IO;
+using System.Drawing;
+using System.Collections;
+using System.Xml;
+
+namespace FenriRen
+{
+	/// <summary>
+	/// Encapsula consultas a la Serv de Google Videos
+	/// Consulta los videos en Google Video nombre de GoogleVideo, etc
+	/// </summary>
+	public class VideosGoogle : IDisposable
+	{
+		
+		/// <summary>
+		/// Url de busqueda de Google Video
+		/// </summary>
+		/// 
+		private const string URLGoogle = "http://video.google.com/videosearch?";
+
+		public enum Resultado
+		{
+			SinRespuesta = 0, VideosNoEncontrados = 1, Ok = 2
+		}
+
+		public class GoogleResponse
+		{
+			public string status;
+			public  video[] video_list;
+
+		}
+        
+		/// <summary>
+		/// EndBuscar is called directly on the search thread, so FinBuscar is raised there and not
+		/// on the UI thread.
+		/// </summary>
+		delegate void ThreadDelegateFinBuscar(video[] resLista, Resultado result);
+    
+		public event DelegateFinBuscarGoogle FinBuscar;
+
+		/// <summary>
+		/// Parametros para ejecutar la peticion en un thread aparte
+		/// </summary>
+		private Thread threadBuscar; 
+		
+		private volatile string strTag;
+		private volatile int pageIndex;
+		private volatile int pageSize;
+
+		private ThreadDelegateFinBuscar DelegateFinThread;
+
+		/// <summary>
+		/// Constructor de la clase
+		/// </summary>
+		public VideosGoogle() 
+		{
+			DelegateFinThread = new ThreadDelegateFinBuscar(EndBuscar);
+		}
+
+		/// <summary>
+		/// Cierra la clase
+		/// </summary>
+		public void Dispose()
+		{
+			if (threadBuscar != null)
+				if(threadBuscar.IsAlive)
+					threadBuscar.Abort();			
+		}
+
+		/// <summary>
+		/// Busca todos los videos de Google Vide con el TAG especificado
+		/// </summary>
+		/// <param name="strTag">tag a buscar</param>
+		public void BuscarVideosPorTag(string strTag, int pageIndex, int pageSize)
+		{
+			if (threadBuscar != null)			
+				if(threadBuscar.IsAlive)
+					threadBuscar.Abort();			
+			
+			this.strTag = strTag;
+			this.pageIndex = pageIndex;
+			this.pageSize = pageSize;
+			
+			threadBuscar = new Thread(new ThreadStart(this.BeginBuscar));
+			threadBuscar.Name = "YouTube";
+			threadBuscar.Start();
+		}
+
+		/// <summary>
+		/// Detiene la busqueda actual si la hay
+		/// </summary>
+		public void Detener()
+		{
+			if (threadBuscar != null)
+				if(threadBuscar.IsAlive)
+					threadBuscar.Abort();			
+		}
+
+		/// <summary>
+		/// Ejecuta la peticion en el thread aparte.
+		/// Captura el resultado de la pagina
+		/// </summary>
+		private void BeginBuscar()
+		{
+
+			// output=rss asks for an RSS feed, which is parsed below element by element.
+			String myURL = URLGoogle;
+			myURL = myURL + "q=" + this.strTag;
+			myURL = myURL + "&page=" + this.pageIndex.ToString();
+			myURL = myURL + "&num=" + this.pageSize.ToString();
+			myURL = myURL + "&output=rss";
+			System.Collections.ArrayList Lista;
+			Lista = new ArrayList();
+			video vid;
+			Util ut = new Util();
+			// isItem is true while the reader is inside an item. The start index and total count
+			// read outside items are copied into every video.
+			bool isItem = false;
+			string vidPagina = "0", vidTotalRegs = "0", vidTitulo = "", vidImagen = "", vidLink = "";
+			string vidCode = "", vidDescripcion = "", vidDescargaFLV = "", vidDescargaAVI = "", vidDescargaMP4 = "",vidHTML = "";
+			int i = 0;
+
+			try 
+			{
+				System.Console.WriteLine("URL=>" + myURL);
+				HttpWebRequest myRequest = (HttpWebRequest)WebRequest.Create(myURL); 
+			
+				HttpWebResponse myResponse = (HttpWebResponse)myRequest.GetResponse();
+				Stream myStream = myResponse.GetResponseStream();
+				XmlTextReader tr  = new XmlTextReader(myStream);
+				// With no resolver, DTDs and external entities referenced by the feed are not
+				// fetched.
+				tr.XmlResolver = null;
+				while(tr.Read())
+				{
+					switch(tr.NodeType)
+					{
+						case XmlNodeType.Element:
+							if (tr.Name == "item") isItem = true;
+							if (!isItem)
+							{	
+								switch(tr.Name)
+								{
+									case "openSearch:startIndex":
+										// Read steps from the start tag to its text node, whose
+										// Value is the element content.
+										tr.Read();
+										vidPagina = tr.Value;
+										break;
+									case "openSearch:totalResults":
+										tr.Read();
+										vidTotalRegs = tr.Value;
+										// A total of zero ends the search at once with
+										// VideosNoEncontrados. A non-numeric total throws and is
+										// reported as SinRespuesta.
+										if (Convert.ToInt32(vidTotalRegs) == 0) 
+										{
+											DelegateFinThread(null, Resultado.VideosNoEncontrados);
+											return;
+										}
+										break;
+								}
+							}
+	
+							if (isItem)
+								switch(tr.Name)
+							{
+								case "openSearch:startIndex":
+									tr.Read();
+									vidPagina = tr.Value;
+									break;
+								case "openSearch:totalResults":
+									tr.Read();
+									vidTotalRegs = tr.Value;
+									break;
+								// Only titles inside an item are kept; the channel title is
+								// ignored because isItem is still false there.
+								case "title":
+									tr.Read();
+									System.Console.WriteLine("TITLE=>" + tr.Value);
+									vidTitulo = tr.Value;
+									break;
+								case "guid":
+									tr.Read();
+									vidLink =tr.Value;
+									// Removing the videoplay?docid= prefix from the guid leaves
+									// the docid, which the player markup needs.
+									vidCode = tr.Value.Replace("http://video.google.com/videoplay?docid=","");
+									break;
+								// This expects three consecutive child nodes and takes the first
+								// attribute of each, in the order FLV, AVI, MP4. A different order
+								// or count shifts the values.
+								case "media:content":
+									tr.Read();
+									tr.MoveToFirstAttribute();
+									vidDescargaFLV = tr.Value;
+									tr.Read();
+									tr.MoveToFirstAttribute();
+									vidDescargaAVI = tr.Value;			
+									tr.Read();
+									tr.MoveToFirstAttribute();
+									vidDescargaMP4 = tr.Value;						
+									break;
+								case "media:description":
+									tr.Read();
+									vidDescripcion =tr.Value;
+									break;
+								case "media:thumbnail":
+									// The thumbnail URL comes from the element's first attribute,
+									// not from its text.
+									tr.MoveToFirstAttribute();
+									vidImagen =tr.Value;
+								   break;									
+							}
+							break;
+						case XmlNodeType.EndElement:
+							if (tr.Name == "item")
+							{
+								isItem = false;
+                                vidHTML = "<embed style=\"width:332px; height:272px;\"  id=\"VideoPlayback\" align=\"middle\" type=\"application/x-shockwave-flash\"";
+							    vidHTML += " id=\"VideoPlayback\" align=\"middle\" ";
+							    // vidCode is HTML-encoded because it is placed inside an attribute
+							    // value.
+							    vidHTML += " src=\"http://video.google.com/googleplayer.swf?docId=" + WebUtility.HtmlEncode(vidCode) + "&hl=es\" ";
+							    vidHTML += " quality=\"best\" scale=\"noScale\" salign=\"TL\"  FlashVars=\"playerMode=embedded\"></embed>";
+                        
+								vid = new video();
+								vid.vidTitulo = vidTitulo;
+								vid.vidCode = vidCode;
+								vid.vidLink = vidLink;
+								vid.vidImagen = vidImagen;								
+								vid.vidDescargaAVI = vidDescargaAVI;
+								vid.vidDescargaFLV = vidDescargaFLV;
+								vid.vidDescargaMP4 = vidDescargaMP4;
+								vid.vidDescripcion = vidDescripcion;
+								vid.vidHTML = vidHTML;
+								vid.vidPagina = vidPagina;
+								vid.vidTotalRegs = vidTotalRegs;
+								
+								// On failure vidBitmap stays null and the video is still added.
+								try 
+								{
+									Bitmap img ;
+									img = ut.ImageFromWeb(vidImagen);
+									vid.vidBitmap = (Bitmap)ut.FixedSize(img, 100, 74);
+								}
+								catch 
+								{
+								}
+	
+								Lista.Add(vid);
+								i++;
+							}
+							break;
+					}
+				}
+
+				// A feed with no items reports VideosNoEncontrados with a null list, unlike the
+				// YouTube class, which sends an empty array.
+				if (Lista.Count > 0)
+				{
+					video[] resLista = new video[Lista.Count];
+					Lista.CopyTo(resLista);
+					DelegateFinThread(resLista, Resultado.Ok);
+				}
+				else
+				{
+					DelegateFinThread(null, Resultado.VideosNoEncontrados);
+				}
+			}
+			catch 
+			{
+				// Any exception, whether network, XML, number parsing or an abort from a new
+				// search, is reported as SinRespuesta.
+				DelegateFinThread(null, Resultado.SinRespuesta);
+			}
+		}
+
+		private void EndBuscar(video[] resLista, Resultado result)
+		{
+
+			if (FinBuscar != null)
+				FinBuscar(resLista, result);
+		}
+		
+		public class video 
+		{		
+			public string vidCode = "";
+			public string vidPagina;
+			public string vidTotalRegs;
+			public string vidTitulo;
+			public string vidImagen;
+			public Bitmap vidBitmap;
+			public string vidLink;
+			public string vidHTML;
+			public string vidDescripcion;
+			public string vidDescargaFLV;
+			public string vidDescargaAVI;
+			public string vidDescargaMP4;			
+		}
+	}
+}
