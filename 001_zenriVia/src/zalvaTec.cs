@@ -8,6 +8,7 @@ using System.Reflection;
 using System.IO;
 using System.Collections.Generic;
 using zenriVia;
+using Common;
 
 namespace zenriVia
 {

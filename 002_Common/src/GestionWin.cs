@@ -186,5 +186,23 @@ namespace Common
             }
         }
 
+        /// <summary>
+        /// Oculta todos los formularios de la tabla de forms
+        /// </summary>
+        public static void OcultarTodo()
+        {
+            foreach (string key in new ArrayList(listaWin.Keys))
+                Ocultar(key);
+        }
+
+        /// <summary>
+        /// Muestra todos los formularios de la tabla de forms
+        /// </summary>
+        public static void MostrarTodo()
+        {
+            foreach (string key in new ArrayList(listaWin.Keys))
+                Mostrar(key);
+        }
+
         }
 }

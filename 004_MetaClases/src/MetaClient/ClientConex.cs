@@ -112,7 +112,7 @@ namespace MetaClient
 		/// <summary>
 		/// Se dispara al finalizar la transferencia de la imagen, indica si se pudo efectivamente transferir la imagen o no.
 		/// </summary>
-		public event SendImageFinHandler SendImageFin;
+		public event SendImagenFinHandler SendImageFin;
 
 		/// <summary>
 		/// Se dispara al finalizar la transferencia de la imagen, devuelve un objeto Bitmap con el contenido de la imagen y la cadena variableRetorno

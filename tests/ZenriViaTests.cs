@@ -1,0 +1,149 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using Common;
+using Xunit;
+using zenriVia;
+
+namespace Tests
+{
+	/// <summary>A small widget with a background of the given size.</summary>
+	public class Widget : zalvaTec
+	{
+		public Widget(int ancho, int alto)
+		{
+			BackgroundImage = new Bitmap(ancho, alto, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+			Location = new Point(100, 100);
+		}
+	}
+
+	[Collection("ui")]
+	public class ZenriViaTests
+	{
+		static Form Base(zalvaTec w) { return (Form)Ui.Field(w, "objFrmBase"); }
+
+		static void Press(zalvaTec w, int x, int y, int msg)
+		{
+			Cursor.Position = new Point(w.Left + x, w.Top + y);
+			Ui.Send(Base(w), msg);
+		}
+
+		[Fact]
+		public void SkinFollowsBackgroundAndAreaClickFires()
+		{
+			Ui.Run(() =>
+			{
+				Widget w = new Widget(120, 80);
+				string clicado = "";
+				w.zalvaTec_AddAreaClick("boton", 10, 10, 40, 40);
+				w.zalvaTec_AreaClick += n => clicado = n;
+				w.Show();
+				Assert.Equal(new Size(120, 80), w.Size);
+				Assert.Equal(new Size(120, 80), Base(w).Size);
+				w.zalvaTec_CambiarFondo(new Bitmap(150, 90, System.Drawing.Imaging.PixelFormat.Format32bppArgb));
+				Assert.Equal(new Size(150, 90), w.Size);
+				Press(w, 40, 40, 0xA1);
+				Assert.Equal("", clicado);
+				Press(w, 20, 20, 0xA1);
+				Assert.Equal("boton", clicado);
+				w.Cerrar();
+			});
+		}
+
+		[Fact]
+		public void CloseRectangleCloses()
+		{
+			Ui.Run(() =>
+			{
+				Widget w = new Widget(100, 100);
+				w.CerrarX1 = 80; w.CerrarY1 = 0; w.CerrarX2 = 100; w.CerrarY2 = 20;
+				bool antes = false;
+				w.zalvaTec_BeforeClose += () => antes = true;
+				w.Show();
+				Press(w, 50, 50, 0xA1);
+				Assert.False(w.IsDisposed);
+				Press(w, 90, 10, 0xA1);
+				Assert.True(antes);
+				Assert.True(Ui.Until(() => w.IsDisposed || !w.Visible));
+			});
+		}
+
+		[Fact]
+		public void DragRaisesMoveEventsAndUnlicensedShowsCredits()
+		{
+			Ui.Run(() =>
+			{
+				zalvaTec.LICENCIA = "00000000-0000-0000-0000-000000000000";
+				Widget w = new Widget(100, 60);
+				string eventos = "";
+				w.zalvaTec_BeforeMove += () => eventos += "antes;";
+				w.zalvaTec_AfterMove += () => eventos += "despues;";
+				w.zalvaTec_AfterMoveLocation += (x, y) => eventos += x + "," + y + ";";
+				w.Show();
+				Press(w, 50, 30, 0xA1);
+				Assert.Equal("antes;", eventos);
+				Assert.Equal(0.0, w.Opacity);
+				Base(w).Location = new Point(130, 140);
+				Ui.Send(Base(w), 0x84);
+				Assert.Equal("antes;130,140;despues;", eventos);
+				Assert.True(quaverexCreditos.creditos.winCreditosVisible);
+				((Form)Ui.Field(Base(w), "winCreditos")).Close();
+				Assert.False(quaverexCreditos.creditos.winCreditosVisible);
+				w.Cerrar();
+				zalvaTec.LICENCIA = "";
+			});
+		}
+
+		[Fact]
+		public void DrawTextChangesBackground()
+		{
+			Ui.Run(() =>
+			{
+				Widget w = new Widget(200, 60);
+				w.Show();
+				Bitmap antes = (Bitmap)w.zalvaTec_Fondo().Clone();
+				w.zalvaTec_DrawText("Hola", 5, 5, "Arial", "FF0000", 14, false);
+				Assert.False(Iguales(antes, w.zalvaTec_Fondo()));
+				w.zalvaTec_ClearImage();
+				Assert.True(Iguales(antes, w.zalvaTec_Fondo()));
+				w.Cerrar();
+			});
+		}
+
+		static bool Iguales(Bitmap a, Bitmap b)
+		{
+			for (int x = 0; x < a.Width; x++)
+				for (int y = 0; y < a.Height; y++)
+					if (a.GetPixel(x, y) != b.GetPixel(x, y)) return false;
+			return true;
+		}
+
+		[Fact]
+		public void DibujaParsesColoursAndRefusesBadOnes()
+		{
+			Dibuja d = new Dibuja();
+			Assert.Equal(Color.FromArgb(255, 128, 0), d.ColorRGB("FF8000"));
+			Assert.Throws<InvalidCastException>(() => d.ColorRGB("F8"));
+			Assert.Throws<InvalidCastException>(() => d.ColorRGB("GG0000"));
+		}
+
+		[Fact]
+		public void GestionWinHidesShowsAndClosesExcept()
+		{
+			Ui.Run(() =>
+			{
+				Widget w = new Widget(50, 50);
+				w.Show();
+				Assert.Same(w, w.zalvaTec_FormRef("Widget"));
+				w.zalvaTec_OcultarTodo();
+				Assert.False(Base(w).Visible);
+				w.zalvaTec_MostrarTodo();
+				Assert.True(Base(w).Visible);
+				w.zalvaTec_CloseAllExcept(new[] { "Widget" });
+				Assert.False(w.IsDisposed);
+				w.zalvaTec_CloseForm("Widget");
+				Assert.Null(GestionWin.Valor("Widget"));
+			});
+		}
+	}
+}
