@@ -20,7 +20,7 @@ namespace Tests
 		{
 			string nombre = "prueba" + Guid.NewGuid().ToString("N").Substring(0, 6) + ".exe";
 			string exe = Path.GetTempFileName();
-			bool creada = !RegWidget.QuaverexExiste();
+			bool creada = !RegWidget.BeonExiste();
 			try
 			{
 				new RegWidget { Nombre = nombre, RutaExe = exe, MultiInstancia = true }.Save();

@@ -126,20 +126,20 @@ namespace Common
             {
                 // Reads as false both when the root key is missing and when the stored value is
                 // anything other than "S".
-                return QuaverexExiste() &&  QuaverexGetSubKey("CierreUsuario") == "S";
+                return BeonExiste() &&  BeonGetSubKey("CierreUsuario") == "S";
             }
             set
             {
                 // Writes are dropped silently until the root key exists; Save creates it on first
                 // use.
-                if (QuaverexExiste())
+                if (BeonExiste())
                 {
                     if (value)
                     {
-                        QuaverexSetSubKey("CierreUsuario", "S");
+                        BeonSetSubKey("CierreUsuario", "S");
                     }
                     else
-                        QuaverexSetSubKey("CierreUsuario", "N");
+                        BeonSetSubKey("CierreUsuario", "N");
                 }
             }
         }
@@ -173,8 +173,8 @@ namespace Common
 
             // Every later helper opens the root key without a null check, so it must exist before
             // the widget key is touched.
-            if (!QuaverexExiste())
-                QuaverexCrear();
+            if (!BeonExiste())
+                BeonCrear();
             //creamos el widget si no existe en el registry
             if (!WidgetExiste(this.Nombre))
             {
@@ -427,14 +427,14 @@ namespace Common
         /// <summary>
         /// Opens Software for writing, so this check needs write access to HKLM as well.
         /// </summary>
-        public static bool QuaverexExiste()
+        public static bool BeonExiste()
         {
             RegistryKey hklm = Registry.LocalMachine.OpenSubKey("Software", true);
             RegistryKey hksm = null;
             hksm = hklm.OpenSubKey("ZalvaTecs-3.0");
             return (hksm != null);
         }
-        public static void QuaverexCrear()
+        public static void BeonCrear()
         {
             RegistryKey hklm = Registry.LocalMachine.OpenSubKey("Software", true);
             RegistryKey hksm = hklm.CreateSubKey("ZalvaTecs-3.0");
@@ -444,7 +444,7 @@ namespace Common
             hksm.Close();
             hklm.Close();
         }
-        public static string QuaverexGetSubKey(string subKey)
+        public static string BeonGetSubKey(string subKey)
         {
             string valor="";
             try
@@ -459,7 +459,7 @@ namespace Common
             catch{}
             return valor;
         }
-        public static void QuaverexSetSubKey(string subKey,string valor)
+        public static void BeonSetSubKey(string subKey,string valor)
         {
             RegistryKey hklm = Registry.LocalMachine.OpenSubKey("Software", true);
             RegistryKey hksm = hklm.OpenSubKey("ZalvaTecs-3.0",true);

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using System.IO;
 using Common;
 using MetaClient;
+using FileTransfer;
 using zenriVia;
 using Microsoft.VisualBasic.ApplicationServices;
 
@@ -488,7 +489,7 @@ namespace jalleVo
         /// </summary>
         private void InitializeComponent()
         {
-            System.Resources.ComponentResourceManager resources = new System.Resources.ComponentResourceManager(typeof(ComprobarActualizaciones));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ComprobarActualizaciones));
             this.progressBar = new System.Windows.Forms.ProgressBar();
             this.txtStatus = new System.Windows.Forms.Label();
             this.txtUpdate = new System.Windows.Forms.Label();

@@ -596,7 +596,7 @@ namespace jalleVo
 		/// </summary>
 		/// <param name="fileExe">Nombre del fichero exe del widget</param>
 		/// <param name="instancia">número de instancia</param>
-		private void LanzarInstancia(string fileExe, int instancia){
+		public void LanzarInstancia(string fileExe, int instancia){
 			this.LanzarAplicacion(fileExe,instancia);
 		}
 		
@@ -1133,7 +1133,7 @@ namespace jalleVo
 			{
 				// Only one credits window exists, so an open one is closed before the new one is
 				// built.
-				if (zenriVia.GestionWin.Valor("Creditos") != null) { zenriVia.GestionWin.Close("Creditos"); }
+				if (Common.GestionWin.Valor("Creditos") != null) { Common.GestionWin.Close("Creditos"); }
 				zenriVia.zalvaTec.LICENCIA="YOUR-LICENSE-KEY";
 				objCreditos = new Creditos();
 				objCreditos.Disposed += new EventHandler(objCreditos_Disposed);

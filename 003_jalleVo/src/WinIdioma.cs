@@ -5,7 +5,6 @@ using zenriVia;
 
 namespace jalleVo
 {
-    public delegate void DelegateReiniciar();
     public partial class WinIdioma : zalvaTec
     {
         public event DelegateReiniciar ClickReiniciar;
