@@ -91,7 +91,7 @@ namespace Tests
 		[StructLayout(LayoutKind.Sequential)]
 		struct COPYDATASTRUCT { public IntPtr dwData; public int cbData; public IntPtr lpData; }
 
-		static Message CopyDataMessage(IntPtr destino, string canal, object dato)
+		internal static Message CopyDataMessage(IntPtr destino, string canal, object dato)
 		{
 			Type tipo = typeof(CopyData).Assembly.GetType("Common.CopyDataObjectData");
 			object cdo = Activator.CreateInstance(tipo, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { dato, canal }, null);

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -11,41 +10,37 @@ namespace Tests
 	/// </summary>
 	static class Ui
 	{
-		static readonly BlockingCollection<Action> cola = new BlockingCollection<Action>();
 		static Exception pendiente;
 
 		static Ui()
 		{
-			Thread hilo = new Thread(() =>
+			Application.ThreadException += (s, e) =>
 			{
-				// Under Mono a widget closed through its owner still gets a paint message; Windows
-				// never sends it. Ending the thread's windows, as Mono does by default, drops it.
-				Application.ThreadException += (s, e) =>
-				{
-					if (e.Exception is ObjectDisposedException) Application.Exit();
-					else if (pendiente == null) pendiente = e.Exception;
-				};
-				foreach (Action a in cola.GetConsumingEnumerable()) a();
-			});
-			hilo.IsBackground = true;
-			hilo.SetApartmentState(ApartmentState.STA);
-			hilo.Start();
+				// Under Mono a widget closed through its owner still gets a paint message that
+				// Windows never sends; Pump drops it.
+				if (e.Exception is ObjectDisposedException) throw e.Exception;
+				if (pendiente == null) pendiente = e.Exception;
+			};
 		}
 
+		/// <summary>
+		/// Runs the action on a new UI thread of its own, so that an Application.Exit of the code
+		/// under test ends only that thread's message queue.
+		/// </summary>
 		public static void Run(Action accion)
 		{
 			Exception error = null;
-			using (ManualResetEventSlim hecho = new ManualResetEventSlim())
+			Thread hilo = new Thread(() =>
 			{
-				cola.Add(() =>
-				{
-					try { accion(); Pump(); }
-					catch (Exception e) { error = e; }
-					if (pendiente != null) { error = pendiente; pendiente = null; }
-					hecho.Set();
-				});
-				if (!hecho.Wait(60000)) throw new TimeoutException("UI thread did not answer");
-			}
+				try { accion(); Pump(); }
+				catch (Exception e) { error = e; }
+			});
+			hilo.IsBackground = true;
+			hilo.SetApartmentState(ApartmentState.STA);
+			pendiente = null;
+			hilo.Start();
+			if (!hilo.Join(120000)) throw new TimeoutException("UI thread did not answer");
+			if (error == null) error = pendiente;
 			if (error != null) throw new Exception("UI: " + error.Message, error);
 		}
 
@@ -75,6 +70,39 @@ namespace Tests
 				if (f != null) return f.GetValue(obj);
 			}
 			throw new MissingFieldException(name);
+		}
+
+		/// <summary>A click at (x, y) of a widget, as Windows delivers it to its skin window.</summary>
+		public static void Click(zenriVia.zalvaTec w, int x, int y, int msg = 0xA1)
+		{
+			System.Windows.Forms.Cursor.Position = new System.Drawing.Point(w.Left + x, w.Top + y);
+			Send((Form)Field(w, "objFrmBase"), msg);
+		}
+
+		/// <summary>
+		/// Closes every message box the code opens from now on, keeping its text, until disposed.
+		/// </summary>
+		public static IDisposable CloseMessageBoxes(System.Collections.Generic.List<string> textos)
+		{
+			System.Windows.Forms.Timer t = new System.Windows.Forms.Timer();
+			t.Interval = 100;
+			t.Tick += (s, e) =>
+			{
+				foreach (Form f in new System.Collections.ArrayList(Application.OpenForms))
+					if (f.GetType().Name.Contains("MessageBox"))
+					{
+						FieldInfo texto = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+						textos.Add(texto == null ? f.Text : (string)texto.GetValue(f));
+						f.Close();
+					}
+			};
+			t.Start();
+			return t;
+		}
+
+		public static object Call(object obj, string name, params object[] args)
+		{
+			return obj.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(obj, args);
 		}
 
 		/// <summary>Delivers a window message to the form's WndProc, as Windows would.</summary>

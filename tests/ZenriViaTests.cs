@@ -22,11 +22,7 @@ namespace Tests
 	{
 		static Form Base(zalvaTec w) { return (Form)Ui.Field(w, "objFrmBase"); }
 
-		static void Press(zalvaTec w, int x, int y, int msg)
-		{
-			Cursor.Position = new Point(w.Left + x, w.Top + y);
-			Ui.Send(Base(w), msg);
-		}
+		static void Press(zalvaTec w, int x, int y, int msg) { Ui.Click(w, x, y, msg); }
 
 		[Fact]
 		public void SkinFollowsBackgroundAndAreaClickFires()

@@ -20,6 +20,9 @@ namespace jalleVo
 
 		private Loader cargador;
 		private ArrayList instancias = new ArrayList();
+		/// <summary>
+		/// Widgets (en minúsculas: el registro no distingue mayúsculas) cuyos clicks no se atienden.
+		/// </summary>
 		private ArrayList bloqueados = new ArrayList();
 		private const int Columnas = 4;
 		private const int AnchoCelda = 90;
@@ -71,13 +74,13 @@ namespace jalleVo
 
 		public void BloquearClicksWidget(string nombreExe)
 		{
-			if (!bloqueados.Contains(nombreExe))
-				bloqueados.Add(nombreExe);
+			if (!bloqueados.Contains(nombreExe.ToLower()))
+				bloqueados.Add(nombreExe.ToLower());
 		}
 
 		public void DesbloquearClickWidget(string nombreExe)
 		{
-			bloqueados.Remove(nombreExe);
+			bloqueados.Remove(nombreExe.ToLower());
 		}
 
 		private Point Celda(int i)
@@ -113,7 +116,7 @@ namespace jalleVo
 				return;
 			}
 			string[] trozos = nombre.Split('*');
-			if (bloqueados.Contains(trozos[0]))
+			if (bloqueados.Contains(trozos[0].ToLower()))
 				return;
 			int instancia = Convert.ToInt32(trozos[1]);
 			RegWidget reg = new RegWidget();
