@@ -233,6 +233,7 @@ namespace jalleVo
 					//añadimos la version a este datarow
 					dr["VersionLocal"] = VersionLocal;
 
+					DowUpdate = false;
 					AVersionLocal = VersionLocal.Split('.');
 					AVersionRemoto = VersionRemoto.Split('.');
 

@@ -1,0 +1,192 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Windows.Forms;
+using Common;
+using jalleVo;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// The web stand-in on a free port of 127.0.0.1, serving a folder of its own, and the programs'
+	/// fixed URLs sent to it through the proxy, as http_proxy does for a run.
+	/// </summary>
+	class WebDePrueba : IDisposable
+	{
+		public readonly string Raiz = Path.Combine(Path.GetTempPath(), "web" + Guid.NewGuid().ToString("N").Substring(0, 6));
+		readonly WebStandIn.Servidor servidor;
+		readonly IWebProxy anterior = WebRequest.DefaultWebProxy;
+
+		public WebDePrueba()
+		{
+			Directory.CreateDirectory(Path.Combine(Raiz, "paginas"));
+			servidor = new WebStandIn.Servidor(0, Raiz);
+			servidor.Iniciar();
+			WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", servidor.Puerto);
+		}
+
+		public void Dispose()
+		{
+			servidor.Detener();
+			WebRequest.DefaultWebProxy = anterior;
+			Directory.Delete(Raiz, true);
+		}
+	}
+
+	[Collection("ui")]
+	public class LoaderServiceTests
+	{
+		[Fact]
+		public void UpdaterAsksForTheFilesThatAreNewerOrMissing()
+		{
+			Ui.Run(() =>
+			{
+				using (EntornoLoader e = new EntornoLoader())
+				using (WebDePrueba web = new WebDePrueba())
+				{
+					new RegWidget { Nombre = "FenriRen.exe" }.Save();
+					string servidas = Path.Combine(web.Raiz, "updates", "FenriRen.exe");
+					Directory.CreateDirectory(servidas);
+					string v293 = typeof(Assert).Assembly.Location, v0 = typeof(RegWidget).Assembly.Location;
+					File.Copy(v293, Path.Combine(servidas, "A.dll"));
+					File.Copy(v0, Path.Combine(e.Carpeta, "A.dll"));
+					File.Copy(v0, Path.Combine(servidas, "B.dll"));
+					File.Copy(v293, Path.Combine(e.Carpeta, "B.dll"));
+					File.WriteAllText(Path.Combine(servidas, "C.txt"), "nuevo");
+
+					Updater u = new Updater();
+					Ui.Call(u, "CheckVersion", "FenriRen.exe");
+					IEnumerable descargas = (IEnumerable)Ui.Field(u, "FilesToDownload");
+					Assert.Equal(new[] { "A.dll", "C.txt" }, descargas.Cast<object>().Select(d => (string)Ui.Field(d, "Name")).OrderBy(n => n));
+					u.Dispose();
+				}
+			});
+		}
+
+		[Fact]
+		public void NotificationIsStoredAndRaisedOnce()
+		{
+			Ui.Run(() =>
+			{
+				using (EntornoLoader e = new EntornoLoader())
+				using (WebDePrueba web = new WebDePrueba())
+				{
+					File.WriteAllText(Path.Combine(web.Raiz, "notificaciones.txt"), "9001|http://notify.example/aviso.html|2026-12-01\n");
+					Notificaciones n = new Notificaciones();
+					List<string> avisos = new List<string>();
+					// As the loader does: a notification shown is marked in RegNoti.
+					n.HayNotificacion += (id, fecha, url) => { avisos.Add(id + "|" + fecha + "|" + url); new RegNoti().PonerMostrada(id); };
+					Ui.Call(n, "GetURL");
+					Ui.Call(n, "GetURL");
+					Assert.Equal(new[] { "9001|1-12-2026|http://notify.example/aviso.html" }, avisos);
+					Assert.True(new RegNoti().ExisteNotificacion("9001"));
+					n.Detener();
+				}
+			});
+		}
+
+		static bool Iguales(Bitmap a, Bitmap b)
+		{
+			for (int x = 0; x < a.Width; x += 2)
+				for (int y = 0; y < a.Height; y += 2)
+					if (a.GetPixel(x, y) != b.GetPixel(x, y)) return false;
+			return true;
+		}
+
+		[Fact]
+		public void CreditsSendToAFriendChecksTheFormThenMailsThroughTheService()
+		{
+			Ui.Run(() =>
+			{
+				using (EntornoLoader e = new EntornoLoader())
+				using (WebDePrueba web = new WebDePrueba())
+				{
+					Global.Idioma = "es";
+					Creditos c = new Creditos { Titulo = "FenriRen", Version = "1.0", Descripcion = "Videos" };
+					c.Show();
+					Ui.Click(c, 200, 185);
+					List<string> mensajes = new List<string>();
+					using (Ui.CloseMessageBoxes(mensajes))
+					{
+						((TextBox)Ui.Field(c, "txtDeMail")).Text = "ana@correo";
+						Ui.Click(c, 180, 350);
+						Assert.True(Ui.Until(() => mensajes.Count > 0));
+					}
+					Assert.Contains("Debes escribir tu nombre.", mensajes[0]);
+					Assert.Contains("Tu email no es correcto.", mensajes[0]);
+
+					((TextBox)Ui.Field(c, "txtDe")).Text = "Ana";
+					((TextBox)Ui.Field(c, "txtDeMail")).Text = "ana@correo.es";
+					((TextBox)Ui.Field(c, "txtPara")).Text = "Luis";
+					((TextBox)Ui.Field(c, "txtParaMail")).Text = "luis@correo.es";
+					Ui.Click(c, 180, 350);
+					Assert.True(Ui.Until(() => !((Label)Ui.Field(c, "labPie")).Visible));
+					// Mono raises Load twice, so the form's click areas (and the mail) may go twice.
+					Assert.Equal(new[] { "Ana|ana@correo.es|Luis|luis@correo.es||es" }, File.ReadAllLines(Path.Combine(web.Raiz, "correo.log")).Distinct());
+					Assert.False(Iguales((Bitmap)Ui.Field(c, "auxFondo"), c.zalvaTec_Fondo()));
+				}
+			});
+		}
+
+		[Fact]
+		public void MenuLaunchesAHiddenInstanceAndIgnoresABlockedWidget()
+		{
+			Ui.Run(() =>
+			{
+				using (EntornoLoader e = new EntornoLoader())
+				{
+					new RegWidget { Nombre = "FenriRen.exe", Oculta = true }.Save();
+					CristalMenu menu = new CristalMenu(new Loader());
+					menu.Show();
+					menu.BloquearClicksWidget("FenriRen.exe");
+					Ui.Click(menu, 60, 70);
+					RegWidget r = new RegWidget();
+					r.Load("FenriRen.exe", 0);
+					Assert.True(r.Oculta);
+					menu.DesbloquearClickWidget("FenriRen.exe");
+					Ui.Click(menu, 60, 70);
+					r.Load("FenriRen.exe", 0);
+					Assert.False(r.Oculta);
+					Assert.True(Ui.Until(() => e.Lanzados().Contains("FenriRen.exe BLOADER=0")));
+					Ui.Click(menu, 390, 10);
+					Assert.False(menu.Visible);
+				}
+			});
+		}
+
+		[Fact]
+		public void UtilRulesForMailImagesAndTruncation()
+		{
+			jalleVo.Util u = new jalleVo.Util();
+			Assert.True(u.CheckEmail("ana.luis@correo.es"));
+			Assert.False(u.CheckEmail("ana@correo"));
+			Assert.False(u.CheckEmail("ana correo.es"));
+
+			using (WebDePrueba web = new WebDePrueba())
+			{
+				// An image that cannot be had gives a white 200x200 one.
+				Bitmap b = u.ImageFromWeb("http://img.example/no-existe.png");
+				Assert.Equal(new Size(200, 200), b.Size);
+				Assert.Equal(Color.White.ToArgb(), b.GetPixel(100, 100).ToArgb());
+			}
+			Bitmap grande = new Bitmap(400, 100);
+			grande.SetResolution(96, 96);
+			Assert.Equal(new Size(120, 90), u.FixedSize(grande, 120, 90).Size);
+			Bitmap pequena = new Bitmap(50, 40);
+			Assert.Same(pequena, u.FixedSize(pequena, 120, 90));
+
+			Font f = new Font("Arial", 10);
+			string largo = "uno dos tres cuatro cinco seis siete ocho nueve diez once doce trece catorce";
+			string cortado = TruncaTexto.Truncar(120, 20, f, largo);
+			Assert.EndsWith("...", cortado);
+			Assert.True(cortado.Length < largo.Length);
+			Assert.Equal("", TruncaTexto.Truncar(120, 2, f, largo));
+			Assert.Equal("uno dos", TruncaTexto.Truncar(400, 40, f, "uno dos"));
+		}
+	}
+}
