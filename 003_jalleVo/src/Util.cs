@@ -305,7 +305,7 @@ namespace jalleVo
         {
             string rutaComplementos = Assembly.GetExecutingAssembly().Location.ToString();
 
-            rutaComplementos = rutaComplementos.Substring(0, rutaComplementos.LastIndexOf("\\") + 1);
+            rutaComplementos = rutaComplementos.Substring(0, rutaComplementos.LastIndexOf(Path.DirectorySeparatorChar) + 1);
 
             Assembly MiAssembly = Assembly.LoadFile(rutaComplementos + "\\Complementos.dll");
             Stream stream = MiAssembly.GetManifestResourceStream(nombreRecurso);

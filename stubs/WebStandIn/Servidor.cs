@@ -6,6 +6,13 @@
 //   act-notificar.aspx         DataSet of notificaciones.txt (lines "ID|URL|yyyy-MM-dd").
 //   sendmail.aspx              checks the names and e-mails, records the mail in correo.log,
 //                              answers OK (anything else when a parameter is wrong).
+//   api2_rest?method=youtube.videos.list_by_tag&tag=&page=&per_page=
+//                              ut_response with the page of videos.txt whose tags hold the tag
+//                              (status="fail" with an error when the request is wrong).
+//   videosearch?q=&page=&num=&output=rss
+//                              RSS with openSearch:totalResults and one item per video of the page.
+//   videos.txt lines: id|title|tags (comma separated)|seconds|rating|rating count|description;
+//   thumbnails are paginas/miniaturas/ID.png.
 //   any other path             the file of that name under paginas/, or 404.
 // Start: mono WebStandIn.exe [port] [folder]
 using System;
@@ -92,6 +99,8 @@ namespace WebStandIn
 				case "act-update.aspx": return Xml(Actualizaciones(q["Widget"] ?? ""));
 				case "act-notificar.aspx": return Xml(Notificaciones());
 				case "sendmail.aspx": tipo = "text/plain"; return Encoding.ASCII.GetBytes(EnviarCorreo(q));
+				case "api2_rest": return Encoding.UTF8.GetBytes(YouTube(q));
+				case "videosearch": return Encoding.UTF8.GetBytes(Google(q));
 			}
 			string fichero = Path.Combine(raiz, "paginas", uri.AbsolutePath.TrimStart('/'));
 			if (!File.Exists(fichero)) return null;
@@ -153,6 +162,67 @@ namespace WebStandIn
 				File.AppendAllText(Path.Combine(raiz, "correo.log"), string.Join("|", q["NombreRemite"], q["EmailRemite"],
 					q["NombreAmigo"], q["EmailAmigo"], q["Comentario"], q["Idioma"]) + Environment.NewLine);
 			return "OK";
+		}
+
+		/// <summary>
+		/// The videos of the catalogue with the tag, and the page of them asked for (null when the
+		/// page or its size is not a positive number).
+		/// </summary>
+		private string[][] Videos(string tag, string pagina, string tamano, out int total)
+		{
+			total = 0;
+			int p, t;
+			if (!int.TryParse(pagina, out p) || !int.TryParse(tamano, out t) || p < 1 || t < 1)
+				return null;
+			string fichero = Path.Combine(raiz, "videos.txt");
+			string[][] todos = File.Exists(fichero) ? Array.ConvertAll(File.ReadAllLines(fichero), l => l.Split('|')) : new string[0][];
+			string[][] hallados = Array.FindAll(todos, v => v.Length == 7 && Array.Exists(v[2].Split(','), x => x.Trim().ToLower() == tag.Trim().ToLower()));
+			total = hallados.Length;
+			int desde = Math.Min((p - 1) * t, hallados.Length);
+			string[][] pag = new string[Math.Min(t, hallados.Length - desde)][];
+			Array.Copy(hallados, desde, pag, 0, pag.Length);
+			return pag;
+		}
+
+		private static string Miniatura(string id)
+		{
+			return "http://img.videos.example/miniaturas/" + Uri.EscapeDataString(id) + ".png";
+		}
+
+		private string YouTube(NameValueCollection q)
+		{
+			int total;
+			string[][] pag = q["method"] == "youtube.videos.list_by_tag" && !string.IsNullOrEmpty(q["tag"]) ? Videos(q["tag"], q["page"], q["per_page"], out total) : null;
+			if (pag == null)
+				return "<ut_response status=\"fail\"><error><code>8</code><description>Bad or missing parameters.</description></error></ut_response>";
+			StringBuilder sb = new StringBuilder("<ut_response status=\"ok\"><video_list>");
+			foreach (string[] v in pag)
+				sb.Append("<video><author>stand-in</author><id>" + SecurityElement(v[0]) + "</id><title>" + SecurityElement(v[1]) + "</title><length_seconds>" + SecurityElement(v[3])
+					+ "</length_seconds><rating_avg>" + SecurityElement(v[4]) + "</rating_avg><rating_count>" + SecurityElement(v[5]) + "</rating_count><description>" + SecurityElement(v[6])
+					+ "</description><tags>" + SecurityElement(v[2]) + "</tags><url>http://www.youtube.com/?v=" + SecurityElement(v[0]) + "</url><thumbnail_url>" + SecurityElement(Miniatura(v[0])) + "</thumbnail_url></video>");
+			return sb.Append("</video_list></ut_response>").ToString();
+		}
+
+		private string Google(NameValueCollection q)
+		{
+			int total;
+			string[][] pag = Videos(q["q"] ?? "", q["page"], q["num"], out total) ?? new string[0][];
+			// Written without spaces between elements: the client reads node after node.
+			StringBuilder sb = new StringBuilder("<?xml version=\"1.0\"?><rss version=\"2.0\" xmlns:openSearch=\"http://a9.com/-/spec/opensearchrss/1.0/\" xmlns:media=\"http://search.yahoo.com/mrss/\"><channel><title>Google Video</title>");
+			sb.Append("<openSearch:totalResults>" + total + "</openSearch:totalResults><openSearch:startIndex>" + q["page"] + "</openSearch:startIndex>");
+			foreach (string[] v in pag)
+			{
+				string baseUrl = "http://video.example/descargas/" + Uri.EscapeDataString(v[0]);
+				sb.Append("<item><title>" + SecurityElement(v[1]) + "</title><guid>http://video.google.com/videoplay?docid=" + SecurityElement(v[0]) + "</guid>");
+				sb.Append("<media:content medium=\"video\"><media:content url=\"" + baseUrl + ".flv\"/><media:content url=\"" + baseUrl + ".avi\"/><media:content url=\"" + baseUrl + ".mp4\"/></media:content>");
+				sb.Append("<media:description>" + SecurityElement(v[6]) + "</media:description><media:thumbnail url=\"" + Miniatura(v[0]) + "\"/></item>");
+			}
+			return sb.Append("</channel></rss>").ToString();
+		}
+
+		private static string SecurityElement(string texto)
+		{
+			return System.Security.SecurityElement.Escape(texto);
 		}
 
 		public static void Main(string[] args)

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using VideosGoogle;
+using static FenriRen.VideosGoogle;
 
 namespace FenriRen
 {
@@ -16,7 +16,7 @@ namespace FenriRen
             this.Video = Video;
             this.Padre = Padre;
 
-            Util Util = new Util();
+            jalleVo.Util Util = new jalleVo.Util();
 
             InitializeComponent();
             this.Imagen.Image = (Image)Video.vidBitmap;

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using VideosYouTube;
+using static FenriRen.VideosYouTube;
 using zenriVia;
 
 
@@ -120,7 +120,7 @@ namespace FenriRen
         {
             this.Video = Video;
             this.Padre = Padre;
-            Util objUtil = new Util();
+            jalleVo.Util objUtil = new jalleVo.Util();
 
             InitializeComponent();
 

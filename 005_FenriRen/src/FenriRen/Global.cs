@@ -4,8 +4,8 @@ namespace FenriRen
     using MetaClient;
     using System.Runtime.CompilerServices;
     using System.Windows.Forms;
-    using VideosGoogle;
-    using VideosYouTube;
+    using static FenriRen.VideosGoogle;
+    using static FenriRen.VideosYouTube;
 
     public class Global
     {

@@ -196,7 +196,7 @@ namespace FenriRen
 
         private void InitializeGraphics()
         {
-            Util comollamar = new Util();
+            jalleVo.Util comollamar = new jalleVo.Util();
             auxFondo = comollamar.ImagenDeRecursos("Complementos.imagenes.buscador.png");
             FondoBuscador = comollamar.ImagenDeRecursos("Complementos.imagenes.buscador.png");
             FondoResultados = comollamar.ImagenDeRecursos("Complementos.imagenes.resultados.png");
@@ -254,7 +254,7 @@ namespace FenriRen
         {
             Bitmap dibu;
             Dibuja comollamar = new Dibuja();
-            Util comollamar2 = new Util();
+            jalleVo.Util comollamar2 = new jalleVo.Util();
 
 
             if (Extendido)

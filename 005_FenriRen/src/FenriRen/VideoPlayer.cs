@@ -1,15 +1,15 @@
 namespace FenriRen
 {
     using zenriVia;
-    using zenriVia.Delegates;
+    using static zenriVia.Delegates;
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Diagnostics;
     using System.Drawing;
     using System.Windows.Forms;
-    using VideosGoogle;
-    using VideosYouTube;
+    using static FenriRen.VideosGoogle;
+    using static FenriRen.VideosYouTube;
 
     public class VideoPlayer : zalvaTec
     {
@@ -134,7 +134,7 @@ namespace FenriRen
 
         private void InitializeGraphics()
         {
-            Util util = new Util();
+            jalleVo.Util util = new jalleVo.Util();
             this.btmVisor = util.ImagenDeRecursos("Complementos.imagenes.visor_video.png");
             this.btmCerrar = util.ImagenDeRecursos("Complementos.imagenes.cerrar_extendido.png");
         }

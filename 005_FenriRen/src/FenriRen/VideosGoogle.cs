@@ -116,7 +116,7 @@ namespace FenriRen
 			System.Collections.ArrayList Lista;
 			Lista = new ArrayList();
 			video vid;
-			Util ut = new Util();
+			jalleVo.Util ut = new jalleVo.Util();
 			// isItem is true while the reader is inside an item. The start index and total count
 			// read outside items are copied into every video.
 			bool isItem = false;

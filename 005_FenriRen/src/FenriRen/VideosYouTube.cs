@@ -194,7 +194,7 @@ namespace FenriRen
 			{
 				if (res == Resultado.Ok)
 				{
-					Util ut = new Util();
+					jalleVo.Util ut = new jalleVo.Util();
 					for (int i = 0; i < resLista.Length; i++)
 					{
 						video vid = resLista[i];

@@ -244,7 +244,7 @@ namespace NorroNia
 
         private void CargaImagenes()
         {
-            Util objUtil = new Util();
+            jalleVo.Util objUtil = new jalleVo.Util();
 
             // Only the central panel differs by language; the other images are shared.
             if (Start.idioma == "es")
@@ -289,7 +289,7 @@ namespace NorroNia
             Dibuja objDibuja = new Dibuja();
             objDibuja.Fuente = "Arial";
             objDibuja.Tamano = 12;
-            Util objUtil = new Util();
+            jalleVo.Util objUtil = new jalleVo.Util();
 
             //Dibuja la imagen superior de fondo (se sobreentiende)
             objBitmap = (Bitmap)objDibuja.PonImagen(objBitmap, FondoTop, BaseLeft, BaseTop);
