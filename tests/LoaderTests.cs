@@ -56,8 +56,13 @@ namespace Tests
 
 		public static void Mensaje(Loader ld, string comando)
 		{
-			CopyData cd = (CopyData)Ui.Field(ld, "copyData");
-			Message m = CommonTests.CopyDataMessage(ld.Handle, "CanalCom", new DataClass(comando, DateTime.Now));
+			Mensaje((CopyData)Ui.Field(ld, "copyData"), ld, comando);
+		}
+
+		/// <summary>A message on "CanalCom" as another program sends it, to the window cd listens on.</summary>
+		public static void Mensaje(CopyData cd, Control destino, string comando)
+		{
+			Message m = CommonTests.CopyDataMessage(destino.Handle, "CanalCom", new DataClass(comando, DateTime.Now));
 			typeof(CopyData).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(cd, new object[] { m });
 		}
 
