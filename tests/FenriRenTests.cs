@@ -30,6 +30,9 @@ namespace Tests
 			Start.idioma = "es";
 			Lanzador w = new Lanzador("FenriRen.exe", 0, "es");
 			w.Show();
+			// Mono recreates the window once after showing it (ShowInTaskbar); let it settle
+			// before a search thread invokes on it.
+			Ui.Until(() => false, 200);
 			return w;
 		}
 

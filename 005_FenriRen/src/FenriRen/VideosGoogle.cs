@@ -159,6 +159,7 @@ namespace FenriRen
 										// reported as SinRespuesta.
 										if (Convert.ToInt32(vidTotalRegs) == 0) 
 										{
+											myResponse.Close();
 											DelegateFinThread(null, Resultado.VideosNoEncontrados);
 											return;
 										}
@@ -259,6 +260,7 @@ namespace FenriRen
 					}
 				}
 
+				myResponse.Close();
 				// A feed with no items reports VideosNoEncontrados with a null list, unlike the
 				// YouTube class, which sends an empty array.
 				if (Lista.Count > 0)

@@ -140,6 +140,7 @@ namespace FenriRen
 				XmlSerializer xmls =new XmlSerializer(typeof(YouTubeResponse));
 				
 				YouTubeResponse y =(YouTubeResponse)xmls.Deserialize(tr);
+				myResponse.Close();
 				
 				DelegateFinThread(y);	
 	
