@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Diagnostics;
 using System.Windows.Forms;
 using System.Text.RegularExpressions;
+using zenriVia;
 
 namespace NorroNia
 {
