@@ -76,15 +76,16 @@ namespace Tests
 				using (EntornoLoader e = new EntornoLoader())
 				using (WebDePrueba web = new WebDePrueba())
 				{
-					File.WriteAllText(Path.Combine(web.Raiz, "notificaciones.txt"), "9001|http://notify.example/aviso.html|2026-12-01\n");
+					string id = DateTime.Now.Ticks.ToString();
+					File.WriteAllText(Path.Combine(web.Raiz, "notificaciones.txt"), id + "|http://notify.example/aviso.html|2026-12-01\n");
 					Notificaciones n = new Notificaciones();
 					List<string> avisos = new List<string>();
 					// As the loader does: a notification shown is marked in RegNoti.
 					n.HayNotificacion += (id, fecha, url) => { avisos.Add(id + "|" + fecha + "|" + url); new RegNoti().PonerMostrada(id); };
 					Ui.Call(n, "GetURL");
 					Ui.Call(n, "GetURL");
-					Assert.Equal(new[] { "9001|1-12-2026|http://notify.example/aviso.html" }, avisos);
-					Assert.True(new RegNoti().ExisteNotificacion("9001"));
+					Assert.Equal(new[] { id + "|1-12-2026|http://notify.example/aviso.html" }, avisos);
+					Assert.True(new RegNoti().ExisteNotificacion(id));
 					n.Detener();
 				}
 			});

@@ -77,6 +77,7 @@ namespace Tests
 			Environment.CurrentDirectory = anterior;
 			new RegWidget().Delete("FenriRen.exe");
 			new RegWidget().Delete("otro.exe");
+			new RegWidget().Delete("NorroNia.exe");
 			RegistryKey sw = Registry.LocalMachine.OpenSubKey("Software", true);
 			if (raizCreada && sw.OpenSubKey("ZalvaTecs-3.0") != null) sw.DeleteSubKeyTree("ZalvaTecs-3.0");
 			if (notiCreada && sw.OpenSubKey("QuaverexNotify") != null) sw.DeleteSubKeyTree("QuaverexNotify");

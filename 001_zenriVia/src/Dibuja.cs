@@ -175,6 +175,8 @@ namespace zenriVia
 
         public SizeF AnchoFuente(Bitmap bitmap, string texto)
         {
+            // PonTexto disposes its fonts, so the measuring font is built again from Fuente and Tamano.
+            drawSFont = new Font(Fuente, Tamano, FontStyle.Bold);
             Graphics Canvas = Graphics.FromImage(bitmap);
             return Canvas.MeasureString(texto, drawSFont);
         }

@@ -11,6 +11,7 @@
 //              schema back.
 // Start: mono MetaStandIn.exe [port] [script] [key]
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Net;
@@ -116,20 +117,28 @@ namespace MetaStandIn
 
 		protected virtual string Responder(string tipo, string cuerpo)
 		{
-			XmlElement peticion = Xml(cuerpo);
+			Dictionary<string, string> peticion = Atributos(cuerpo);
 			switch (tipo)
 			{
-				case "CLIMASINFO": return Clima(peticion.GetAttribute("ID"));
-				case "CONSULTA": return Consulta(Descifrar(peticion.GetAttribute("xul")));
+				case "CLIMASINFO": return Clima(peticion["ID"]);
+				case "CONSULTA": return Consulta(Descifrar(peticion["xul"]));
 			}
 			throw new InvalidOperationException("tipo de mensaje desconocido " + tipo);
 		}
 
-		private static XmlElement Xml(string cuerpo)
+		/// <summary>The attributes of the request's element (the client leaves some unclosed).</summary>
+		private static Dictionary<string, string> Atributos(string cuerpo)
 		{
-			XmlDocument doc = new XmlDocument();
-			doc.LoadXml(cuerpo);
-			return doc.DocumentElement;
+			Dictionary<string, string> atributos = new Dictionary<string, string>();
+			XmlTextReader r = new XmlTextReader(cuerpo, XmlNodeType.Element, null);
+			r.XmlResolver = null;
+			while (r.Read())
+				if (r.NodeType == XmlNodeType.Element)
+				{
+					while (r.MoveToNextAttribute()) atributos[r.Name] = r.Value;
+					break;
+				}
+			return atributos;
 		}
 
 		private string Clima(string codigo)

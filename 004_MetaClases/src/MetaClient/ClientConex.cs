@@ -346,7 +346,8 @@ namespace MetaClient
 					}
 					strRetorno = "ERROR";
 				}
-				return strRetorno;
+				// ConexionSync.Enviar answers "OK" and leaves the reply in its ref parameter.
+				return strRetorno == "ERROR" ? strRetorno : strError;
 			}
 		}
 
