@@ -50,7 +50,7 @@ namespace Tests
 				using (WebDePrueba web = new WebDePrueba())
 				{
 					new RegWidget { Nombre = "FenriRen.exe" }.Save();
-					string servidas = Path.Combine(web.Raiz, "updates", "FenriRen.exe");
+					string servidas = Path.Combine(web.Raiz, "Widgets", "updates", "FenriRen.exe");
 					Directory.CreateDirectory(servidas);
 					string v293 = typeof(Assert).Assembly.Location, v0 = typeof(RegWidget).Assembly.Location;
 					File.Copy(v293, Path.Combine(servidas, "A.dll"));

@@ -20,10 +20,13 @@ namespace Tests
 	class MetaDePrueba : IDisposable
 	{
 		public readonly MetaStandIn.Servidor Servidor;
+		/// <summary>The folder it serves, made for the test.</summary>
+		public readonly string Carpeta = Path.Combine(Path.GetTempPath(), "meta" + Guid.NewGuid().ToString("N").Substring(0, 6));
 
 		public MetaDePrueba()
 		{
-			Servidor = new MetaStandIn.Servidor(0, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "stubs", "meta", "datos.sql"), Util.ClaseUtil.claveCrypto);
+			Directory.CreateDirectory(Carpeta);
+			Servidor = new MetaStandIn.Servidor(0, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "stubs", "meta", "datos.sql"), Util.ClaseUtil.claveCrypto, Carpeta);
 			Servidor.Iniciar();
 		}
 
@@ -39,6 +42,7 @@ namespace Tests
 		public void Dispose()
 		{
 			Servidor.Detener();
+			Directory.Delete(Carpeta, true);
 		}
 	}
 

@@ -1,7 +1,8 @@
 // STAND-IN for the web services the programs call over HTTP (they are reached through
 // http_proxy=http://127.0.0.1:PORT, so the fixed URLs in the code land here). It is not the real
 // service: it answers from the files of the folder it serves (stubs/web by default).
-//   act-update.aspx?Widget=W   DataSet (with schema) of the files in updates/W: Archivo, Version
+//   act-update.aspx?Widget=W   DataSet (with schema) of the files in Widgets/updates/W (the Meta
+//                              server stand-in serves the same folder): Archivo, Version
 //                              (file version of the file, 0.0.0.0 when it has none), Carpeta, Size.
 //   act-notificar.aspx         DataSet of notificaciones.txt (lines "ID|URL|yyyy-MM-dd").
 //   sendmail.aspx              checks the names and e-mails, records the mail in correo.log,
@@ -123,7 +124,7 @@ namespace WebStandIn
 			t.Columns.Add("Version");
 			t.Columns.Add("Carpeta");
 			t.Columns.Add("Size", typeof(int));
-			string carpeta = Path.Combine(raiz, "updates", Path.GetFileName(widget));
+			string carpeta = Path.Combine(raiz, "Widgets", "updates", Path.GetFileName(widget));
 			if (widget != "" && Directory.Exists(carpeta))
 				foreach (string f in Directory.GetFiles(carpeta))
 				{

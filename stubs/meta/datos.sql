@@ -5,3 +5,9 @@ INSERT INTO clima VALUES ('28079', 'Madrid', '14', '32', '5', '16', '32', '6', '
 INSERT INTO clima VALUES ('08019', 'Barcelona', '18', '30', '12', '19', '30', '13', '20', '28', '11', '17', '12');
 INSERT INTO clima VALUES ('41091', 'Sevilla', '24', '36', '15', '27', '36', '16', '28', '32', '14', '25', '30');
 INSERT INTO clima VALUES ('33044', 'Oviedo', '9', '12', '6', '11', '11', '5', '10', '12', '4', '9', '26');
+-- Users for LOGIN, actions for ACCION and mail for SENDMAIL.
+CREATE TABLE usuarios (usuario TEXT, clave TEXT, organizacion TEXT, tipo TEXT, nombre TEXT);
+INSERT INTO usuarios VALUES ('ana', 'secreto', '1', 'admin', 'Ana García');
+INSERT INTO usuarios VALUES ('luis', 'clave2', '1', 'usuario', 'Luis Pérez');
+CREATE TABLE acciones (codigo TEXT, fecha TEXT);
+CREATE TABLE correo (para TEXT, de TEXT, asunto TEXT, cuerpo TEXT);

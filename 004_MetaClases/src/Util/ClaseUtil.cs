@@ -66,7 +66,8 @@ namespace Util
 		public MemoryStream ReducirImagen(string ruta, int anchura, int altura)
 		{
 			MemoryStream stream = new MemoryStream();
-			using (Image original = Image.FromFile(ruta))
+			using (FileStream fichero = File.OpenRead(ruta))
+			using (Image original = Image.FromStream(fichero))
 			using (Bitmap reducida = new Bitmap(original, anchura, altura))
 				reducida.Save(stream, original.RawFormat);
 			stream.Position = 0;
