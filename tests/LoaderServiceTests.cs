@@ -5,6 +5,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Windows.Forms;
 using Common;
 using jalleVo;
@@ -34,7 +35,7 @@ namespace Tests
 		{
 			servidor.Detener();
 			WebRequest.DefaultWebProxy = anterior;
-			Directory.Delete(Raiz, true);
+			if (Directory.Exists(Raiz)) Directory.Delete(Raiz, true);
 		}
 	}
 
@@ -188,6 +189,53 @@ namespace Tests
 			Assert.True(cortado.Length < largo.Length);
 			Assert.Equal("", TruncaTexto.Truncar(120, 2, f, largo));
 			Assert.Equal("uno dos", TruncaTexto.Truncar(400, 40, f, "uno dos"));
+		}
+
+		[Fact]
+		public void UpdateDownloadStopsAtTheCheckAndBehindItFillsTheUpdateFolder()
+		{
+			Ui.Run(() =>
+			{
+				using (EntornoLoader e = new EntornoLoader())
+				using (WebDePrueba web = new WebDePrueba())
+				using (MetaDePrueba meta = new MetaDePrueba(web.Raiz))
+				{
+					string servidas = Path.Combine(web.Raiz, "Widgets", "updates", "FenriRen.exe");
+					Directory.CreateDirectory(servidas);
+					File.WriteAllText(Path.Combine(servidas, "LEEME.txt"), "version nueva");
+					// The settings that point the loader at the update server of this machine.
+					Global.Host = "127.0.0.1";
+					Global.Port = meta.Servidor.Puerto;
+					Loader ld = EntornoLoader.Arrancar();
+
+					Exception check = null;
+					try { Ui.Call(Ui.Field(ld, "objUpdater"), "ComprobarWidgets"); }
+					catch (TargetInvocationException x) { check = x; }
+					// Mono may raise the exception of the window's Load through Application.ThreadException.
+					Ui.Pump();
+					check = check ?? Ui.TakeThreadException();
+					while (check.InnerException != null) check = check.InnerException;
+					Assert.Equal("Clave de activación no válida.", check.Message);
+
+					// Behind the check: what ComprobarActualizaciones_Load does after Conectar.
+					ComprobarActualizaciones ca = (ComprobarActualizaciones)GestionWin.Valor("ComprobarActualizaciones");
+					MetaClient.ClientConex conexion = (MetaClient.ClientConex)Ui.Field(ca, "Conexion");
+					conexion.GetFileFin += (FileTransfer.GetFileFinHandler)Delegate.CreateDelegate(typeof(FileTransfer.GetFileFinHandler), ca, "Conexion_GetFileFin");
+					conexion.GetFileProgress += (FileTransfer.GetFileProgressHandler)Delegate.CreateDelegate(typeof(FileTransfer.GetFileProgressHandler), ca, "Conexion_GetFileProgress");
+					ca.delegateEnd = (UpdaterNotifyEnd)Delegate.CreateDelegate(typeof(UpdaterNotifyEnd), ca, "UpdateEnd");
+					ca.delegateNotify = (UpdaterNotify)Delegate.CreateDelegate(typeof(UpdaterNotify), ca, "UpdateInfo");
+					Ui.Call(ca, "DownloadFile", 0);
+
+					string descargado = Path.Combine(e.Carpeta, "update", "LEEME.txt");
+					Assert.True(Ui.Until(() => File.Exists(descargado), 15000));
+					Assert.Equal("version nueva", File.ReadAllText(descargado));
+					Assert.True(Ui.Until(() => ((System.Collections.ArrayList)Ui.Field(ca, "ListaAreas")).Count > 0));
+
+					// "Continuar" hands the widget to the loader, which stops it to apply the update.
+					Ui.Click(ca, 215, 120);
+					Assert.Equal("fenriren.exe", ((string[])Ui.Field(ld, "lisActualizando"))[0].ToLower());
+				}
+			});
 		}
 	}
 }

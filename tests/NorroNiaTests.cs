@@ -21,10 +21,11 @@ namespace Tests
 	{
 		public readonly MetaStandIn.Servidor Servidor;
 		/// <summary>The folder it serves, made for the test.</summary>
-		public readonly string Carpeta = Path.Combine(Path.GetTempPath(), "meta" + Guid.NewGuid().ToString("N").Substring(0, 6));
+		public readonly string Carpeta;
 
-		public MetaDePrueba()
+		public MetaDePrueba(string carpeta = null)
 		{
+			Carpeta = carpeta ?? Path.Combine(Path.GetTempPath(), "meta" + Guid.NewGuid().ToString("N").Substring(0, 6));
 			Directory.CreateDirectory(Carpeta);
 			Servidor = new MetaStandIn.Servidor(0, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "stubs", "meta", "datos.sql"), Util.ClaseUtil.claveCrypto, Carpeta);
 			Servidor.Iniciar();
@@ -42,7 +43,7 @@ namespace Tests
 		public void Dispose()
 		{
 			Servidor.Detener();
-			Directory.Delete(Carpeta, true);
+			if (Directory.Exists(Carpeta)) Directory.Delete(Carpeta, true);
 		}
 	}
 

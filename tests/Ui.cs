@@ -44,6 +44,14 @@ namespace Tests
 			if (error != null) throw new Exception("UI: " + error.Message, error);
 		}
 
+		/// <summary>Takes the exception the UI thread's handlers raised, if any.</summary>
+		public static Exception TakeThreadException()
+		{
+			Exception e = pendiente;
+			pendiente = null;
+			return e;
+		}
+
 		/// <summary>Pumps the pending messages; a message Mono keeps for a window already disposed is dropped.</summary>
 		public static void Pump()
 		{

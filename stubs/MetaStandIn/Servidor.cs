@@ -292,8 +292,17 @@ namespace MetaStandIn
 		/// <summary>A path of the served folder from the client's ciphered "\\" path.</summary>
 		private string Ruta(string cifrada)
 		{
-			string relativa = Descifrar(cifrada).Trim().Replace('\\', '/').TrimStart('/');
-			string ruta = Path.GetFullPath(Path.Combine(carpeta, relativa));
+			string ruta = carpeta;
+			// Each name is matched as a Windows server matches it, ignoring case.
+			foreach (string nombre in Descifrar(cifrada).Trim().Split(new[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				string siguiente = Path.GetFullPath(Path.Combine(ruta, nombre));
+				if (Directory.Exists(ruta) && !File.Exists(siguiente) && !Directory.Exists(siguiente))
+					foreach (string existente in Directory.GetFileSystemEntries(ruta))
+						if (string.Equals(Path.GetFileName(existente), nombre, StringComparison.OrdinalIgnoreCase))
+							siguiente = existente;
+				ruta = siguiente;
+			}
 			if (!ruta.StartsWith(carpeta)) throw new UnauthorizedAccessException("ruta fuera de la carpeta servida");
 			return ruta;
 		}

@@ -124,13 +124,15 @@ namespace WebStandIn
 			t.Columns.Add("Version");
 			t.Columns.Add("Carpeta");
 			t.Columns.Add("Size", typeof(int));
-			string carpeta = Path.Combine(raiz, "Widgets", "updates", Path.GetFileName(widget));
-			if (widget != "" && Directory.Exists(carpeta))
+			// Names are matched as a Windows server matches them, ignoring case.
+			string updates = Path.Combine(raiz, "Widgets", "updates");
+			string carpeta = Directory.Exists(updates) ? Array.Find(Directory.GetDirectories(updates), d => string.Equals(Path.GetFileName(d), widget, StringComparison.OrdinalIgnoreCase)) : null;
+			if (carpeta != null)
 				foreach (string f in Directory.GetFiles(carpeta))
 				{
 					FileVersionInfo v = FileVersionInfo.GetVersionInfo(f);
 					t.Rows.Add(Path.GetFileName(f), v.FileMajorPart + "." + v.FileMinorPart + "." + v.FileBuildPart + "." + v.FilePrivatePart,
-						"updates\\" + Path.GetFileName(widget), (int)new FileInfo(f).Length);
+						"updates\\" + Path.GetFileName(carpeta), (int)new FileInfo(f).Length);
 				}
 			return ds;
 		}
