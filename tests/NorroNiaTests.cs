@@ -68,6 +68,13 @@ namespace Tests
 			return w;
 		}
 
+		/// <summary>Instance 0 of NorroNia.exe in the registry, with its location when one is given.</summary>
+		static void Registrar(EntornoLoader e, string localizacion)
+		{
+			new RegWidget { Nombre = "NorroNia.exe", RutaExe = e.Script("NorroNia.exe") }.Save();
+			if (localizacion != null) new RegWidget().AddValor("NorroNia.exe", 0, "Localizacion", localizacion);
+		}
+
 		static Timer Crono(NorroNia.Lanzador w, string nombre) { return (Timer)Ui.Field(w, nombre); }
 
 		static string Dia(NorroNia.Lanzador w, int i)
@@ -106,8 +113,7 @@ namespace Tests
 				using (EntornoLoader e = new EntornoLoader(false))
 				using (MetaDePrueba meta = new MetaDePrueba())
 				{
-					new RegWidget { Nombre = "NorroNia.exe", RutaExe = e.Script("NorroNia.exe") }.Save();
-					new RegWidget().AddValor("NorroNia.exe", 0, "Localizacion", "28079");
+					Registrar(e, "28079");
 					NorroNia.Lanzador w = Conectado(meta);
 					Assert.True(Ui.Until(() => (string)Ui.Field(w, "TiempoTemperatura") == "14"));
 					Assert.Equal("32", Ui.Field(w, "TiempoIcono"));
@@ -136,7 +142,7 @@ namespace Tests
 				using (EntornoLoader e = new EntornoLoader(false))
 				using (MetaDePrueba meta = new MetaDePrueba())
 				{
-					new RegWidget { Nombre = "NorroNia.exe", RutaExe = e.Script("NorroNia.exe") }.Save();
+					Registrar(e, null);
 					NorroNia.Lanzador w = Conectado(meta);
 					Preferencias p = (Preferencias)w.zalvaTec_FormRef("Preferencias");
 					Assert.NotNull(p);
@@ -165,8 +171,7 @@ namespace Tests
 				using (EntornoLoader e = new EntornoLoader(false))
 				using (MetaDePrueba meta = new MetaDePrueba())
 				{
-					new RegWidget { Nombre = "NorroNia.exe", RutaExe = e.Script("NorroNia.exe") }.Save();
-					new RegWidget().AddValor("NorroNia.exe", 0, "Localizacion", "28079");
+					Registrar(e, "28079");
 					NorroNia.Lanzador w = Conectado(meta);
 					Assert.True(Ui.Until(() => (string)Ui.Field(w, "TiempoTemperatura") == "14"));
 					Assert.False((bool)Ui.Field(w, "Desconectado"));

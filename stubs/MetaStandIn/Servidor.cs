@@ -78,6 +78,7 @@ namespace MetaStandIn
 				}
 				catch (SocketException) { }
 				catch (ObjectDisposedException) { }
+				catch (InvalidOperationException) { } // stopped between two accepts
 			});
 			hilo.IsBackground = true;
 			hilo.Start();

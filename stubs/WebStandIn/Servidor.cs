@@ -61,6 +61,7 @@ namespace WebStandIn
 				}
 				catch (SocketException) { }
 				catch (ObjectDisposedException) { }
+				catch (InvalidOperationException) { } // stopped between two accepts
 			});
 			hilo.IsBackground = true;
 			hilo.Start();
