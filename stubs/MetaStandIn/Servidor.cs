@@ -150,8 +150,7 @@ namespace MetaStandIn
 					pendiente += Recibir(s);
 				}
 			}
-			catch (SocketException) { }
-			catch (ObjectDisposedException) { }
+			catch (Exception) { } // the connection ends; the server goes on
 			finally
 			{
 				if (usuario != null)

@@ -74,23 +74,27 @@ namespace WebStandIn
 
 		private void Atender(TcpClient cliente)
 		{
-			using (cliente)
+			try
 			{
-				NetworkStream red = cliente.GetStream();
-				StreamReader lector = new StreamReader(red, Encoding.ASCII);
-				string peticion = lector.ReadLine();
-				while (!string.IsNullOrEmpty(lector.ReadLine())) { }
-				if (peticion == null) return;
-				string destino = peticion.Split(' ')[1];
-				Uri uri = destino.StartsWith("/") ? new Uri("http://localhost" + destino) : new Uri(destino);
-				string tipo = "text/xml";
-				byte[] cuerpo = Responder(uri, ref tipo);
-				string cabecera = (cuerpo == null ? "HTTP/1.1 404 Not Found" : "HTTP/1.1 200 OK") + "\r\nContent-Type: " + tipo
-					+ "\r\nContent-Length: " + (cuerpo == null ? 0 : cuerpo.Length) + "\r\nConnection: close\r\n\r\n";
-				byte[] bytes = Encoding.ASCII.GetBytes(cabecera);
-				red.Write(bytes, 0, bytes.Length);
-				if (cuerpo != null) red.Write(cuerpo, 0, cuerpo.Length);
+				using (cliente)
+				{
+					NetworkStream red = cliente.GetStream();
+					StreamReader lector = new StreamReader(red, Encoding.ASCII);
+					string peticion = lector.ReadLine();
+					while (!string.IsNullOrEmpty(lector.ReadLine())) { }
+					if (peticion == null) return;
+					string destino = peticion.Split(' ')[1];
+					Uri uri = destino.StartsWith("/") ? new Uri("http://localhost" + destino) : new Uri(destino);
+					string tipo = "text/xml";
+					byte[] cuerpo = Responder(uri, ref tipo);
+					string cabecera = (cuerpo == null ? "HTTP/1.1 404 Not Found" : "HTTP/1.1 200 OK") + "\r\nContent-Type: " + tipo
+						+ "\r\nContent-Length: " + (cuerpo == null ? 0 : cuerpo.Length) + "\r\nConnection: close\r\n\r\n";
+					byte[] bytes = Encoding.ASCII.GetBytes(cabecera);
+					red.Write(bytes, 0, bytes.Length);
+					if (cuerpo != null) red.Write(cuerpo, 0, cuerpo.Length);
+				}
 			}
+			catch (Exception) { } // the connection ends; the server goes on
 		}
 
 		protected virtual byte[] Responder(Uri uri, ref string tipo)
