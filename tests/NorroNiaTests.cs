@@ -75,6 +75,16 @@ namespace Tests
 			if (localizacion != null) new RegWidget().AddValor("NorroNia.exe", 0, "Localizacion", localizacion);
 		}
 
+		/// <summary>
+		/// Waits for the weather the query thread fetched, then lets its redraw, which it hands to
+		/// the UI thread, run before the test goes on.
+		/// </summary>
+		static void Tiempo(NorroNia.Lanzador w, string temperatura)
+		{
+			Assert.True(Ui.Until(() => (string)Ui.Field(w, "TiempoTemperatura") == temperatura));
+			Ui.Until(() => false, 300);
+		}
+
 		static Timer Crono(NorroNia.Lanzador w, string nombre) { return (Timer)Ui.Field(w, nombre); }
 
 		static string Dia(NorroNia.Lanzador w, int i)
@@ -115,7 +125,7 @@ namespace Tests
 				{
 					Registrar(e, "28079");
 					NorroNia.Lanzador w = Conectado(meta);
-					Assert.True(Ui.Until(() => (string)Ui.Field(w, "TiempoTemperatura") == "14"));
+					Tiempo(w, "14");
 					Assert.Equal("32", Ui.Field(w, "TiempoIcono"));
 					Assert.Equal(new[] { "5/16/32", "6/15/30", "4/12/11" }, Enumerable.Range(0, 3).Select(i => Dia(w, i)));
 					Bitmap madrid = Dibujo(w);
@@ -156,7 +166,7 @@ namespace Tests
 					r.Load("NorroNia.exe", 0);
 					Assert.Equal("Sevilla", r.Alias);
 					Assert.Equal("41091", r.GetValor("NorroNia.exe", 0, "Localizacion"));
-					Assert.True(Ui.Until(() => (string)Ui.Field(w, "TiempoTemperatura") == "24"));
+					Tiempo(w, "24");
 					Assert.Null(Global.objPreferencias);
 					Cerrar(w);
 				}
@@ -173,7 +183,7 @@ namespace Tests
 				{
 					Registrar(e, "28079");
 					NorroNia.Lanzador w = Conectado(meta);
-					Assert.True(Ui.Until(() => (string)Ui.Field(w, "TiempoTemperatura") == "14"));
+					Tiempo(w, "14");
 					Assert.False((bool)Ui.Field(w, "Desconectado"));
 
 					((ConexionSync)typeof(ClientConex).GetField("objConexionSync", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Desconectar();
