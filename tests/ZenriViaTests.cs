@@ -22,7 +22,6 @@ namespace Tests
 	{
 		static Form Base(zalvaTec w) { return (Form)Ui.Field(w, "objFrmBase"); }
 
-		static void Press(zalvaTec w, int x, int y, int msg) { Ui.Click(w, x, y, msg); }
 
 		[Fact]
 		public void SkinFollowsBackgroundAndAreaClickFires()
@@ -38,9 +37,9 @@ namespace Tests
 				Assert.Equal(new Size(120, 80), Base(w).Size);
 				w.zalvaTec_CambiarFondo(new Bitmap(150, 90, System.Drawing.Imaging.PixelFormat.Format32bppArgb));
 				Assert.Equal(new Size(150, 90), w.Size);
-				Press(w, 40, 40, 0xA1);
+				Ui.Click(w, 40, 40);
 				Assert.Equal("", clicado);
-				Press(w, 20, 20, 0xA1);
+				Ui.Click(w, 20, 20);
 				Assert.Equal("boton", clicado);
 				w.Cerrar();
 			});
@@ -56,9 +55,9 @@ namespace Tests
 				bool antes = false;
 				w.zalvaTec_BeforeClose += () => antes = true;
 				w.Show();
-				Press(w, 50, 50, 0xA1);
+				Ui.Click(w, 50, 50);
 				Assert.False(w.IsDisposed);
-				Press(w, 90, 10, 0xA1);
+				Ui.Click(w, 90, 10);
 				Assert.True(antes);
 				Assert.True(Ui.Until(() => w.IsDisposed || !w.Visible));
 			});
@@ -76,7 +75,7 @@ namespace Tests
 				w.zalvaTec_AfterMove += () => eventos += "despues;";
 				w.zalvaTec_AfterMoveLocation += (x, y) => eventos += x + "," + y + ";";
 				w.Show();
-				Press(w, 50, 30, 0xA1);
+				Ui.Click(w, 50, 30);
 				Assert.Equal("antes;", eventos);
 				Assert.Equal(0.0, w.Opacity);
 				Base(w).Location = new Point(130, 140);

@@ -159,7 +159,7 @@ namespace MetaStandIn
 			}
 		}
 
-		protected virtual string Responder(string tipo, string cuerpo, Socket s)
+		private string Responder(string tipo, string cuerpo, Socket s)
 		{
 			Dictionary<string, string> p = Atributos(cuerpo);
 			switch (tipo)
@@ -404,7 +404,7 @@ namespace MetaStandIn
 		}
 
 		/// <summary>Reverses ClaseUtil.Encrypt.</summary>
-		protected string Descifrar(string texto)
+		private string Descifrar(string texto)
 		{
 			TripleDESCryptoServiceProvider des = new TripleDESCryptoServiceProvider();
 			des.Key = new MD5CryptoServiceProvider().ComputeHash(Encoding.UTF8.GetBytes(clave));

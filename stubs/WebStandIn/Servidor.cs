@@ -97,7 +97,7 @@ namespace WebStandIn
 			catch (Exception) { } // the connection ends; the server goes on
 		}
 
-		protected virtual byte[] Responder(Uri uri, ref string tipo)
+		private byte[] Responder(Uri uri, ref string tipo)
 		{
 			NameValueCollection q = HttpUtility.ParseQueryString(uri.Query);
 			switch (Path.GetFileName(uri.AbsolutePath).ToLower())
