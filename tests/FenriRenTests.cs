@@ -139,6 +139,7 @@ namespace Tests
 			{
 				using (EntornoLoader e = new EntornoLoader())
 				{
+					Assert.False(RegWidget.BeonExiste()); // a new machine: nothing registered
 					Lanzador w = Start.Iniciar(new[] { "BLOADER=2" });
 					w.Show();
 					Assert.Equal(2, w.instancia);

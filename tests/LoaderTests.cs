@@ -75,9 +75,8 @@ namespace Tests
 			FileStream bloqueo = (FileStream)typeof(Loader).GetField("miStream", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 			if (bloqueo != null) bloqueo.Close();
 			Environment.CurrentDirectory = anterior;
-			new RegWidget().Delete("FenriRen.exe");
-			new RegWidget().Delete("otro.exe");
-			new RegWidget().Delete("NorroNia.exe");
+			if (RegWidget.BeonExiste())
+				foreach (string w in new[] { "FenriRen.exe", "otro.exe", "NorroNia.exe" }) new RegWidget().Delete(w);
 			RegistryKey sw = Registry.LocalMachine.OpenSubKey("Software", true);
 			if (raizCreada && sw.OpenSubKey("ZalvaTecs-3.0") != null) sw.DeleteSubKeyTree("ZalvaTecs-3.0");
 			if (notiCreada && sw.OpenSubKey("QuaverexNotify") != null) sw.DeleteSubKeyTree("QuaverexNotify");

@@ -38,7 +38,7 @@ namespace FenriRen
 			idioma = RegWidget.BeonExiste() ? RegWidget.BeonGetSubKey("Lang") : "";
 			if (idioma == "") { idioma = "es"; }
 
-			objRegWidget.Load(nombreExe, instancia);
+			InstanciaRegistrada();
 			Global.objLanzador = new Lanzador(nombreExe, instancia, idioma);
 			if (objRegWidget.X != -1 && objRegWidget.Y != -1)
 				Global.objLanzador.Location = new Point(objRegWidget.X, objRegWidget.Y);

@@ -271,7 +271,7 @@ namespace NorroNia
         private void CargarValoresIniciales()
         {
             Common.RegWidget objReg = new Common.RegWidget();
-            
+            if (!Common.RegWidget.BeonExiste()) return; //sin registro: sin localidad
             objReg.Load(this.nombreExe, this.instancia);
 
             Global.ClimaProvincia = objReg.Alias;

@@ -39,7 +39,7 @@ namespace NorroNia
 			idioma = RegWidget.BeonExiste() ? RegWidget.BeonGetSubKey("Lang") : "";
 			if (idioma == "") { idioma = "es"; }
 
-			objRegWidget.Load(nombreExe, instancia);
+			InstanciaRegistrada();
 			objLanzador = new Lanzador(nombreExe, instancia, idioma);
 			if (objRegWidget.X != -1 && objRegWidget.Y != -1)
 				objLanzador.Location = new Point(objRegWidget.X, objRegWidget.Y);
