@@ -90,6 +90,29 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ClosingOtherWidgetsLeavesTheCreditsOfTheDraggedOne()
+		{
+			Ui.Run(() =>
+			{
+				zalvaTec.LICENCIA = "00000000-0000-0000-0000-000000000000";
+				Widget w = new Widget(100, 60), otro = new Widget(100, 60), conBoton = new Widget(100, 60);
+				conBoton.CerrarX1 = 80; conBoton.CerrarY1 = 0; conBoton.CerrarX2 = 100; conBoton.CerrarY2 = 20;
+				w.Show(); otro.Show(); conBoton.Show();
+				Ui.Pump();
+				Ui.Click(w, 50, 30);
+				Ui.Send(Base(w), 0x84);
+				Assert.True(quaverexCreditos.creditos.winCreditosVisible);
+				otro.Close();
+				Ui.Click(conBoton, 90, 10);
+				Assert.True(otro.IsDisposed && Ui.Until(() => conBoton.IsDisposed));
+				Assert.True(quaverexCreditos.creditos.winCreditosVisible);
+				w.Close();
+				Assert.True(Ui.Until(() => !quaverexCreditos.creditos.winCreditosVisible));
+				zalvaTec.LICENCIA = "";
+			});
+		}
+
+		[Fact]
 		public void DrawTextChangesBackground()
 		{
 			Ui.Run(() =>

@@ -497,7 +497,7 @@ namespace zenriVia
 			{
 				// A user close, as opposed to Cerrar, must also take down the credits window and
 				// the base form, and unregister the widget.
-				if(quaverexCreditos.creditos.winCreditosVisible)
+				if(objFrmBase.winCreditos!=null)
 				{
 					objFrmBase.winCreditos.Close();
 				}
@@ -1061,7 +1061,7 @@ namespace zenriVia
 			/// </summary>
 			private void Cerrar()
 			{
-				if(quaverexCreditos.creditos.winCreditosVisible)
+				if(winCreditos!=null)
 				{
 					winCreditos.Close();
 				}
