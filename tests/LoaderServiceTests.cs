@@ -59,6 +59,9 @@ namespace Tests
 					File.Copy(v0, Path.Combine(servidas, "B.dll"));
 					File.Copy(v293, Path.Combine(e.Carpeta, "B.dll"));
 					File.WriteAllText(Path.Combine(servidas, "C.txt"), "nuevo");
+					// D.dll: served 2.9.3.0, local 4.6.x: a lower major part decides, whatever the minor.
+					File.Copy(v293, Path.Combine(servidas, "D.dll"));
+					File.Copy(Path.Combine(Path.GetDirectoryName(v0), "System.Buffers.dll"), Path.Combine(e.Carpeta, "D.dll"));
 
 					Updater u = new Updater();
 					Ui.Call(u, "CheckVersion", "FenriRen.exe");

@@ -69,7 +69,11 @@ namespace Tests
 		public void Dispose()
 		{
 			foreach (Form f in new ArrayList(Application.OpenForms))
+			{
+				// Mono's NotifyIcon is left out of its container: disposed here, not by a finalizer after the UI thread.
+				if (f is Loader) ((IDisposable)Ui.Field(f, "iconoSistema"))?.Dispose();
 				if (!f.IsDisposed) f.Dispose();
+			}
 			Ui.Pump();
 			Global.crisMenu = null;
 			FileStream bloqueo = (FileStream)typeof(Loader).GetField("miStream", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
@@ -94,12 +98,16 @@ namespace Tests
 			{
 				using (EntornoLoader e = new EntornoLoader())
 				{
-					EntornoLoader.Arrancar();
+					Loader ld = EntornoLoader.Arrancar();
 					RegWidget r = new RegWidget();
 					r.Load("FenriRen.exe", 0);
 					Assert.Equal(new object[] { 0, false, false }, new object[] { r.Instancia, r.Oculta, r.MultiInstancia });
 					Assert.True(Ui.Until(() => e.Lanzados().Contains("FenriRen.exe BLOADER=0")));
+					Assert.False(Ui.Until(() => e.Lanzados().Length > 1, 500)); // once, whatever the case the registry gives
 					Assert.NotNull(Global.crisMenu);
+					// The launched widget's INICIADO starts the first update check.
+					EntornoLoader.Mensaje(ld, "INICIADO|FenriRen.exe*0");
+					Assert.True(((Updater)Ui.Field(ld, "objUpdater")).cronoPrimeraActualizacion.Enabled);
 				}
 			});
 		}
@@ -131,10 +139,13 @@ namespace Tests
 			{
 				using (EntornoLoader e = new EntornoLoader())
 				{
-					new RegWidget { Nombre = "FenriRen.exe" }.Save();
+					new RegWidget { Nombre = "FenriRen.exe", MultiInstancia = true }.Save();
+					new RegWidget { Nombre = "FenriRen.exe", Oculta = true }.Save(); // instance 1, hidden
 					new RegWidget { Nombre = "otro.exe", RutaExe = e.Script("otro.exe") }.Save();
 					Loader ld = EntornoLoader.Arrancar();
 					Updater updater = (Updater)Ui.Field(ld, "objUpdater");
+					// A tray click while the widgets load shows a balloon and nothing else.
+					Ui.Call(ld, "iconoSistema_Click", null, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
 
 					// INICIADO: one per visible instance; the first update check waits for the last.
 					EntornoLoader.Mensaje(ld, "INICIADO|FenriRen.exe*0");
@@ -146,7 +157,8 @@ namespace Tests
 					File.WriteAllText(Path.Combine(e.Carpeta, "datos.txt"), "viejo");
 					Directory.CreateDirectory(Path.Combine(e.Carpeta, "update"));
 					File.WriteAllText(Path.Combine(e.Carpeta, "update", "datos.txt"), "nuevo");
-					ld.ProcesoActualizacion("FenriRen.exe");
+					// Named as the registry gives it; only the visible instance answers.
+					ld.ProcesoActualizacion("fenriren.exe");
 					int lanzados = e.Lanzados().Length;
 					EntornoLoader.Mensaje(ld, "MECIERRO|FenriRen.exe*0");
 					Assert.Equal("nuevo", File.ReadAllText(Path.Combine(e.Carpeta, "datos.txt")));
@@ -159,6 +171,28 @@ namespace Tests
 					EntornoLoader.Mensaje(ld, "DESINSTALA|otro.exe*0");
 					Assert.False(new RegWidget().Existe("otro.exe"));
 					Assert.True(new RegWidget().Existe("FenriRen.exe"));
+				}
+			});
+		}
+
+		[Fact]
+		public void SystemStartWithEveryInstanceHiddenLaunchesNothingAndStays()
+		{
+			Ui.Run(() =>
+			{
+				using (EntornoLoader e = new EntornoLoader())
+				{
+					new RegWidget { Nombre = "FenriRen.exe", Oculta = true }.Save();
+					FieldInfo param = typeof(Loader).GetField("paramInit", BindingFlags.NonPublic | BindingFlags.Static);
+					param.SetValue(null, "INICIOSYS");
+					try
+					{
+						Loader ld = EntornoLoader.Arrancar();
+						Assert.True((bool)Ui.Field(ld, "todasOcultas") && !ld.IsDisposed);
+						Assert.NotNull(Global.crisMenu);
+					}
+					finally { param.SetValue(null, ""); }
+					Assert.Empty(e.Lanzados());
 				}
 			});
 		}

@@ -262,15 +262,13 @@ namespace jalleVo
 			
 			//Volvemos a cargar la aplicación para mostrar el menú
 			if (!hayOtra) {
-				// widgetsCargar counts the visible instances of all widgets. Only one is
-				// subtracted for the instance already launched, while LanzarTodo(true) skips every
-				// instance of this exe.
+				// widgetsCargar counts the visible instances of all widgets, the one already
+				// launched included: each of them answers INICIADO.
 				widgetsCargar = TotalCargar();
 				if (!lanzado) {
 					LanzarTodo(false);
 				} else {
 					//Ya lo hemos lanzado. Lanzamos los demás.
-					widgetsCargar -= 1;
 					LanzarTodo(true);
 				}
 				IniciaMenu();
@@ -491,10 +489,15 @@ namespace jalleVo
 		/// <param name="fileExe">Nombre del fichero(con .exe) del widget a actualizar</param>
 		public void ProcesoActualizacion(string fileExe){
 		    
-		    // The count covers every registered instance, hidden or not. MECIERRO messages in
-		    // copyData_DataReceived count it down.
+		    // The count covers the visible instances, the ones running to answer DETENER. MECIERRO
+		    // messages in copyData_DataReceived count it down.
 		    lisActualizando[0] = fileExe;
-		    lisActualizando[1] = (objRegWidget.ListaInstancias(fileExe).Length).ToString();
+		    int visibles = 0;
+		    foreach (int instancia in objRegWidget.ListaInstancias(fileExe)) {
+		    	objRegWidget.Load(fileExe, instancia);
+		    	if (!(objRegWidget.Oculta)) { visibles++; }
+		    }
+		    lisActualizando[1] = visibles.ToString();
 		    
 		    System.Console.WriteLine(">> Proceso Actualizacion: " + lisActualizando[0] + lisActualizando[1]);
 		    
@@ -621,7 +624,7 @@ namespace jalleVo
 			        for(int j=0;j<instancias.Length;j++){
 			        	objRegWidget.Load(ejecutables[i],instancias[j]);
 			          if (!(objRegWidget.Oculta)) {
-			          	if (ejecutables[i]!=exeActual) {
+			          	if (ejecutables[i].ToLower()!=exeActual.ToLower()) {
 			          		LanzarInstancia(ejecutables[i],instancias[j]);
 			          	}
 			          	todasOcultas=false;
@@ -711,11 +714,10 @@ namespace jalleVo
 			
 			this.iconoSistema.Visible = true;
 			if (todasOcultas) {
-				NotifyBalloonDemo.NotifyIconBalloon nb = new NotifyBalloonDemo.NotifyIconBalloon();;
 				if (Global.Idioma == "en") {
-					nb.ShowBalloon(this.iconoSistema, 1, "widgets beon", "All widgets are hidden.", 15000);
+					this.iconoSistema.ShowBalloonTip(15000, "widgets beon", "All widgets are hidden.", ToolTipIcon.Info);
 				} else {
-					nb.ShowBalloon(this.iconoSistema, 1, "widgets beon", "Todos los widgets están ocultos.", 15000);
+					this.iconoSistema.ShowBalloonTip(15000, "widgets beon", "Todos los widgets están ocultos.", ToolTipIcon.Info);
 				} 
 			}
 		}
@@ -904,9 +906,9 @@ namespace jalleVo
 				
 				if (widgetsCargar>0) {
 					if (Global.Idioma == "en") {
-						notifyCargando.ShowBalloon( this.iconoSistema, 1, "widgets beon", "loading widgets ...", 15000  );
+						this.iconoSistema.ShowBalloonTip(15000, "widgets beon", "loading widgets ...", ToolTipIcon.Info);
 					}else{
-						notifyCargando.ShowBalloon( this.iconoSistema, 1, "widgets beon", "cargando widgets ...", 15000  );
+						this.iconoSistema.ShowBalloonTip(15000, "widgets beon", "cargando widgets ...", ToolTipIcon.Info);
 					}
 					return;
 				}
@@ -1285,8 +1287,8 @@ namespace jalleVo
 			        // ProcesoActualizacion stores the exe and its instance count, and each
 			        // MECIERRO from that exe counts down. With {"clock.exe", "2"}, the first
 			        // message leaves "1". The second resets the name to "X", applies the files and
-			        // relaunches. The name match is case-sensitive.
-			        if ( lisActualizando[0] == plainExe)
+			        // relaunches. The name match ignores case, as Windows file names do.
+			        if ( lisActualizando[0].ToLower() == plainExe.ToLower())
 			        {
 			        	int i = Convert.ToInt32(lisActualizando[1]);
 			            i--;
@@ -1521,13 +1523,13 @@ namespace jalleVo
 					}
 				}
 			}
-			// Every process named jalleVo is also killed before the uninstaller runs.
+			// Every other process named jalleVo is also killed; this loader starts the uninstaller.
 			Process[] proArr2 = Process.GetProcessesByName("jalleVo");
 			
 			if (proArr2 != null) {
 				for (int i = 0; i < proArr2.Length; i++)
 				{
-					proArr2[i].Kill();
+					if (proArr2[i].Id != Process.GetCurrentProcess().Id) { proArr2[i].Kill(); }
 				}
 			}
 			PonerCierreUsuario();

@@ -247,20 +247,20 @@ namespace jalleVo
 						{
 							DowUpdate = true;
 						}
-						else
+						else if (Convert.ToInt32(AVersionRemoto[0]) == Convert.ToInt32(AVersionLocal[0]))
 						{
 							if (Convert.ToInt32(AVersionRemoto[1]) > Convert.ToInt32(AVersionLocal[1]))
 							{
 								DowUpdate = true;
 
 							}
-							else
+							else if (Convert.ToInt32(AVersionRemoto[1]) == Convert.ToInt32(AVersionLocal[1]))
 							{
 								if (Convert.ToInt32(AVersionRemoto[2]) > Convert.ToInt32(AVersionLocal[2]))
 								{
 									DowUpdate = true;
 								}
-								else
+								else if (Convert.ToInt32(AVersionRemoto[2]) == Convert.ToInt32(AVersionLocal[2]))
 								{
 									if (Convert.ToInt32(AVersionRemoto[3]) > Convert.ToInt32(AVersionLocal[3]))
 									{
