@@ -23,7 +23,9 @@ namespace NorroNia
         {
             this.modal = modal;
             this.lanzador = lanzador;
-            BackgroundImage = new Bitmap(200, 90, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            Bitmap fondo = new Bitmap(200, 90, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            using (Graphics g = Graphics.FromImage(fondo)) { g.Clear(Color.FromArgb(230, 230, 230)); } //opaco: en Windows se ve y recibe los clics
+            BackgroundImage = fondo;
 
             cmbLocalidad = new ComboBox();
             cmbLocalidad.DropDownStyle = ComboBoxStyle.DropDownList;
