@@ -191,6 +191,9 @@ namespace Tests
 					Assert.True((bool)Ui.Field(w, "Desconectado"));
 					Assert.False((bool)Ui.Field(w, "Conectando"));
 					Assert.Equal(Global.TmpReconexion, Crono(w, "cronoConectar").Interval);
+					// The offline panel's help button shows the widget's help text in a balloon.
+					Ui.Click(w, (int)Ui.Field(w, "AyudaX1") + 5, (int)Ui.Field(w, "AyudaY1") + 5);
+					Assert.Equal("Norronia le permite estar informado sobre el tiempo de su ciudad.", Ui.Field(Application.OpenForms.OfType<NorroNia.ToolTip>().Single(), "texto"));
 
 					w.Reconectar(true);
 					Assert.True((bool)Ui.Field(w, "Conectando"));

@@ -704,6 +704,7 @@ namespace NorroNia
         
         private void MuestraAyuda()
         {
+            new ToolTip(this, TextoAyuda(), new Point((AyudaX1 + AyudaX2) / 2, AyudaY1)).Show();
         }
 
         /// <summary>
@@ -757,6 +758,11 @@ namespace NorroNia
 
         private void MostrarCreditos()
         {
+            Start.VerCreditos(Global.NombreAplicacion, Global.Version, TextoAyuda());
+        }
+
+        private string TextoAyuda()
+        {
             string strAyuda = "";
 
             // Only "en" selects English; any other value shows Spanish.
@@ -769,7 +775,7 @@ namespace NorroNia
                 strAyuda = "Norronia le permite estar informado sobre el tiempo de su ciudad.";
             }
 
-            Start.VerCreditos(Global.NombreAplicacion, Global.Version, strAyuda);
+            return strAyuda;
         }
 
         private void MostrarPreferencias()
@@ -831,6 +837,7 @@ namespace NorroNia
                
         private void AyudaClick()
         {
+            this.MuestraAyuda();
 		}
         #endregion
 

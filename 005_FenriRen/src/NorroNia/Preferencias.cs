@@ -26,6 +26,7 @@ namespace NorroNia
             Bitmap fondo = new Bitmap(200, 90, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
             using (Graphics g = Graphics.FromImage(fondo)) { g.Clear(Color.FromArgb(230, 230, 230)); } //opaco: en Windows se ve y recibe los clics
             BackgroundImage = fondo;
+            Size = fondo.Size; //MostrarPreferencias la coloca con este tamaño antes de Load
 
             cmbLocalidad = new ComboBox();
             cmbLocalidad.DropDownStyle = ComboBoxStyle.DropDownList;
