@@ -51,6 +51,7 @@ namespace Tests
 				using (WebDePrueba web = new WebDePrueba())
 				{
 					new RegWidget { Nombre = "FenriRen.exe" }.Save();
+					new RegWidget { Nombre = "otro.exe", RutaExe = e.Script("otro.exe") }.Save();
 					string servidas = Path.Combine(web.Raiz, "Widgets", "updates", "FenriRen.exe");
 					Directory.CreateDirectory(servidas);
 					string v293 = typeof(Assert).Assembly.Location, v0 = typeof(RegWidget).Assembly.Location;
@@ -67,6 +68,13 @@ namespace Tests
 					Ui.Call(u, "CheckVersion", "FenriRen.exe");
 					IEnumerable descargas = (IEnumerable)Ui.Field(u, "FilesToDownload");
 					Assert.Equal(new[] { "A.dll", "C.txt" }, descargas.Cast<object>().Select(d => (string)Ui.Field(d, "Name")).OrderBy(n => n));
+					// Each check starts a new list: only FenriRen.exe has files, and the same two.
+					List<int> listas = new List<int>();
+					u.FinBuscar += l => listas.Add(l.Length);
+					Ui.Call(u, "ComprobarWidgets");
+					Ui.Call(u, "ComprobarWidgets");
+					Assert.Equal(new[] { 2, 2 }, listas);
+					Assert.Equal(new object[] { "fenriren.exe" }, ((ArrayList)Ui.Field(u, "WidgetsToUpdate")).Cast<string>().Select(w => w.ToLower()));
 					u.Dispose();
 				}
 			});
@@ -115,6 +123,8 @@ namespace Tests
 					Creditos c = new Creditos { Titulo = "FenriRen", Version = "1.0", Descripcion = "Videos" };
 					c.Show();
 					Ui.Click(c, 200, 185);
+					Func<int> botonesEnviar = () => ((ArrayList)Ui.Field(c, "ListaAreas")).Cast<object>().Count(a => (string)Ui.Field(a, "Nombre") == "enviarCorreo");
+					int enviar = botonesEnviar();
 					List<string> mensajes = new List<string>();
 					using (Ui.CloseMessageBoxes(mensajes))
 					{
@@ -134,6 +144,9 @@ namespace Tests
 					// Mono raises Load twice, so the form's click areas (and the mail) may go twice.
 					Assert.Equal(new[] { "Ana|ana@correo.es|Luis|luis@correo.es||es" }, File.ReadAllLines(Path.Combine(web.Raiz, "correo.log")).Distinct());
 					Assert.False(Iguales((Bitmap)Ui.Field(c, "auxFondo"), c.zalvaTec_Fondo()));
+					// The form opened again has its send button as the first time, not once more.
+					Ui.Click(c, 200, 185);
+					Assert.Equal(enviar, botonesEnviar());
 				}
 			});
 		}
@@ -192,6 +205,8 @@ namespace Tests
 			Assert.True(cortado.Length < largo.Length);
 			Assert.Equal("", TruncaTexto.Truncar(120, 2, f, largo));
 			Assert.Equal("uno dos", TruncaTexto.Truncar(400, 40, f, "uno dos"));
+			// A word longer than the box is cut where it overflows.
+			Assert.Equal("...", TruncaTexto.Truncar(120, 20, f, new string('x', 80)));
 		}
 
 		[Fact]

@@ -223,6 +223,12 @@ namespace Tests
 					Assert.Equal("nuevo", File.ReadAllText(Path.Combine(dir, "b.txt")));
 					Assert.Equal("viejo", File.ReadAllText(Path.Combine(dir, "a.txt.old")));
 					Assert.False(Directory.Exists(upd));
+
+					// The next update replaces the .old copies of this one.
+					Directory.CreateDirectory(upd);
+					File.WriteAllText(Path.Combine(upd, "a.txt"), "otro");
+					ld.ActualizarFicherosUpdate("FenriRen.exe");
+					Assert.Equal(new[] { "otro", "nuevo" }, new[] { File.ReadAllText(Path.Combine(dir, "a.txt")), File.ReadAllText(Path.Combine(dir, "a.txt.old")) });
 				}
 			});
 		}

@@ -203,6 +203,8 @@ namespace jalleVo
 				{
 					InsertaCarpeta(FolderWidget);
 					InsertaWidget(NombreWidget);
+					// A new widget's progress starts from nothing.
+					this.Downloaded = 0;
 				}
 
 				DirectoryInfo diTemp = new DirectoryInfo(sFullTempFolder);
@@ -259,6 +261,8 @@ namespace jalleVo
 				{
 					try
 					{
+						// A file waiting from an earlier download is replaced by the new one.
+						File.Delete(DestFolder + "\\" + fi.Name);
 						fi.MoveTo(DestFolder + "\\" + fi.Name);
 					}
 					catch { }
@@ -285,7 +289,7 @@ namespace jalleVo
 
 		private void CleanTempFiles() {
 			// Limpiamos los files temporales
-			DirectoryInfo diTemp = new DirectoryInfo(this.FolderTemp);
+			DirectoryInfo diTemp = new DirectoryInfo(this.FolderWidget + this.FolderTemp);
 			if (!diTemp.Exists)
 			{
 				return;

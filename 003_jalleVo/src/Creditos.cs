@@ -383,6 +383,7 @@ namespace jalleVo
 			labPie.Visible = true;
 
 			base.zalvaTec_RemoveAreaClick("cerrarAmigo");
+			base.zalvaTec_RemoveAreaClick("enviarCorreo");
 			//clicables
 			base.zalvaTec_AddAreaClick("otrosWidgets",OtrosWidgetsX1,OtrosWidgetsY1,OtrosWidgetsX2,OtrosWidgetsY2);
 			base.zalvaTec_AddAreaClick("enviarAmigo",EnvAmigoX1,EnvAmigoY1,EnvAmigoX2,EnvAmigoY2);
@@ -450,6 +451,7 @@ namespace jalleVo
 			this.Controls.Remove(txtDeMail);
 			this.Controls.Remove(txtParaMail);
 			this.Controls.Remove(txtComentario);
+			if (txtDe != null) { txtDe.Dispose(); txtPara.Dispose(); txtDeMail.Dispose(); txtParaMail.Dispose(); txtComentario.Dispose(); }
 		}
 
 		//envía en otro thread el email, para que no se congele la ventanaa
@@ -480,6 +482,8 @@ namespace jalleVo
 				// The response body is decoded with the system's default ANSI code page.
 				StreamReader reader = new StreamReader(iStream,System.Text.Encoding.Default);
 				string strResultado = reader.ReadToEnd();
+				reader.Close();
+				respuesta.Close();
 				DelegateRecibir(strResultado);
 			}
 			catch

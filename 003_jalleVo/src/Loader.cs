@@ -293,8 +293,11 @@ namespace jalleVo
 			try{
 				// The stream stays open in a static field for the whole process, so a second
 				// loader's attempt to open the same file for writing fails and reports another
-				// loader. Any other exception here is reported the same way.
+				// loader. Without write access to the folder there is no lock to take, and the
+				// loader goes on.
 				miStream = new FileStream(dirTemp + "\\" + bokFile, FileMode.Create, FileAccess.Write);
+				return false;
+			}catch(UnauthorizedAccessException){
 				return false;
 			}catch{
 				return true;
@@ -815,13 +818,15 @@ namespace jalleVo
 			foreach (FileInfo fi in dirUpdate.GetFiles())
             {
 				// Each file being replaced is first moved aside, so a failed copy can be rolled
-				// back. For example, config.txt becomes config.txt.old. A move failure returns
-				// before anything is copied and keeps the update folder.
+				// back. For example, config.txt becomes config.txt.old, replacing the .old of an
+				// earlier update. A move failure returns before anything is copied and keeps the
+				// update folder.
 				FileInfo fi2 = new FileInfo(rutaBase + "\\" + fi.Name);
 				
                 if ( fi2.Exists )
                 {
                 	try{
+                		File.Delete(rutaBase + "\\" + fi.Name + ".old");
                 		fi2.MoveTo(rutaBase + "\\" + fi.Name + ".old");
                 	}catch(Exception e){System.Console.WriteLine(">> " + e.Message + "\n" + e.StackTrace); return;}
 				}

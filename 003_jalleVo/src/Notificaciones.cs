@@ -148,6 +148,7 @@ namespace jalleVo
             // por la variable miDataSet de tipo DataSet
 
             System.Data.DataSet Forecast = miDataSet;
+            HttpWebResponse ResponsePID = null;
 
             try
             {
@@ -157,10 +158,12 @@ namespace jalleVo
 
                 //CREAMOS LAS PETICIONES
                 HttpWebRequest RequestPID = (HttpWebRequest)WebRequest.Create(serverURL);
-                HttpWebResponse ResponsePID = (HttpWebResponse)RequestPID.GetResponse();
+                ResponsePID = (HttpWebResponse)RequestPID.GetResponse();
                 Console.WriteLine("Haciendo Get");
                 System.IO.Stream StreamPID = ResponsePID.GetResponseStream();
 
+                // Each poll reads the schema again, so the tables of the last one go first.
+                Forecast.Reset();
                 Forecast.ReadXml(StreamPID, System.Data.XmlReadMode.ReadSchema);
 
                 StreamPID.Close();
@@ -176,6 +179,7 @@ namespace jalleVo
             }
             finally
             {
+                if (ResponsePID != null) ResponsePID.Close();
                 DelegateFin();
             }
         }

@@ -19,7 +19,7 @@ namespace jalleVo
             // Comprobar si la variable de registro existe
 
             RegistryKey k = Registry.LocalMachine;
-            RegistryKey softw = k.OpenSubKey("SoftWare", true);
+            RegistryKey softw = k.OpenSubKey("SoftWare");
             RegistryKey Notif = null;
             Notif = softw.OpenSubKey(RegRoot);
 
@@ -152,8 +152,12 @@ namespace jalleVo
 
                     if ((string)CSF.GetValue("ID") == ID)
                     {
+                        CSF.Close();
+                        Notif.Close();
+                        SOFW.Close();
                         return true;
                     }
+                    CSF.Close();
                 }
 
                 Notif.Close();

@@ -44,6 +44,8 @@ namespace jalleVo
             {
                 // si la altura del text box es menor que la altura en pixeles que ocupa una fila de 
                 // texto, devuelvo string vacio.
+                graphics.Dispose();
+                fakeImage.Dispose();
                 return string.Empty;
             }
             int widthOfAverageChar = (int)stringSize.Width;
@@ -55,12 +57,13 @@ namespace jalleVo
             // wrapped line.
             while ((graphics.MeasureString(stringtoReturn, unaFont, boxWidth)).Height > boxHeight)
             {
-                // The backward search starts about one line's worth of characters before the end,
-                // so each pass drops at least that much. Example: width 120 with "W" 12 wide is 10
-                // characters; a 50-char string is searched from index 40.
-                indexOfLastComplateWord = stringtoReturn.LastIndexOfAny(new char[] { ' ', '.', ',' },
-                    stringtoReturn.Length - boxWidth / widthOfAverageChar);
-                stringtoReturn = stringtoReturn.Substring(0, indexOfLastComplateWord);
+                // The backward search starts about one line's worth of characters before the end
+                // (at least one, at most all), so each pass drops at least that much. Example:
+                // width 120 with "W" 12 wide is 10 characters; a 50-char string is searched from
+                // index 40. With no space, period or comma there, the text is cut at that index.
+                int desde = Math.Max(0, Math.Min(stringtoReturn.Length - 1, stringtoReturn.Length - boxWidth / widthOfAverageChar));
+                indexOfLastComplateWord = stringtoReturn.LastIndexOfAny(new char[] { ' ', '.', ',' }, desde);
+                stringtoReturn = stringtoReturn.Substring(0, indexOfLastComplateWord < 0 ? desde : indexOfLastComplateWord);
             }
             graphics.Dispose();
             fakeImage.Dispose();

@@ -117,6 +117,8 @@ namespace jalleVo
 		private void ComprobarWidgets()
 		{
 			WidgetsToUpdate = new ArrayList();
+			FilesToDownload.Clear();
+			FilesToDownloadSize = 0;
 			string[] widgets = WidgetConfig.ListaWidgets();
 			foreach (string wid in widgets)
 			{
@@ -162,9 +164,10 @@ namespace jalleVo
 		/// <returns></returns>
 		public bool CheckUpdate(string nombreWidget)
 		{
+			int antes = FilesToDownload.Count;
 			this.CheckVersion(nombreWidget);
-			Console.WriteLine("Para {0} hay {1} ficheros para descargar", nombreWidget, FilesToDownload.Count);
-			return FilesToDownload.Count > 0;
+			Console.WriteLine("Para {0} hay {1} ficheros para descargar", nombreWidget, FilesToDownload.Count - antes);
+			return FilesToDownload.Count > antes;
 		}
 
 		/// <summary>

@@ -134,13 +134,13 @@ namespace jalleVo
         }
 
         /// <summary>
-        /// The slide starts only when the page has loaded, not at Load. It is skipped once the user
-        /// has held the popup (status 4), so a later page load cannot restart the cycle. The Sleep
+        /// The slide starts only when the page has loaded, not at Load. It is skipped once the popup
+        /// has risen (status 2 to 4), so a later page load cannot restart the cycle. The Sleep
         /// blocks the UI thread for 200 ms.
         /// </summary>
         void wibBrowser_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
         {
-            if(this.status != 4)
+            if(this.status == 1)
             {
                 this.status = 1;
                 System.Threading.Thread.Sleep(200);
