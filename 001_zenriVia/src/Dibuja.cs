@@ -82,6 +82,8 @@ namespace zenriVia
             // The square is always 15 by 15, placed 5 pixels right of PosX.
             Canvas.FillRectangle(myBrush, PosX + 5, PosY, 15, 15);
             Canvas.Dispose();
+            DrawingPen.Dispose();
+            myBrush.Dispose();
             return BitBase;
 
         }
@@ -93,8 +95,10 @@ namespace zenriVia
             Pen DrawingPen = new Pen(DrawingColor);
             SolidBrush myBrush = new SolidBrush(ColorRGB(color));
 
-            Canvas.FillRectangle(myBrush, iniX, iniY, finX, finY);
+            Canvas.FillRectangle(myBrush, iniX, iniY, finX - iniX, finY - iniY);
             Canvas.Dispose();
+            DrawingPen.Dispose();
+            myBrush.Dispose();
             return BitBase;
         }
 
@@ -176,9 +180,12 @@ namespace zenriVia
         public SizeF AnchoFuente(Bitmap bitmap, string texto)
         {
             // PonTexto disposes its fonts, so the measuring font is built again from Fuente and Tamano.
+            drawSFont.Dispose();
             drawSFont = new Font(Fuente, Tamano, FontStyle.Bold);
             Graphics Canvas = Graphics.FromImage(bitmap);
-            return Canvas.MeasureString(texto, drawSFont);
+            SizeF Ancho = Canvas.MeasureString(texto, drawSFont);
+            Canvas.Dispose();
+            return Ancho;
         }
 
     }

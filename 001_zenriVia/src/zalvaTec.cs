@@ -717,9 +717,11 @@ namespace zenriVia
 			fondo=(System.Drawing.Bitmap)objFrmBase.Fondo.Clone();
 			// Keeps the background before this drawing so zalvaTec_ClearImage can undo only the
 			// most recent draw.
+			if(btmLastBackground!=null) btmLastBackground.Dispose();
 			btmLastBackground=(System.Drawing.Bitmap)fondo.Clone();
 			a.PonImagen(fondo,drawBitmap,posX,PosY);
 			CambiarFondo(fondo);
+			fondo.Dispose();
 		}
 
         /// <summary>
@@ -753,12 +755,14 @@ namespace zenriVia
 		public void zalvaTec_DrawText(string Text,int posX,int PosY)
 		{
 			System.Drawing.Bitmap fondo=(System.Drawing.Bitmap)objFrmBase.Fondo.Clone();
+			if(btmLastBackground!=null) btmLastBackground.Dispose();
 			btmLastBackground=(System.Drawing.Bitmap)fondo.Clone();
 			Dibuja a=new Dibuja();
 			a.PosX=posX;
 			a.PosY=PosY;
 			a.PonTexto(fondo,Text);
 			CambiarFondo(fondo);
+			fondo.Dispose();
 		}
        
 		/// <summary>
@@ -774,6 +778,7 @@ namespace zenriVia
 		public void zalvaTec_DrawText(string Text,int posX,int PosY,string Font,string RGBFont,int FontSize,bool Shadow)
 		{
 			System.Drawing.Bitmap fondo=(System.Drawing.Bitmap)objFrmBase.Fondo.Clone();
+			if(btmLastBackground!=null) btmLastBackground.Dispose();
 			btmLastBackground=(System.Drawing.Bitmap)fondo.Clone();
 			Dibuja a=new Dibuja();
 			a.PosX=posX;
@@ -784,6 +789,7 @@ namespace zenriVia
 			a.Tamano=FontSize;
 			a.PonTexto(fondo,Text);
 			CambiarFondo(fondo);
+			fondo.Dispose();
 		}
         /// <summary>
         /// Oculta el widget de la barra de tareas
@@ -1088,6 +1094,7 @@ namespace zenriVia
 			private void PonBotonCerrar()
 			{
 				// The button is drawn on a copy, so Fondo stays clean and the tick can restore it.
+				if(tempFondo!=null) tempFondo.Dispose();
 				tempFondo=(Bitmap)Fondo.Clone();
 				if(!(activoBotonCerrar))
 				{
