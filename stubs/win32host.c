@@ -145,3 +145,9 @@ HANDLE SHGetFileInfo(const char *path, unsigned attrs, struct shfileinfo *info, 
 	info->hIcon = bmp;
 	return bmp ? (HANDLE)1 : NULL;
 }
+/* DestroyIcon: the icon handle is the GDI+ bitmap SHGetFileInfo made */
+int DestroyIcon(HANDLE icon)
+{
+	int (*dispose)(HANDLE) = (int (*)(HANDLE))dlsym(dlopen("libgdiplus.so.0", RTLD_LAZY), "GdipDisposeImage");
+	return dispose && dispose(icon) == 0;
+}

@@ -38,6 +38,7 @@ namespace Tests
 				l.Load(nombre, 1);
 				Assert.Equal(new object[] { 5, 7, "Uno", true, exe }, new object[] { l.X, l.Y, l.Alias, l.Oculta, l.RutaExe });
 				Assert.Equal(32, l.Icono.Width);
+				Assert.Null(new RegWidget().Icono);
 
 				l.AddValor(nombre, 1, "Localizacion", "28079");
 				Assert.Equal("28079", l.GetValor(nombre, 1, "Localizacion"));
@@ -48,9 +49,11 @@ namespace Tests
 				l.Delete(nombre, 1);
 				Assert.Equal(new[] { 0 }, l.ListaInstancias(nombre));
 
+				// A widget node without its Ruta goes too.
+				Registry.LocalMachine.OpenSubKey("Software\\ZalvaTecs-3.0", true).CreateSubKey("sin" + nombre).Close();
 				File.Delete(exe);
 				l.RestaurarRegistro();
-				Assert.False(l.Existe(nombre));
+				Assert.False(l.Existe(nombre) || l.Existe("sin" + nombre));
 			}
 			finally
 			{
@@ -77,9 +80,11 @@ namespace Tests
 				RegUtily.NodoInstancia nodo = (RegUtily.NodoInstancia)r.NodosInstancias(nombre)[0];
 				Assert.Equal(new[] { "instancia-3", Path.GetFileNameWithoutExtension(nombre), "N" }, new[] { nodo.Nombre, nodo.Alias, nodo.Oculta });
 				Assert.True(r.ExistenInstancias());
-				// The executable is not beside Common.dll, so restoring drops the widget.
+				// The executable is not beside Common.dll, so restoring drops the widget, and one
+				// without its Ruta.
+				Registry.LocalMachine.OpenSubKey("Software\\Beon", true).CreateSubKey("sin" + nombre).Close();
 				r.RestaurarRegistro();
-				Assert.False(r.WidgetExiste(nombre));
+				Assert.False(r.WidgetExiste(nombre) || r.WidgetExiste("sin" + nombre));
 			}
 			finally
 			{

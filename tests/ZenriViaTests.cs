@@ -164,7 +164,20 @@ namespace Tests
 				Assert.False(w.IsDisposed);
 				w.zalvaTec_CloseForm("Widget");
 				Assert.Null(GestionWin.Valor("Widget"));
+
+				// Kept by type name; removing another instance of the type keeps the tracked one.
+				Formularios.Ventana v1 = new Formularios.Ventana(), v2 = new Formularios.Ventana();
+				GestionWin.Add(v1);
+				GestionWin.Add(v2);
+				GestionWin.Remove(v2);
+				Assert.Same(v1, GestionWin.Valor("Ventana"));
+				GestionWin.Remove(v1);
 			});
 		}
 	}
+}
+
+namespace Tests.Formularios
+{
+	class Ventana : System.Windows.Forms.Form { }
 }

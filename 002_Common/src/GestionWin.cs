@@ -39,9 +39,9 @@ namespace Common
             //extraemos el nombre del form sin la parte del namespace
             string nomForm = objForm.GetType().ToString();
             string[] vectorNom = nomForm.Split('.');
-            // Takes only the second dotted segment, e.g. "App.FrmMain" gives "FrmMain"; nested
-            // namespaces such as "A.B.Frm" give "B".
-            nomForm = vectorNom[1];
+            // Takes the last dotted segment, the type name: "App.FrmMain" and "A.B.FrmMain" give
+            // "FrmMain".
+            nomForm = vectorNom[vectorNom.Length - 1];
 
             //bloqueamos la tabla con Monitor de C# para que no acceda mas de un thread
             lock (listaWin.SyncRoot)
@@ -63,12 +63,11 @@ namespace Common
             //extraemos el nombre del form sin la parte del namespace
             string nomForm = objForm.GetType().ToString();
             string[] vectorNom = nomForm.Split('.');
-            nomForm = vectorNom[1];
+            nomForm = vectorNom[vectorNom.Length - 1];
             lock (listaWin.SyncRoot)
             {
-                // Only the type name is compared, so removing any instance of a type drops the
-                // tracked one.
-                if (listaWin.Contains(nomForm))
+                // Only the tracked instance of a type is dropped; another instance of it is not.
+                if (listaWin.Contains(nomForm) && listaWin[nomForm] == objForm)
                 {
                     listaWin.Remove(nomForm);
                 }

@@ -37,6 +37,9 @@ namespace Common
 			ref SHFILEINFO psfi,
 			uint cbSizeFileInfo,
 			uint uFlags);
+
+		[DllImport("user32.dll")]
+		private static extern bool DestroyIcon(IntPtr hIcon);
 		#endregion
 		public IconExtractor()
 		{
@@ -56,8 +59,10 @@ namespace Common
 					SHGFI_ICON | SHGFI_LARGEICON | SHGFI_SMALLICON);
 			}
 			// The icon wraps a native handle; a zero handle when the lookup fails makes FromHandle
-			// throw.
-			return(Icon.FromHandle(fi.hIcon)); 
+			// throw. The returned copy owns its own handle, so the shell's one is destroyed.
+			Icon icono = (Icon)Icon.FromHandle(fi.hIcon).Clone();
+			DestroyIcon(fi.hIcon);
+			return(icono); 
 		}
 
 		public Icon Extract(string File)

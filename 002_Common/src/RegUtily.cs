@@ -54,9 +54,11 @@ namespace Common
 		/// </returns>
 		public bool BeonExiste()
 		{
-			RegistryKey raiz = Registry.LocalMachine.OpenSubKey("Software", true);
+			RegistryKey raiz = Registry.LocalMachine.OpenSubKey("Software");
 			RegistryKey found = null;
 			found = raiz.OpenSubKey("Beon");
+			raiz.Close();
+			if (found != null) found.Close();
 
 			return (found == null ? false : true); 
 		}
@@ -145,7 +147,7 @@ namespace Common
 			// values are kept.
 			if(!WidgetExiste(nombreExe))				
 			{
-				claveBeon.CreateSubKey(nombreExe);			
+				claveBeon.CreateSubKey(nombreExe).Close();			
 				RegistryKey clave = claveBeon.OpenSubKey(nombreExe, true);
 	
 				// Obtener la ruta del ejecutable.
@@ -309,8 +311,9 @@ namespace Common
 			RegistryKey claveBeon = raiz.OpenSubKey("Beon", true);
 			RegistryKey claveWidget = claveBeon.OpenSubKey(nombreExe, true);
 			// The key is created, then reopened below with write access to set its initial values.
-			claveWidget.CreateSubKey("instancia-" + numero.ToString());
+			claveWidget.CreateSubKey("instancia-" + numero.ToString()).Close();
 			claveWidget.Close();
+			claveBeon.Close();
 						
 			claveBeon = raiz.OpenSubKey("Beon", true);
 			claveWidget = claveBeon.OpenSubKey(nombreExe, true);
@@ -521,6 +524,8 @@ namespace Common
 		/// </returns>
 		private bool ExisteArchivoWidget(string ruta)
 		{			
+			// An empty path names no file.
+			if (ruta == "") return false;
 			FileInfo fi = new FileInfo(ruta);
 
 			return fi.Exists;

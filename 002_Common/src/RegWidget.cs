@@ -476,6 +476,9 @@ namespace Common
             RegistryKey hksm = hklm.OpenSubKey("ZalvaTecs-3.0");
             // Assumes the root key exists; called before QuaverexCrear it throws.
             RegistryKey hkNomExe = hksm.OpenSubKey(nombreExe);
+            hksm.Close();
+            hklm.Close();
+            if (hkNomExe != null) hkNomExe.Close();
             return (hkNomExe != null);
         }
         private void WidgetCrear()
@@ -484,7 +487,7 @@ namespace Common
             RegistryKey hksm = hklm.OpenSubKey("ZalvaTecs-3.0", true);
             if (!WidgetExiste(this.Nombre))
             {
-                hksm.CreateSubKey(this.Nombre);
+                hksm.CreateSubKey(this.Nombre).Close();
                 RegistryKey hkNomExe = hksm.OpenSubKey(Nombre, true);
                 // The computed path is unused; Ruta stores RutaExe as set by Save.
                 string path = Assembly.GetExecutingAssembly().Location.ToString();
@@ -568,6 +571,10 @@ namespace Common
             RegistryKey hkNomExe = hksm.OpenSubKey(nombreExe);
 
             RegistryKey hkInstancia = hkNomExe.OpenSubKey("instancia-" + instancia.ToString());
+            hkNomExe.Close();
+            hksm.Close();
+            hklm.Close();
+            if (hkInstancia != null) hkInstancia.Close();
             return (hkInstancia != null);
         }
         private void InstanciaCrear(int numero, string nombreExe)
@@ -576,8 +583,9 @@ namespace Common
             RegistryKey hksm = hklm.OpenSubKey("ZalvaTecs-3.0", true);
             RegistryKey hkNomExe = hksm.OpenSubKey(nombreExe, true);
             // The key is opened again after creation before values are written to it.
-            hkNomExe.CreateSubKey("instancia-" + numero.ToString());
+            hkNomExe.CreateSubKey("instancia-" + numero.ToString()).Close();
             hkNomExe.Close();
+            hksm.Close();
 
             //debemos pedir de nuevo para que se actualice (asi funciona)
             hksm = hklm.OpenSubKey("ZalvaTecs-3.0", true);
@@ -653,6 +661,8 @@ namespace Common
         }
         private bool ExisteArchivoWidget(string ruta)
         {
+            // An empty path names no file.
+            if (ruta == "") return false;
             FileInfo fileInfo = new FileInfo(ruta);
             return fileInfo.Exists;
         }
