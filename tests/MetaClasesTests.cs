@@ -104,6 +104,21 @@ namespace Tests
 					Assert.True(fin.Value);
 					Assert.Equal(100, progreso.Last());
 					Assert.Equal(datos, File.ReadAllBytes(Path.Combine(e.Carpeta, "grande.bin")));
+					// An empty file ends as soon as it is announced.
+					File.WriteAllBytes(Path.Combine(meta.Carpeta, "vacio.bin"), new byte[0]);
+					fin = null;
+					c.GetFile(f, "vacio.bin", e.Carpeta, (p, total, leido) => { }, (ok, msg) => fin = ok);
+					Assert.True(Ui.Until(() => fin != null, 15000) && fin.Value);
+					Assert.Empty(File.ReadAllBytes(Path.Combine(e.Carpeta, "vacio.bin")));
+
+					// A server that stops sending after the first block: the wait runs out.
+					FileTransfer.ClientTransfer t = new FileTransfer.ClientTransfer("127.0.0.1", ServidorQueSePara());
+					((System.Timers.Timer)Ui.Field(t, "cronoEsperaRespuesta")).Interval = 300;
+					fin = null;
+					t.GetFileFin += (ok, msg) => fin = ok;
+					t.GetFile("parado.bin", e.Carpeta);
+					Assert.True(Ui.Until(() => fin != null, 5000));
+					Assert.False(fin.Value);
 
 					// Closing the form cancels the transfer under way and removes the partial file.
 					string parcial = Path.Combine(e.Carpeta, "sub");
@@ -195,12 +210,31 @@ namespace Tests
 				Assert.False(c.ChatMensaje("u1", "nadie", "hola"));
 				Assert.True(Ui.Until(() => recibido.Contains("chat u2: ¿vienes?") && recibido.Contains("escribe u2")));
 				Assert.Equal("u1", c.ChatListaConectados().Tables[0].Rows[0][0]);
+				Assert.True(c.ASyncConectado);
 				c.ChatDesconectar();
+				Assert.False(c.ASyncConectado);
+
+				// The server closing the connection is a lost connection.
+				TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+				l.Start();
+				ConexionAsync a = new ConexionAsync();
+				bool perdida = false;
+				a.SinConexion += () => perdida = true;
+				a.Conectar("127.0.0.1", ((IPEndPoint)l.LocalEndpoint).Port);
+				using (Socket s = l.AcceptSocket())
+				{
+					s.Receive(new byte[1024]);
+					s.Shutdown(SocketShutdown.Both);
+				}
+				Assert.True(Ui.Until(() => perdida));
+				l.Stop();
 			}
 		}
 
-		/// <summary>A server that answers every request with the same raw text.</summary>
-		static int ServidorQueResponde(string respuesta)
+		/// <summary>A server that answers every request with the same raw text: none when null, the
+		/// first <paramref name="corte"/> bytes a moment before the rest, closing after it when
+		/// <paramref name="cerrar"/>.</summary>
+		static int ServidorQueResponde(string respuesta, int corte = 0, bool cerrar = false)
 		{
 			TcpListener l = new TcpListener(IPAddress.Loopback, 0);
 			l.Start();
@@ -211,8 +245,37 @@ namespace Tests
 					byte[] b = new byte[4096];
 					s.Receive(b);
 					s.Send(Encoding.Unicode.GetBytes("ACEPTADO"));
-					while (s.Receive(b) > 0) s.Send(Encoding.Unicode.GetBytes(respuesta));
+					while (s.Receive(b) > 0)
+					{
+						if (respuesta == null) continue;
+						byte[] r = Encoding.Unicode.GetBytes(respuesta);
+						s.Send(r, corte, SocketFlags.None);
+						Thread.Sleep(100);
+						s.Send(r, corte, r.Length - corte, SocketFlags.None);
+						if (cerrar) break;
+					}
 				}
+				l.Stop();
+			}) { IsBackground = true }.Start();
+			return ((IPEndPoint)l.LocalEndpoint).Port;
+		}
+
+		/// <summary>A file server that announces 100 bytes, sends 10 and then nothing.</summary>
+		static int ServidorQueSePara()
+		{
+			TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+			l.Start();
+			new Thread(() =>
+			{
+				Socket s = l.AcceptSocket();
+				byte[] b = new byte[4096];
+				s.Receive(b);
+				s.Send(Encoding.Unicode.GetBytes("ACEPTADO"));
+				s.Receive(b);
+				string xml = "<getfile resultado=\"OK\" size=\"100\" />";
+				s.Send(Encoding.Unicode.GetBytes("GETFILE|" + xml.Length + "|0:0:0|" + xml));
+				s.Receive(b);
+				s.Send(new byte[10]);
 				l.Stop();
 			}) { IsBackground = true }.Start();
 			return ((IPEndPoint)l.LocalEndpoint).Port;
@@ -227,12 +290,31 @@ namespace Tests
 			c.ErrorRecepcion += m => errores.Add(m);
 			c.ErrorDesconexion += () => desconexiones++;
 			FieldInfo campo = typeof(ClientConex).GetField("objConexionSync", BindingFlags.NonPublic | BindingFlags.Static);
-			foreach (string respuesta in new[] { "CONSULTA|3|t|a|b", "CONSULTA|2|t|abc" })
+			campo.SetValue(null, null);
+			Assert.Equal("ERROR", c.Enviar("CONSULTA", "<consulta >")); // before any connection
+			// Malformed, longer than declared, cut short by the server closing, and no answer (the
+			// wait shortened).
+			foreach (ConexionSync sync in new[] { ServidorQueResponde("CONSULTA|3|t"), ServidorQueResponde("CONSULTA|2|t|abc"), ServidorQueResponde("CONSULTA|9|t|abc", 0, true), ServidorQueResponde(null) }.Select(p =>
 			{
 				ConexionSync sync = new ConexionSync();
-				Assert.True(sync.Conectar("127.0.0.1", ServidorQueResponde(respuesta)));
+				typeof(ConexionSync).GetField("timeOut", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(sync, 500);
+				Assert.True(sync.Conectar("127.0.0.1", p));
+				return sync;
+			}))
+			{
 				campo.SetValue(null, sync);
-				Assert.Equal("ERROR", c.Enviar("CONSULTA", "<consulta >"));
+				System.Threading.Tasks.Task<string> envio = System.Threading.Tasks.Task.Run(() => c.Enviar("CONSULTA", "<consulta >"));
+				Assert.True(envio.Wait(5000));
+				Assert.Equal("ERROR", envio.Result);
+				sync.Desconectar();
+			}
+			// A body may hold "|", and may arrive cut inside a character.
+			foreach (int corte in new[] { 0, 27 })
+			{
+				ConexionSync sync = new ConexionSync();
+				Assert.True(sync.Conectar("127.0.0.1", ServidorQueResponde("CONSULTA|4|t|a|bñ", corte)));
+				campo.SetValue(null, sync);
+				Assert.Equal("a|bñ", c.Enviar("CONSULTA", "<consulta >"));
 				sync.Desconectar();
 			}
 			using (MetaDePrueba meta = new MetaDePrueba())
@@ -241,9 +323,10 @@ namespace Tests
 				Assert.Equal("ERROR", c.Enviar("DESCONOCIDO", "<x >"));
 				sync.Desconectar();
 				Assert.Equal("ERROR", c.Enviar("CONSULTA", "<consulta >"));
+				Assert.Null(c.MyIP());
 			}
-			Assert.Equal(new[] { "Respuesta del servidor mal formada.", "La respuesta del servidor ha llegado truncada.", "ERRORSERVER: tipo de mensaje desconocido DESCONOCIDO" }, errores);
-			Assert.Equal(1, desconexiones);
+			Assert.Equal(new[] { "Respuesta del servidor mal formada.", "La respuesta del servidor ha llegado truncada.", "La respuesta del servidor ha llegado truncada.", "Se ha sobrepasado el tiempo de espera para la respuesta.", "ERRORSERVER: tipo de mensaje desconocido DESCONOCIDO" }, errores);
+			Assert.Equal(3, desconexiones);
 			Assert.Equal("", new Util.ClaseUtil().ResolverHost("no-existe.invalid"));
 		}
 	}

@@ -193,7 +193,9 @@ namespace FileTransfer
 					else
 					{
 						leidoArchivo += iRx;
+						// Each block starts the wait again; the last one ends it.
 						cronoEsperaRespuesta.Stop();
+						if (leidoArchivo < sizeArchivo) cronoEsperaRespuesta.Start();
 
 						if (descargandoDocumento)
 						{
@@ -229,6 +231,7 @@ namespace FileTransfer
 							if (descargandoImagen)
 							{
 								// (IMAGEN)
+								streamImagen.Position = 0;
 								imagenRecibida = new Bitmap(streamImagen);
 								if (GetImageFin != null)
 									GetImageFin(imagenRecibida, varRetorno);
@@ -240,6 +243,8 @@ namespace FileTransfer
 							descargandoDocumento = false;
 							descargandoImagen = false;
 							Console.WriteLine("Recepcion terminada");
+							// The socket is closed: no receive is posted on it.
+							return;
 						}
 					}
 				}
@@ -372,12 +377,12 @@ namespace FileTransfer
 			string ret = strServidor;
 			XMLRecord recordXML;
 			string[] partesMensaje;
-			partesMensaje = ret.Split('|');
+			partesMensaje = ret.Split(new char[] { '|' }, 4);
 			// Fewer than two parts means plain text with no header, which is ignored.
 			if (partesMensaje.Length < 2)
 				return;
-			// Only messages with exactly four '|'-separated parts are handled, so a '|' inside the
-			// XML drops the message silently.
+			// Only messages with four '|'-separated parts are handled; the fourth, the XML, may
+			// hold '|' itself.
 			if (partesMensaje.Length == 4)
 			{
 				string tipoMensaje, tamano, hora, resto;
@@ -399,6 +404,10 @@ namespace FileTransfer
 							string strDescripcion = recordXML["descripcion"].ToString();
 							if (descargandoDocumento && GetFileFin != null)
 								GetFileFin(false, strDescripcion);
+							cronoEsperaRespuesta.Stop();
+							descargandoDocumento = false;
+							descargandoImagen = false;
+							miSocket.Close();
 						}
 						else
 						{
@@ -434,6 +443,17 @@ namespace FileTransfer
 							// Resets the counter so that progress and the end check start from
 							// zero for this file.
 							leidoArchivo = 0;
+							// An empty file has no bytes to come, so it is complete here.
+							if (size == 0 && descargandoDocumento)
+							{
+								cronoEsperaRespuesta.Stop();
+								binWriter.Close();
+								binWriter = null;
+								recibiendoArchivo = false;
+								descargandoDocumento = false;
+								if (GetFileFin != null)
+									GetFileFin(true, "Descarga finalizada");
+							}
 						}
 						break;
 
@@ -586,6 +606,8 @@ namespace FileTransfer
 				enviandoImagen = false;
 				streamEnviarImagen = null;
 				Desconectar();
+				if (SendImageFin != null)
+					SendImageFin(false, "Error en el envio");
 			}
 		}
 		private void EnviarFile(string rutaLocal)

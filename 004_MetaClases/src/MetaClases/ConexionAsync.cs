@@ -133,9 +133,15 @@ namespace MetaClases
             try
             {
                 SocketPacket theSockId = (SocketPacket)asyn.AsyncState;
-                // iRx is zero when the peer closes; an empty string is then raised and another
-                // receive is posted.
+                // iRx is zero when the peer closes: the connection is lost, and no receive is
+                // posted again.
                 int iRx = theSockId.thisSocket.EndReceive(asyn);
+                if (iRx == 0)
+                {
+                    if (SinConexion != null)
+                        SinConexion();
+                    return;
+                }
                 UnicodeEncoding encoding = new UnicodeEncoding();
 
                 // An odd byte count or a read cut inside a character can garble the last

@@ -33,9 +33,9 @@ namespace MetaClases {
                 IPAddress ipAd = IPAddress.Parse(miIP);
                 EndPoint ep = new IPEndPoint(ipAd, miPuerto);
                 comSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-				// Only sends time out after 12 s; Receive has no timeout and can block
-				// indefinitely.
+				// Sends and receives time out after 12 s.
 				comSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.SendTimeout, this.timeOut);//sending
+				comSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, this.timeOut);
                 comSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Debug, 1);
                 comSocket.Connect(ep);
 
@@ -124,19 +124,21 @@ namespace MetaClases {
                     dataS = new Byte[1024000];
 
                     bufferRetorno = string.Empty;
+                    // One decoder for the whole reply keeps a character split between reads.
+                    Decoder decodificador = Encoding.Unicode.GetDecoder();
                     try
                     {
                         int ibts = comSocket.Receive(dataS, dataS.Length, 0);
-                        bufferRetorno = Encoding.Unicode.GetString(dataS, 0, ibts);
+                        char[] letras = new char[ibts];
+                        bufferRetorno = new string(letras, 0, decodificador.GetChars(dataS, 0, ibts, letras, 0));
 
                         // "TRUNCAMIENTO" is recognised only when it fills the first read on its
                         // own.
                         if (bufferRetorno != "TRUNCAMIENTO")
                         {
-                            string[] arrayMensaje = bufferRetorno.Split(new char[] { '|' });
+                            string[] arrayMensaje = bufferRetorno.Split(new char[] { '|' }, 4);
 
-							// Exactly four fields are required, so a reply whose body contains "|"
-							// is reported as MALFORMADA.
+							// Four fields are required; the body, the fourth, may hold "|" itself.
 							if( arrayMensaje.Length != 4 ) { XMLRespuesta = "MALFORMADA" ; return "ERROR" ; }
 							
                             XMLRespuesta = arrayMensaje[3];
@@ -156,11 +158,13 @@ namespace MetaClases {
                                 while(lTotalBuffer < iLongitudMensaje )
                                 {
                                     dataS = new Byte[614400];
-                                    // A closed peer returns 0 bytes, so this loop would spin
-                                    // without ever reaching the length.
+                                    // A closed peer returns 0 bytes: the reply stays short and
+                                    // ends as RESPTRUNCADA.
                                     ibts = comSocket.Receive(dataS, dataS.Length, 0);
+                                    if (ibts == 0) break;
                                     msgTMP = string.Empty;
-                                    msgTMP = Encoding.Unicode.GetString(dataS, 0, ibts);
+                                    letras = new char[ibts];
+                                    msgTMP = new string(letras, 0, decodificador.GetChars(dataS, 0, ibts, letras, 0));
 
                                     bufferRetorno += msgTMP;
                                     lTotalBuffer += msgTMP.Length;
@@ -188,6 +192,12 @@ namespace MetaClases {
 						}
                     }
                     catch (IOException)
+                    {
+						XMLRespuesta = "CADUCADA";
+						return "ERROR";
+                    }
+                    // A receive that times out is TimedOut on Windows and WouldBlock under Mono.
+                    catch (SocketException e) when (e.SocketErrorCode == SocketError.TimedOut || e.SocketErrorCode == SocketError.WouldBlock)
                     {
 						XMLRespuesta = "CADUCADA";
 						return "ERROR";

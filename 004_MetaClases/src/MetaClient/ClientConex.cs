@@ -308,7 +308,7 @@ namespace MetaClient
 			string strRetorno = "";
 			string strError = "";
 			string strCompletErrorMsg = "";
-			if (objConexionSync.comSocket.Connected == false) 
+			if (objConexionSync == null || objConexionSync.comSocket.Connected == false) 
 			{
 				if (ErrorDesconexion != null)ErrorDesconexion();
 				return "ERROR";
@@ -1193,7 +1193,7 @@ namespace MetaClient
 			objClientTransfer.SendImageFin += new SendImagenFinHandler(objClientTransfer_SendImageFin);
 
 			//Enviar la orden de Getar el archivo y retornar
-			objClientTransfer.SendImage(rutaLocal, carpetaServidor, anchura, altura, nombreArchivoCorto);
+			objClientTransfer.SendImage(rutaLocal, objCarpetaServidor, anchura, altura, nombreArchivoCorto);
 			return nombreArchivoCorto;
 		} //SendImage
 
@@ -1241,6 +1241,8 @@ namespace MetaClient
 			XMLMensaje += "<myip  " ;
 			XMLMensaje += ">\n" ;
 			strRetorno = this.Enviar("MYIP", XMLMensaje);
+			// A failed request gives no address.
+			if (strRetorno == "ERROR") return null;
 			return  IPAddress.Parse(strRetorno);
 		}
 				
@@ -1403,6 +1405,8 @@ namespace MetaClient
 		/// <returns></returns>
 		public bool ASyncConectar()
 		{
+			// A connection already open is closed before the new one.
+			ASyncDesconectar();
 			objConexionAsync = new MetaClases.ConexionAsync();
 			objConexionAsync.Recepcion += new MetaClases.RecibidoMensajeHandler(ProcesarMensajeAsync);
 			objConexionAsync.SinConexion += new PerdidaConexionHandler(ASyncErrorDesconexion);
@@ -1433,10 +1437,10 @@ namespace MetaClient
 		{
 			get
 			{
-				if (objConexionSync != null)
-					return objConexionSync.comSocket.Connected;
+				if (objConexionAsync != null)
+					return objConexionAsync.comSocket.Connected;
 				else
-					return false; //si la conexion sync es null no está conectado
+					return false; //si la conexion async es null no está conectado
 			}
 		}
 
