@@ -79,6 +79,18 @@ namespace Tests
 					Ui.Click(w, 60, 370);
 					Esperar(w);
 					Assert.Equal("No hay más videos\n", Ui.Field(w, "errorMsg"));
+
+					// A tag with '&' goes whole.
+					File.AppendAllText(Path.Combine(web.Raiz, "videos.txt"), "r1|Rock|rock & roll|100|4|10|Rock.\n");
+					Buscar(w, "rock & roll");
+					Assert.Equal("Rock", Texto(Lista(w)[0], "labTitulo"));
+					// A handler that fails does not get the search again as SinRespuesta.
+					VideosYouTube v = new VideosYouTube();
+					System.Collections.Generic.List<VideosYouTube.Resultado> fines = new System.Collections.Generic.List<VideosYouTube.Resultado>();
+					v.FinBuscar += (l, r) => { fines.Add(r); if (fines.Count == 1) throw new InvalidOperationException(); };
+					v.BuscarVideosPorTag("gatos", 1, 3);
+					Assert.False(Ui.Until(() => fines.Count > 1, 3000));
+					Assert.Equal(VideosYouTube.Resultado.Ok, Assert.Single(fines));
 					w.Cerrar();
 				}
 			});
@@ -110,14 +122,27 @@ namespace Tests
 			{
 				using (WebDePrueba web = Catalogo())
 				{
+					File.AppendAllText(Path.Combine(web.Raiz, "videos.txt"), "r1|Rock|rock & roll|100|4|10|Rock.\n");
 					Lanzador w = Widget();
+					// Google picked while a YouTube search runs: that search shows its own videos.
+					((TextBox)Ui.Field(w, "txtBuscar")).Text = "gatos";
+					Ui.Call(w, "txtBuscar_KeyDown", null, new KeyEventArgs(Keys.Return));
 					((ContextMenu)Ui.Field(w, "searchMenu")).MenuItems[1].PerformClick();
+					Esperar(w);
+					Assert.IsType<ContYouTube>(Lista(w)[0]);
+
+					Buscar(w, "rock & roll");
+					Assert.Equal("r1", Lanzador.lisVideosGoogle[0].vidCode);
 					Buscar(w, "musica");
 					Control[] lista = Lista(w);
 					Assert.Equal(2, lista.Length);
 					Assert.IsType<ContGoogle>(lista[1]);
 					Assert.Equal("m1", Lanzador.lisVideosGoogle[1].vidCode);
 					Assert.Equal("http://video.example/descargas/m1.mp4", Lanzador.lisVideosGoogle[1].vidDescargaMP4);
+					// Its player closed, none is open.
+					Ui.Call(lista[1], "miControl_Click", null, EventArgs.Empty);
+					Global.objWidgetVideo.Close();
+					Assert.Null(Global.objWidgetVideo);
 
 					((TextBox)Ui.Field(w, "txtBuscar")).Text = "gatos";
 					((ContextMenu)Ui.Field(w, "searchMenu")).MenuItems[0].PerformClick();

@@ -207,6 +207,7 @@ namespace Tests
 			Assert.Equal("uno dos", TruncaTexto.Truncar(400, 40, f, "uno dos"));
 			// A word longer than the box is cut where it overflows.
 			Assert.Equal("...", TruncaTexto.Truncar(120, 20, f, new string('x', 80)));
+			Assert.Equal("...", FenriRen.TruncaTexto.Truncar(120, 20, f, new string('x', 80)));
 		}
 
 		[Fact]

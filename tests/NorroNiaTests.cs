@@ -135,6 +135,11 @@ namespace Tests
 					Assert.Equal("13/20/28", Dia(w, 1));
 					Assert.False(Iguales(madrid, Dibujo(w)));
 
+					// Below zero.
+					Global.ClimaCodigo = "33044";
+					w.ObtenerTiempo();
+					Assert.Equal(new[] { "-1", "-3/11/11" }, new[] { (string)Ui.Field(w, "TiempoTemperatura"), Dia(w, 0) });
+
 					Global.ClimaCodigo = "99999";
 					w.ObtenerTiempo();
 					Assert.Equal("na", Ui.Field(w, "TiempoIcono"));
@@ -198,7 +203,9 @@ namespace Tests
 					w.Reconectar(true);
 					Assert.True((bool)Ui.Field(w, "Conectando"));
 					Assert.True(Crono(w, "cronoConectando").Enabled);
-					Cerrar(w);
+					// Closed while connecting, its timers stop.
+					w.Cerrar();
+					Assert.False(Crono(w, "cronoConectando").Enabled || Crono(w, "cronoConectar").Enabled);
 				}
 			});
 		}
@@ -217,10 +224,16 @@ namespace Tests
 				Assert.True(lineas.Count > 1);
 				Assert.Equal(texto, string.Join(" ", lineas.Cast<string>().Select(l => l.Trim())));
 				Assert.True(t.BackgroundImage.Height > corto.BackgroundImage.Height);
+				// Two paragraphs: twice the lines, each of one line's height.
+				NorroNia.ToolTip dos = new NorroNia.ToolTip(padre, texto + "\n" + texto, new Point(50, 30));
+				Assert.Equal((t.BackgroundImage.Height - corto.BackgroundImage.Height) * lineas.Count, (dos.BackgroundImage.Height - t.BackgroundImage.Height) * (lineas.Count - 1));
+				dos.Dispose();
 
 				t.Show();
 				Ui.Click(t, 20, 10);
 				Assert.True(Ui.Until(() => t.IsDisposed));
+				// The owner no longer moves a closed balloon.
+				Assert.DoesNotContain(t, ((Delegate)Ui.Field(padre, "beforeMoveHandler"))?.GetInvocationList().Select(d => d.Target) ?? new object[0]);
 				corto.Dispose();
 				padre.Cerrar();
 			});

@@ -143,9 +143,9 @@ namespace Tests
 			Assert.Equal(Color.FromArgb(255, 128, 0), d.ColorRGB("FF8000"));
 			Assert.Throws<InvalidCastException>(() => d.ColorRGB("F8"));
 			Assert.Throws<InvalidCastException>(() => d.ColorRGB("GG0000"));
-			// A rectangle fills from its start corner to its end corner.
-			Bitmap b = d.PonRectangulo(new Bitmap(40, 40), "FF0000", 10, 10, 20, 20);
-			Assert.Equal(new[] { Color.Red.ToArgb(), 0 }, new[] { b.GetPixel(15, 15).ToArgb(), b.GetPixel(25, 25).ToArgb() });
+			// A rectangle fills from its start corner to its end corner, in both drawing helpers.
+			foreach (Bitmap b in new[] { d.PonRectangulo(new Bitmap(40, 40), "FF0000", 10, 10, 20, 20), new FenriRen.Dibuja().PonRectangulo(new Bitmap(40, 40), "FF0000", 10, 10, 20, 20) })
+				Assert.Equal(new[] { Color.Red.ToArgb(), 0 }, new[] { b.GetPixel(15, 15).ToArgb(), b.GetPixel(25, 25).ToArgb() });
 		}
 
 		[Fact]

@@ -74,8 +74,8 @@ namespace zenriVia
 
         public Bitmap PonCuadrado(Bitmap BitBase, string color)
         {
-            Graphics Canvas = Graphics.FromImage(BitBase);
             Color DrawingColor = ColorRGB(color);
+            Graphics Canvas = Graphics.FromImage(BitBase);
             Pen DrawingPen = new Pen(DrawingColor);
             SolidBrush myBrush = new SolidBrush(ColorRGB(color));
 
@@ -90,8 +90,8 @@ namespace zenriVia
 
         public Bitmap PonRectangulo(Bitmap BitBase, string color, int iniX, int iniY, int finX, int finY)
         {
-            Graphics Canvas = Graphics.FromImage(BitBase);
             Color DrawingColor = ColorRGB(color);
+            Graphics Canvas = Graphics.FromImage(BitBase);
             Pen DrawingPen = new Pen(DrawingColor);
             SolidBrush myBrush = new SolidBrush(ColorRGB(color));
 

@@ -4,7 +4,7 @@ CREATE TABLE clima (codigo TEXT PRIMARY KEY, nombre TEXT, temp TEXT, code TEXT,
 INSERT INTO clima VALUES ('28079', 'Madrid', '14', '32', '5', '16', '32', '6', '15', '30', '4', '12', '11');
 INSERT INTO clima VALUES ('08019', 'Barcelona', '18', '30', '12', '19', '30', '13', '20', '28', '11', '17', '12');
 INSERT INTO clima VALUES ('41091', 'Sevilla', '24', '36', '15', '27', '36', '16', '28', '32', '14', '25', '30');
-INSERT INTO clima VALUES ('33044', 'Oviedo', '9', '12', '6', '11', '11', '5', '10', '12', '4', '9', '26');
+INSERT INTO clima VALUES ('33044', 'Oviedo', '-1', '12', '-3', '11', '11', '5', '10', '12', '4', '9', '26');
 -- Users for LOGIN, actions for ACCION and mail for SENDMAIL.
 CREATE TABLE usuarios (usuario TEXT, clave TEXT, organizacion TEXT, tipo TEXT, nombre TEXT);
 INSERT INTO usuarios VALUES ('ana', 'secreto', '1', 'admin', 'Ana García');

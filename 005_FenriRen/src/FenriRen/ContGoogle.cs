@@ -87,6 +87,7 @@ namespace FenriRen
         /// </summary>
         void objWidgetVideo_Disposed(object sender, EventArgs e)
         {
+            Global.objWidgetVideo = null;
             Padre.zalvaTec_TopMost(true);
             Padre.zalvaTec_TopMost(false);
         }

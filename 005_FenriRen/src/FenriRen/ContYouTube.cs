@@ -268,6 +268,9 @@ namespace FenriRen
             {
                 drawingArea.DrawImage(Padre.btmEstrellasG, 0, 0, Padre.btmEstrellasG.Width, Padre.btmEstrellasG.Height);
             }
+            drawingArea.Dispose();
+            blueBrush.Dispose();
+            blueBrush2.Dispose();
 
             return bmpBarra;
         }

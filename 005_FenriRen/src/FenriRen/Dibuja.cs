@@ -101,14 +101,16 @@ namespace FenriRen
 		public Bitmap PonCuadrado(Bitmap BitBase, string color)
 		{
 	
-			Graphics Grafico = Graphics.FromImage(BitBase);
 			Color rgb = ColorRGB(color);
+			Graphics Grafico = Graphics.FromImage(BitBase);
 			Pen miLapiz = new Pen(rgb);
 			SolidBrush Pincel = new SolidBrush(ColorRGB(color));
 			// The square is always 15x15 px, placed 5 px right of the current text position set by
 			// Posicionar.
 			Grafico.FillRectangle(Pincel, PosX + 5, PosY, 15, 15);
 			Grafico.Dispose();		
+			miLapiz.Dispose();
+			Pincel.Dispose();
 			return BitBase;
 		}
 
@@ -125,12 +127,14 @@ namespace FenriRen
 		public Bitmap PonRectangulo(Bitmap BitBase, string color, int iniX, int iniY, int finX, int finY)
 		{
 
-			Graphics Grafico = Graphics.FromImage(BitBase);
 			Color rgb = ColorRGB(color);
+			Graphics Grafico = Graphics.FromImage(BitBase);
 			Pen miLapiz = new Pen(rgb);
 			SolidBrush Pincel = new SolidBrush(ColorRGB(color));
-			Grafico.FillRectangle(Pincel,iniX , iniY, finX, finY);
+			Grafico.FillRectangle(Pincel,iniX , iniY, finX - iniX, finY - iniY);
 			Grafico.Dispose();
+			miLapiz.Dispose();
+			Pincel.Dispose();
 			
 			return BitBase;
 		}
@@ -159,6 +163,8 @@ namespace FenriRen
 			Graphics Grafico = Graphics.FromImage(BitBase);			
 			Grafico.SmoothingMode = SmoothingMode.HighQuality;
             		
+			drawSFont.Dispose();
+			drawFont.Dispose();
 			drawSFont = new Font(this.Fuente, Tamano, FontStyle.Bold);
 			drawFont = new Font(this.Fuente, Tamano, FontStyle.Bold);
             
@@ -181,6 +187,8 @@ namespace FenriRen
 				StringFormat drawformatS = new StringFormat();						
 				drawformatS.FormatFlags = StringFormatFlags.NoWrap;							
 				Grafico.DrawString(Texto, drawSFont, pincelSombra, this.PosX + 1, this.PosY + 1, drawformatS);	
+				pincelSombra.Dispose();
+				drawformatS.Dispose();
 			}
             
 			SolidBrush pincel = new SolidBrush(Letras);
@@ -202,6 +210,9 @@ namespace FenriRen
 				Grafico.DrawString(Texto, drawFont, pincel, cuadro, drawformat);
 
 			}
+			Grafico.Dispose();
+			pincel.Dispose();
+			drawformat.Dispose();
 			return (BitBase);
 		}
 
@@ -216,7 +227,9 @@ namespace FenriRen
 		{
             
 			// As a side effect this rebuilds both fonts. It measures with the same bold font used
-			// for drawing, so the centring matches the drawn width.
+			// for drawing, so the centring matches the drawn width. The fonts they replace are disposed.
+			drawSFont.Dispose();
+			drawFont.Dispose();
 			drawSFont = new Font(this.Fuente, Tamano, FontStyle.Bold);
 			drawFont = new Font(this.Fuente, Tamano, FontStyle.Bold);
 

@@ -454,7 +454,7 @@ namespace FenriRen
                     // the provider's array changes.
                     lisVideosYouTube = new VideosYouTube.video[resLista.Length];
                     resLista.CopyTo(lisVideosYouTube,0);
-                    MostrarVideos(0);
+                    MostrarVideos(0, "YouTube");
                     hayVideos=true;
                     break;
 
@@ -536,7 +536,7 @@ namespace FenriRen
                 case VideosGoogle.Resultado.Ok:
                     lisVideosGoogle = new VideosGoogle.video[resLista.Length];
                     resLista.CopyTo(lisVideosGoogle, 0);
-                    MostrarVideos(0);
+                    MostrarVideos(0, "Google");
                     hayVideos = true;
                     break;
 
@@ -595,7 +595,7 @@ namespace FenriRen
 
 
         #endregion
-        private void MostrarVideos(int indice)
+        private void MostrarVideos(int indice, string proveedor)
         {
             panLista.Controls.Clear();
 
@@ -605,9 +605,9 @@ namespace FenriRen
             totVideos = 0;
 
 
-            // This reads the result array for the provider currently selected in the menu, so that
-            // array must already have been filled by the handler that called this method.
-            switch (VideoProvider)
+            // This reads the result array of the provider whose search ended, which the handler
+            // that called this method has just filled; the menu may name another one by now.
+            switch (proveedor)
             {
                 case "YouTube":
                     // Shows at most three results starting at indice, and stops early on a short
@@ -727,7 +727,7 @@ namespace FenriRen
         private void OpcionBusqueda_Click(object sender, EventArgs e)
         {
             MenuItem oMenu = (MenuItem)sender;
-            // VideoProvider is set from the menu caption, and Buscar and MostrarVideos compare it
+            // VideoProvider is set from the menu caption, and Buscar compares it
             // against the literal strings "YouTube" and "Google". Renaming a menu item therefore
             // stops searches for that provider without any error.
             VideoProvider = oMenu.Text;

@@ -43,6 +43,8 @@ namespace FenriRen
             // Not even one line fits.
             if (boxHeight < medidasUnArroba.Height)
             {
+                dibujador.Dispose();
+                unaImagen.Dispose();
                 return string.Empty;
             }
             int promedioAnchoCaracteres = (int)medidasUnArroba.Width;
@@ -56,12 +58,13 @@ namespace FenriRen
                 {
 
                     // Reducimos el string.
-                    int lastIndex = outputString.LastIndexOfAny(new char[] { ' ', '.', ',' }, outputString.Length - (boxWidth / promedioAnchoCaracteres));
-                    // Each pass searches back from one line's worth of characters before the end,
-                    // so roughly a line is dropped per pass. For example, a 100 px box with a 12
-                    // px "W" gives 8. With no space, period or comma there, Substring throws and
-                    // the catch returns the text as cut so far.
-                    outputString = outputString.Substring(0, lastIndex);
+                    int desde = Math.Max(0, Math.Min(outputString.Length - 1, outputString.Length - (boxWidth / promedioAnchoCaracteres)));
+                    int lastIndex = outputString.LastIndexOfAny(new char[] { ' ', '.', ',' }, desde);
+                    // Each pass searches back from one line's worth of characters before the end
+                    // (at least one, at most all), so roughly a line is dropped per pass. For
+                    // example, a 100 px box with a 12 px "W" gives 8. With no space, period or
+                    // comma there, the text is cut at that index.
+                    outputString = outputString.Substring(0, lastIndex < 0 ? desde : lastIndex);
 
                 }
 
@@ -81,7 +84,7 @@ namespace FenriRen
                 }
 
             }
-            catch { ;}
+            catch { dibujador.Dispose(); unaImagen.Dispose(); }
 
             return outputString;
 

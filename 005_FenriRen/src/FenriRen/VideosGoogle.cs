@@ -109,7 +109,7 @@ namespace FenriRen
 
 			// output=rss asks for an RSS feed, which is parsed below element by element.
 			String myURL = URLGoogle;
-			myURL = myURL + "q=" + this.strTag;
+			myURL = myURL + "q=" + Uri.EscapeDataString(this.strTag);
 			myURL = myURL + "&page=" + this.pageIndex.ToString();
 			myURL = myURL + "&num=" + this.pageSize.ToString();
 			myURL = myURL + "&output=rss";
@@ -123,15 +123,19 @@ namespace FenriRen
 			string vidPagina = "0", vidTotalRegs = "0", vidTitulo = "", vidImagen = "", vidLink = "";
 			string vidCode = "", vidDescripcion = "", vidDescargaFLV = "", vidDescargaAVI = "", vidDescargaMP4 = "",vidHTML = "";
 			int i = 0;
+			HttpWebResponse myResponse = null;
+			bool avisado = false;
 
 			try 
 			{
 				System.Console.WriteLine("URL=>" + myURL);
 				HttpWebRequest myRequest = (HttpWebRequest)WebRequest.Create(myURL); 
 			
-				HttpWebResponse myResponse = (HttpWebResponse)myRequest.GetResponse();
+				myResponse = (HttpWebResponse)myRequest.GetResponse();
 				Stream myStream = myResponse.GetResponseStream();
 				XmlTextReader tr  = new XmlTextReader(myStream);
+				// Whitespace between elements is skipped, so each Read below lands on an element.
+				tr.WhitespaceHandling = WhitespaceHandling.None;
 				// With no resolver, DTDs and external entities referenced by the feed are not
 				// fetched.
 				tr.XmlResolver = null;
@@ -140,7 +144,8 @@ namespace FenriRen
 					switch(tr.NodeType)
 					{
 						case XmlNodeType.Element:
-							if (tr.Name == "item") isItem = true;
+							// A new item starts with none of the previous item's values.
+							if (tr.Name == "item") { isItem = true; vidTitulo = vidImagen = vidLink = vidCode = vidDescripcion = vidDescargaFLV = vidDescargaAVI = vidDescargaMP4 = ""; }
 							if (!isItem)
 							{	
 								switch(tr.Name)
@@ -160,6 +165,7 @@ namespace FenriRen
 										if (Convert.ToInt32(vidTotalRegs) == 0) 
 										{
 											myResponse.Close();
+											avisado = true;
 											DelegateFinThread(null, Resultado.VideosNoEncontrados);
 											return;
 										}
@@ -261,6 +267,7 @@ namespace FenriRen
 				}
 
 				myResponse.Close();
+				avisado = true;
 				// A feed with no items reports VideosNoEncontrados with a null list, unlike the
 				// YouTube class, which sends an empty array.
 				if (Lista.Count > 0)
@@ -277,8 +284,9 @@ namespace FenriRen
 			catch 
 			{
 				// Any exception, whether network, XML, number parsing or an abort from a new
-				// search, is reported as SinRespuesta.
-				DelegateFinThread(null, Resultado.SinRespuesta);
+				// search, is reported as SinRespuesta, unless the answer was already handed on.
+				if (myResponse != null) myResponse.Close();
+				if (!avisado) DelegateFinThread(null, Resultado.SinRespuesta);
 			}
 		}
 

@@ -119,9 +119,9 @@ namespace FenriRen
 			
 			String myURL = URLYouTube;
 			
-			// The tag is appended exactly as passed, and pageIndex and pageSize go out as page and
+			// The tag is escaped for the query, and pageIndex and pageSize go out as page and
 			// per_page.
-			myURL = myURL + "&tag=" + this.strTag;
+			myURL = myURL + "&tag=" + Uri.EscapeDataString(this.strTag);
 			myURL = myURL + "&page=" + this.pageIndex;
 			myURL = myURL + "&per_page=" + this.pageSize;
 			
@@ -130,10 +130,12 @@ namespace FenriRen
 			HttpWebRequest myRequest = (HttpWebRequest)WebRequest.Create(myURL); 
 			
 			// Network errors, HTTP error statuses (GetResponse throws on these) and malformed XML
-			// all end here as null, which means SinRespuesta.
+			// all end here as null, which means SinRespuesta, unless the answer was already handed on.
+			HttpWebResponse myResponse = null;
+			bool avisado = false;
 			try
 			{	
-				HttpWebResponse myResponse = (HttpWebResponse)myRequest.GetResponse();
+				myResponse = (HttpWebResponse)myRequest.GetResponse();
 				Stream st = myResponse.GetResponseStream();
 				UTF8Encoding enc = new System.Text.UTF8Encoding();                                                                           
 				TextReader tr = new StreamReader(st, enc);				
@@ -142,12 +144,14 @@ namespace FenriRen
 				YouTubeResponse y =(YouTubeResponse)xmls.Deserialize(tr);
 				myResponse.Close();
 				
+				avisado = true;
 				DelegateFinThread(y);	
 	
 			}
 			catch
 			{
-				DelegateFinThread(null);
+				if (myResponse != null) myResponse.Close();
+				if (!avisado) DelegateFinThread(null);
 			}			
 		}
 

@@ -202,6 +202,10 @@ namespace NorroNia
 
                 cronoExtender.Dispose();
             }
+
+            // The spinner and connect timers stop too, offline or connecting.
+            if (cronoConectando != null) cronoConectando.Dispose();
+            if (cronoConectar != null) cronoConectar.Dispose();
         }
 
         private void Lanzador_Load(object sender, EventArgs e)
@@ -432,8 +436,6 @@ namespace NorroNia
         /// </summary>
         public void ObtenerTiempo()
         {
-            Previsiones = new Prevision[3];
-
             if (Global.ClimaCodigo != "")
             {
                 // The location code is XML-escaped so quotes or angle brackets in it cannot break
@@ -445,9 +447,10 @@ namespace NorroNia
                     // Returns without redrawing; the previous values stay on screen.
                     return;
                 }
+                Previsiones = new Prevision[3];
 				       	
                 //capturo las temperaturas
-                Match m = Regex.Match(respTiempo, "temp=\"(?<temp>\\w+?)\".*code=\"(?<code>\\w+?)\"");
+                Match m = Regex.Match(respTiempo, "temp=\"(?<temp>-?\\w+?)\".*code=\"(?<code>\\w+?)\"");
 
                 if (m.Success)
                 {
@@ -466,7 +469,7 @@ namespace NorroNia
                     // Each day i needs mini, maxi and codei in that order. For example, i = 2
                     // looks for min2=", then max2=", then code2=". A day that fails gets
                     // placeholders without affecting the others.
-                    m = Regex.Match(respTiempo, "min" + i + "=\"(?<min>\\w+?)\".*max" + i + "=\"(?<max>\\w+?)\".*code" + i + "=\"(?<code>\\w+?)\"");
+                    m = Regex.Match(respTiempo, "min" + i + "=\"(?<min>-?\\w+?)\".*max" + i + "=\"(?<max>-?\\w+?)\".*code" + i + "=\"(?<code>\\w+?)\"");
 
                     if (m.Success)
                     {
@@ -659,6 +662,9 @@ namespace NorroNia
 			
 			if(HebraConectar != null && HebraConectar.IsAlive) 
                 HebraConectar.Abort();
+			// A Thread object starts only once, so the next tick gets a fresh one.
+			HebraConectar = new Thread(new ThreadStart(this.LanzaHebra));
+			HebraConectar.Name = "Iniciar conexión";
 			
 			// Both flags set: the spinner shows now, and if the attempt fails the offline panel
 			// returns.

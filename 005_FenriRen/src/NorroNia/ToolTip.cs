@@ -113,6 +113,9 @@ namespace NorroNia
         /// </summary>
         private void ToolTip_Disposed(object sender, EventArgs e)
         {
+            // The owner lets go of this balloon.
+            Padre.zalvaTec_BeforeMove -= new zenriVia.Delegates.WidgetBeforeMove(Padre_zalvaTec_BeforeMove);
+            Padre.zalvaTec_AfterMoveLocation -= new zenriVia.Delegates.WidgetAfterMoveLocation(Padre_zalvaTec_AfterMoveLocation);
             if (this.cronoDesaparecer != null)
             {
                 this.cronoDesaparecer.Stop();
@@ -178,6 +181,8 @@ namespace NorroNia
             else
             {
                 arrayDatos = InterLinearTexto((int)sizeString.Width, ancho, texto);
+                // Each band is one line high, not the height of the whole text.
+                sizeString = graficos.MeasureString((string)arrayDatos[0], fuente);
             }
 
             // Each text line gets a band of its measured height plus 4 pixels. For example, a top
@@ -232,6 +237,14 @@ namespace NorroNia
             textGraphics.DrawImage(fondoInferior, 0, alturaActual, fondoInferior.Width, fondoInferior.Height);
 
             btmFondo = (Bitmap)fondoVenga.Clone();
+            textGraphics.Dispose();
+            graficos.Dispose();
+            imagenVacia.Dispose();
+            fuente.Dispose();
+            trans.Dispose();
+            brocha.Dispose();
+            formatoString.Dispose();
+            fondoVenga.Dispose();
         }
 
         /// <summary>
@@ -284,6 +297,9 @@ namespace NorroNia
                 // Every paragraph adds at least one entry, including its last partial line.
                 retorno.Add(cadena);
             }
+            graficos.Dispose();
+            imagenVacia.Dispose();
+            fuente.Dispose();
 
             return retorno;
         }
