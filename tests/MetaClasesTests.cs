@@ -292,29 +292,19 @@ namespace Tests
 			FieldInfo campo = typeof(ClientConex).GetField("objConexionSync", BindingFlags.NonPublic | BindingFlags.Static);
 			campo.SetValue(null, null);
 			Assert.Equal("ERROR", c.Enviar("CONSULTA", "<consulta >")); // before any connection
-			// Malformed, longer than declared, cut short by the server closing, and no answer (the
-			// wait shortened).
-			foreach (ConexionSync sync in new[] { ServidorQueResponde("CONSULTA|3|t"), ServidorQueResponde("CONSULTA|2|t|abc"), ServidorQueResponde("CONSULTA|9|t|abc", 0, true), ServidorQueResponde(null) }.Select(p =>
+			// Malformed, longer than declared, cut short by the server closing, no answer (the wait
+			// shortened); and a body that holds "|", whole or arriving cut inside a character.
+			foreach (Tuple<int, string> caso in new[] { Tuple.Create(ServidorQueResponde("CONSULTA|3|t"), "ERROR"), Tuple.Create(ServidorQueResponde("CONSULTA|2|t|abc"), "ERROR"),
+				Tuple.Create(ServidorQueResponde("CONSULTA|9|t|abc", 0, true), "ERROR"), Tuple.Create(ServidorQueResponde(null), "ERROR"),
+				Tuple.Create(ServidorQueResponde("CONSULTA|4|t|a|bñ"), "a|bñ"), Tuple.Create(ServidorQueResponde("CONSULTA|4|t|a|bñ", 27), "a|bñ") })
 			{
 				ConexionSync sync = new ConexionSync();
 				typeof(ConexionSync).GetField("timeOut", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(sync, 500);
-				Assert.True(sync.Conectar("127.0.0.1", p));
-				return sync;
-			}))
-			{
+				Assert.True(sync.Conectar("127.0.0.1", caso.Item1));
 				campo.SetValue(null, sync);
 				System.Threading.Tasks.Task<string> envio = System.Threading.Tasks.Task.Run(() => c.Enviar("CONSULTA", "<consulta >"));
 				Assert.True(envio.Wait(5000));
-				Assert.Equal("ERROR", envio.Result);
-				sync.Desconectar();
-			}
-			// A body may hold "|", and may arrive cut inside a character.
-			foreach (int corte in new[] { 0, 27 })
-			{
-				ConexionSync sync = new ConexionSync();
-				Assert.True(sync.Conectar("127.0.0.1", ServidorQueResponde("CONSULTA|4|t|a|bñ", corte)));
-				campo.SetValue(null, sync);
-				Assert.Equal("a|bñ", c.Enviar("CONSULTA", "<consulta >"));
+				Assert.Equal(caso.Item2, envio.Result);
 				sync.Desconectar();
 			}
 			using (MetaDePrueba meta = new MetaDePrueba())
