@@ -233,7 +233,7 @@ namespace Tests
 				Ui.Click(t, 20, 10);
 				Assert.True(Ui.Until(() => t.IsDisposed));
 				// The owner no longer moves a closed balloon.
-				Assert.DoesNotContain(t, ((Delegate)Ui.Field(padre, "beforeMoveHandler"))?.GetInvocationList().Select(d => d.Target) ?? new object[0]);
+				Assert.DoesNotContain(t, ((Delegate)Ui.Field(padre, "zalvaTec_BeforeMove"))?.GetInvocationList().Select(d => d.Target) ?? new object[0]);
 				corto.Dispose();
 				padre.Cerrar();
 			});

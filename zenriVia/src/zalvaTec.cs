@@ -7,7 +7,6 @@ using System.Resources;
 using System.Reflection;
 using System.IO;
 using System.Collections.Generic;
-using zenriVia;
 using Common;
 
 namespace zenriVia
@@ -17,21 +16,6 @@ namespace zenriVia
 	/// </summary>
 	public class zalvaTec : System.Windows.Forms.Form
 	{
-		/// <summary>
-		/// Backing fields for the custom events. The inner FrmBase invokes them directly, always
-		/// after a null check.
-		/// </summary>
-		private Delegates.WidgetMouseEventHandler mouseEventHandler;
-		private Delegates.WidgetBeforeCloseHandler beforeCloseHandler;
-		private Delegates.WidgetBeforeLoadHandler beforeLoadHandler;
-		private Delegates.WidgetAreaClick areaClickHandler;
-		private Delegates.WidgetAreaOver areaOverHandler;
-		private Delegates.WidgetAfterMoveLocation afterMoveLocationHandler;
-		private Delegates.WidgetBeforeMove beforeMoveHandler;
-		private Delegates.WidgetAfterMove afterMoveHandler;
-		private Delegates.WidgetMouseOver mouseOverHandler;
-		private Delegates.WidgetRightClick rightClickHandler;
-
 		/// <summary>
 		/// Must equal the "Licencia" string in the embedded config resources. Any mismatch,
 		/// including leaving this unset while the resource has a value, marks the widget as
@@ -104,169 +88,49 @@ namespace zenriVia
         /// <summary>
         /// Evento zalvaTec_MouseEvent
         /// </summary>
-		public event zenriVia.Delegates.WidgetMouseEventHandler zalvaTec_MouseEvent
-		{
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add
-			{
-				this.mouseEventHandler += value;
-			}
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove
-			{
-				this.mouseEventHandler -= value;
-			}
-		}
+		public event Delegates.WidgetMouseEventHandler zalvaTec_MouseEvent;
 
         /// <summary>
         /// Evento zalvaTec_BeforeClose
         /// </summary>
-		public event zenriVia.Delegates.WidgetBeforeCloseHandler zalvaTec_BeforeClose
-		{
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add
-			{
-				this.beforeCloseHandler += value;
-			}
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove
-			{
-				this.beforeCloseHandler -= value;
-			}
-		}
+		public event Delegates.WidgetBeforeCloseHandler zalvaTec_BeforeClose;
 
         /// <summary>
         /// Evento zalvaTec_BeforeLoad
         /// </summary>
-		public event zenriVia.Delegates.WidgetBeforeLoadHandler zalvaTec_BeforeLoad
-		{
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add
-			{
-				this.beforeLoadHandler += value;
-			}
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove
-			{
-				this.beforeLoadHandler -= value;
-			}
-		}
+		public event Delegates.WidgetBeforeLoadHandler zalvaTec_BeforeLoad;
 
         /// <summary>
         /// Evento zalvaTec_AreaClick
         /// </summary>
-		public event zenriVia.Delegates.WidgetAreaClick zalvaTec_AreaClick
-		{
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add
-			{
-				this.areaClickHandler += value;
-			}
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove
-			{
-				this.areaClickHandler -= value;
-			}
-		}
+		public event Delegates.WidgetAreaClick zalvaTec_AreaClick;
         /// <summary>
         /// Evento zalvaTec_AreaOver
         /// </summary>
-		public event zenriVia.Delegates.WidgetAreaOver zalvaTec_AreaOver
-		{
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add
-			{
-				this.areaOverHandler += value;
-			}
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove
-			{
-				this.areaOverHandler -= value;
-			}
-		}
+		public event Delegates.WidgetAreaOver zalvaTec_AreaOver;
 
         /// <summary>
         /// Evento zalvaTec_AfterMoveLocation
         /// </summary>
-		public event zenriVia.Delegates.WidgetAfterMoveLocation zalvaTec_AfterMoveLocation
-		{
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add
-			{
-				this.afterMoveLocationHandler += value;
-			}
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove
-			{
-				this.afterMoveLocationHandler -= value;
-			}
-		}
+		public event Delegates.WidgetAfterMoveLocation zalvaTec_AfterMoveLocation;
 
         /// <summary>
         /// Evento zalvaTec_BeforeMove
         /// </summary>
-		public event zenriVia.Delegates.WidgetBeforeMove zalvaTec_BeforeMove
-		{
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add
-			{
-				this.beforeMoveHandler += value;
-			}
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove
-			{
-				this.beforeMoveHandler -= value;
-			}
-		}
+		public event Delegates.WidgetBeforeMove zalvaTec_BeforeMove;
         /// <summary>
         /// Evento zalvaTec_AfterMove
         /// </summary>
-		public event zenriVia.Delegates.WidgetAfterMove zalvaTec_AfterMove
-		{
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add
-			{
-				this.afterMoveHandler += value;
-			}
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove
-			{
-				this.afterMoveHandler -= value;
-			}
-		}
+		public event Delegates.WidgetAfterMove zalvaTec_AfterMove;
         /// <summary>
         /// Evento zalvaTec_MouseOver
         /// </summary>
-		public event zenriVia.Delegates.WidgetMouseOver zalvaTec_MouseOver
-		{
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add
-			{
-				this.mouseOverHandler += value;
-			}
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove
-			{
-				this.mouseOverHandler -= value;
-			}
-		}
+		public event Delegates.WidgetMouseOver zalvaTec_MouseOver;
 
         /// <summary>
         /// Evento zalvaTec_RightClick
         /// </summary>
-		public event zenriVia.Delegates.WidgetRightClick zalvaTec_RightClick
-		{
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add
-			{
-				this.rightClickHandler += value;
-			}
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove
-			{
-				this.rightClickHandler -= value;
-			}
-		}
+		public event Delegates.WidgetRightClick zalvaTec_RightClick;
 		#endregion
 
         protected override void Dispose(bool disposing)
@@ -304,8 +168,8 @@ namespace zenriVia
 				}
 				this.BackgroundImage=null;
 				// El evento
-				if(beforeLoadHandler!=null)
-					beforeLoadHandler();
+				if(zalvaTec_BeforeLoad!=null)
+					zalvaTec_BeforeLoad();
 				// Hidden during setup so the unstyled form never flashes on screen.
 				this.Opacity = 0;
 				if(btmFondo==null)
@@ -446,14 +310,10 @@ namespace zenriVia
         /// <returns>Bitmap imagen obtenida</returns>
 		private Bitmap ImagenDeRecursos(string nombreRecurso)
 		{
-			Assembly myAssembly = Assembly.GetExecutingAssembly();
-            string myPath=myAssembly.Location;
 			// Resources are read from the library's own assembly, not the caller's. A missing name
 			// gives a null stream, and FromStream then fails.
-			Assembly myLib=Assembly.LoadFrom(myPath);
-			Stream myStream = myLib.GetManifestResourceStream(nombreRecurso);
-            Bitmap imgDefault= (Bitmap)Image.FromStream(myStream);
-			return(imgDefault);
+			Stream myStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(nombreRecurso);
+			return((Bitmap)Image.FromStream(myStream));
 		}
 
 		#region Funciones y PROCEDIMIENTOS Publicos
@@ -464,7 +324,6 @@ namespace zenriVia
         /// <returns>Color seleccionado</returns>
 		private Color ColorRGB(string txtColor)
 		{
-			Color rgbResultado;
 			try
 			{
 				// Expects six hex digits RRGGBB without a prefix, e.g. "FF8000" gives 255,128,0.
@@ -472,13 +331,11 @@ namespace zenriVia
 				int R=(int)Convert.ToUInt32(txtColor.Substring(0,2),16);
 				int G=(int)Convert.ToUInt32(txtColor.Substring(2,2),16);
 				int B=(int)Convert.ToUInt32(txtColor.Substring(4,2),16);
-				rgbResultado=Color.FromArgb(R,G,B);
-				return(rgbResultado);
+				return(Color.FromArgb(R,G,B));
 			}
 			catch
 			{
-				rgbResultado=Color.Gray;
-				return(rgbResultado);
+				return(Color.Gray);
 			}
 
 		}
@@ -488,8 +345,8 @@ namespace zenriVia
         /// <param name="m">Evento</param>
 		private void objFrmBase_EventoRaton(Message m)
 		{
-			if (mouseEventHandler != null)
-				mouseEventHandler(m);
+			if (zalvaTec_MouseEvent != null)
+				zalvaTec_MouseEvent(m);
 		}
 		protected override void OnClosing(CancelEventArgs e)
 		{
@@ -514,8 +371,8 @@ namespace zenriVia
 			// The before-close handler runs before anything is torn down, so it can still use both
 			// forms.
 			cerrandoDesdeCerrar=true;
-			if (beforeCloseHandler != null)
-				beforeCloseHandler();
+			if (zalvaTec_BeforeClose != null)
+				zalvaTec_BeforeClose();
 			objFrmBase.Close();
 			GestionWin.Remove(this);
 			this.Close();
@@ -576,8 +433,7 @@ namespace zenriVia
         /// <returns></returns>
 		public System.Drawing.Bitmap zalvaTec_Capture()
 		{
-			System.Drawing.Bitmap fondo=objFrmBase.CapturaShot();
-			return(fondo);
+			return(objFrmBase.CapturaShot());
 		}
         /// <summary>
         /// Anadir area de click
@@ -804,10 +660,10 @@ namespace zenriVia
 				int style=Win32.GetWindowLong(this.Handle, -20);
 				// The bit is OR-ed into the existing extended style of both windows, so other
 				// style bits are kept.
-				Win32.SetWindowLong(this.Handle, -20, style | 0x80);
+				Win32.SetWindowLong(this.Handle, -20, style | (int)ExtendedWindowStyleFlags.WS_EX_TOOLWINDOW);
 				objFrmBase.ShowInTaskbar = false;
 				style=Win32.GetWindowLong(objFrmBase.Handle, -20);
-				Win32.SetWindowLong(objFrmBase.Handle, -20, style | 0x80);
+				Win32.SetWindowLong(objFrmBase.Handle, -20, style | (int)ExtendedWindowStyleFlags.WS_EX_TOOLWINDOW);
 			}
 			else
 			{
@@ -885,7 +741,7 @@ namespace zenriVia
 			/// <param name="bitmap"></param>
 			public void SetBitmap(Bitmap bitmap)
 			{
-				SetBitmap(bitmap, (byte)255);
+				SetBitmap(bitmap, 255);
 			}
 
 			/// <summary>
@@ -1127,11 +983,9 @@ namespace zenriVia
 			}
 			private void EventoDetener()
 			{
-				int X=Location.X;
-				int Y=Location.Y;
-				if(FrmSuperior.afterMoveLocationHandler!=null)
+				if(FrmSuperior.zalvaTec_AfterMoveLocation!=null)
 				{
-					FrmSuperior.afterMoveLocationHandler(X,Y);
+					FrmSuperior.zalvaTec_AfterMoveLocation(Location.X,Location.Y);
 				}
 			}
 			#endregion
@@ -1164,13 +1018,10 @@ namespace zenriVia
 			{
 				// Leer si debemos cargar el boton cerrar
 				int posX=System.Windows.Forms.Cursor.Position.X-this.Left;
-				int X=System.Windows.Forms.Cursor.Position.X-this.Left;
 				int posY=System.Windows.Forms.Cursor.Position.Y-this.Top;
-				int Y=System.Windows.Forms.Cursor.Position.Y-this.Top;
-				string nombreClick="";
 				// The area name is resolved on every message, so a click and a hover see the same
 				// region for the same cursor position.
-				nombreClick=FrmSuperior.CheckAreaClick(posX,posY,X,Y);
+				string nombreClick=FrmSuperior.CheckAreaClick(posX,posY,posX,posY);
 				// Mouse-down branch. The order matters: the close region is tested first, then a
 				// named area, and only then a drag. This way a click on the close button or an
 				// area never starts a move.
@@ -1181,7 +1032,7 @@ namespace zenriVia
 						EventoRaton(m);
 					if(FrmSuperior.DefinidoCerrar())
 					{
-						if((posX>CerrarX1)&&(X<CerrarX2)&&(posY>CerrarY1)&&(Y<CerrarY2))
+						if((posX>CerrarX1)&&(posX<CerrarX2)&&(posY>CerrarY1)&&(posY<CerrarY2))
 						{
 							Cerrar();
 							// Returning here skips base processing, so the closed window gets no
@@ -1195,7 +1046,7 @@ namespace zenriVia
 					}
 					else if(activoBotonCerrar)
 					{
-						if((posX>botX1)&&(X<botX2)&&(posY>botY1)&&(Y<botY2))
+						if((posX>botX1)&&(posX<botX2)&&(posY>botY1)&&(posY<botY2))
 						{
 							Cerrar();
 							return;
@@ -1207,9 +1058,9 @@ namespace zenriVia
 					}
 					if(nombreClick!="")
 					{
-						if(FrmSuperior.areaClickHandler!=null)
+						if(FrmSuperior.zalvaTec_AreaClick!=null)
 						{
-							FrmSuperior.areaClickHandler(nombreClick);
+							FrmSuperior.zalvaTec_AreaClick(nombreClick);
 						}
 						// Returning without setting a result keeps the press from becoming a drag
 						// of the window.
@@ -1218,8 +1069,8 @@ namespace zenriVia
 					if(FrmSuperior.Dragable)
 					{
 						// Anadir evento
-						if(FrmSuperior.beforeMoveHandler!=null)
-							FrmSuperior.beforeMoveHandler();
+						if(FrmSuperior.zalvaTec_BeforeMove!=null)
+							FrmSuperior.zalvaTec_BeforeMove();
 						// Before dragging, the child controls are baked into this layer's image
 						// and the upper form is hidden. The whole widget then moves as one bitmap
 						// instead of two windows lagging each other.
@@ -1237,9 +1088,9 @@ namespace zenriVia
 				}
 				else if(m.Msg==0xA4)
 				{
-					if(FrmSuperior.rightClickHandler!=null)
+					if(FrmSuperior.zalvaTec_RightClick!=null)
 					{
-						FrmSuperior.rightClickHandler(posX,posY);
+						FrmSuperior.zalvaTec_RightClick(posX,posY);
 					}
 					return;
 				}
@@ -1257,14 +1108,14 @@ namespace zenriVia
 					// one, the first hover paints the default close button and starts its timer.
 					if(FrmSuperior.DefinidoCerrar())
 					{
-						if((posX>CerrarX1)&&(X<CerrarX2)&&(posY>CerrarY1)&&(Y<CerrarY2))
+						if((posX>CerrarX1)&&(posX<CerrarX2)&&(posY>CerrarY1)&&(posY<CerrarY2))
 						{
 							FrmSuperior.cambiaCursor(Cursors.Hand);
 						}
 					}
 					else if(activoBotonCerrar)
 					{
-						if((posX>botX1)&&(X<botX2)&&(posY>botY1)&&(Y<botY2))
+						if((posX>botX1)&&(posX<botX2)&&(posY>botY1)&&(posY<botY2))
 						{
 							FrmSuperior.cambiaCursor(Cursors.Hand);
 						}
@@ -1275,8 +1126,8 @@ namespace zenriVia
 					}
 					if(nombreClick!="")
 					{
-						if(FrmSuperior.areaOverHandler!=null)
-							FrmSuperior.areaOverHandler(nombreClick);
+						if(FrmSuperior.zalvaTec_AreaOver!=null)
+							FrmSuperior.zalvaTec_AreaOver(nombreClick);
 						FrmSuperior.cambiaCursor(Cursors.Hand);
 					}
 				}
@@ -1289,8 +1140,8 @@ namespace zenriVia
 					// like a title bar; that is what lets it be dragged.
 					m.Result = (System.IntPtr)2;
 					// El evento
-					if(FrmSuperior.mouseOverHandler!=null)
-						FrmSuperior.mouseOverHandler();
+					if(FrmSuperior.zalvaTec_MouseOver!=null)
+						FrmSuperior.zalvaTec_MouseOver();
 					// Fin evento
 					if((FrmSuperior.Dragable)&&(Movimiento))
 					{
@@ -1312,8 +1163,8 @@ namespace zenriVia
 						// Credits are shown only when the licence check failed, and only if none
 						// are already open.
 						MostrarCreditos();
-						if(FrmSuperior.afterMoveHandler!=null)
-							FrmSuperior.afterMoveHandler();
+						if(FrmSuperior.zalvaTec_AfterMove!=null)
+							FrmSuperior.zalvaTec_AfterMove();
 					}
 
 				}

@@ -43,14 +43,11 @@ namespace zenriVia
         {
             try
             {
-                Color Result;
                 int r = (int)Convert.ToUInt32(txtColor.Substring(0, 2), 16);
                 int g = (int)Convert.ToUInt32(txtColor.Substring(2, 2), 16);
                 int b = (int)Convert.ToUInt32(txtColor.Substring(4, 2), 16);
 
-                Result = Color.FromArgb(r, g, b);
-
-                return Result;
+                return Color.FromArgb(r, g, b);
             }
             catch
             {
@@ -76,13 +73,11 @@ namespace zenriVia
         {
             Color DrawingColor = ColorRGB(color);
             Graphics Canvas = Graphics.FromImage(BitBase);
-            Pen DrawingPen = new Pen(DrawingColor);
-            SolidBrush myBrush = new SolidBrush(ColorRGB(color));
+            SolidBrush myBrush = new SolidBrush(DrawingColor);
 
             // The square is always 15 by 15, placed 5 pixels right of PosX.
             Canvas.FillRectangle(myBrush, PosX + 5, PosY, 15, 15);
             Canvas.Dispose();
-            DrawingPen.Dispose();
             myBrush.Dispose();
             return BitBase;
 
@@ -92,12 +87,10 @@ namespace zenriVia
         {
             Color DrawingColor = ColorRGB(color);
             Graphics Canvas = Graphics.FromImage(BitBase);
-            Pen DrawingPen = new Pen(DrawingColor);
-            SolidBrush myBrush = new SolidBrush(ColorRGB(color));
+            SolidBrush myBrush = new SolidBrush(DrawingColor);
 
             Canvas.FillRectangle(myBrush, iniX, iniY, finX - iniX, finY - iniY);
             Canvas.Dispose();
-            DrawingPen.Dispose();
             myBrush.Dispose();
             return BitBase;
         }
@@ -166,8 +159,8 @@ namespace zenriVia
             {   // Con wrapping
                 // Wrapped text is laid out in a fixed 240 by 30 box at PosX, PosY, and lines
                 // beyond it are clipped.
-                RectangleF Foo = new RectangleF(new Point(PosX, PosY), new Size(new Point(240, 30)));
-                Canvas.DrawString(Texto, drawFont, myBrush, Foo, StrFormat);
+                RectangleF Recuadro = new RectangleF(PosX, PosY, 240, 30);
+                Canvas.DrawString(Texto, drawFont, myBrush, Recuadro, StrFormat);
             }
             Canvas.Dispose();
             drawFont.Dispose();
