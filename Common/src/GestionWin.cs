@@ -109,7 +109,7 @@ namespace Common
             {
                 objForm = (Form)listaWin[key];
                 // Hidden forms stay open and tracked.
-                if (objForm.Visible == true)
+                if (objForm.Visible)
                     objForm.Close();
 
             }

@@ -55,12 +55,11 @@ namespace Common
 		public bool BeonExiste()
 		{
 			RegistryKey raiz = Registry.LocalMachine.OpenSubKey("Software");
-			RegistryKey found = null;
-			found = raiz.OpenSubKey("Beon");
+			RegistryKey found = raiz.OpenSubKey("Beon");
 			raiz.Close();
 			if (found != null) found.Close();
 
-			return (found == null ? false : true); 
+			return (found != null); 
 		}
 
 		/// <summary>
@@ -68,13 +67,10 @@ namespace Common
 		/// </summary>
 		public void BeonCrear()
 		{
-			RegistryKey raiz;
-			RegistryKey clave;
-
-			raiz = Registry.LocalMachine.OpenSubKey("Software", true);
+			RegistryKey raiz = Registry.LocalMachine.OpenSubKey("Software", true);
 			// CreateSubKey also opens an existing key, so calling this again resets CierreUsuario
 			// to N.
-			clave = raiz.CreateSubKey("Beon");
+			RegistryKey clave = raiz.CreateSubKey("Beon");
 			clave.SetValue("CierreUsuario", "N");	
 			clave.Close();				
 			raiz.Close();
@@ -89,14 +85,11 @@ namespace Common
 		/// </returns>
 		public string BeonSubKey(string subKey)
 		{
-			string ret;
 			RegistryKey software = Registry.LocalMachine.OpenSubKey("Software"); 
 			RegistryKey raiz = software.OpenSubKey("Beon"); 			
 			// There is no fallback here: a missing key or value is not caught, unlike in
 			// WidgetSubKey.
-			ret = raiz.GetValue(subKey).ToString();
-	
-			return ret;
+			return raiz.GetValue(subKey).ToString();
 		}	
 		
 		/// <summary>
@@ -127,7 +120,7 @@ namespace Common
 			RegistryKey raiz = software.OpenSubKey("Beon"); 
 			RegistryKey found = raiz.OpenSubKey(nombreExe);
 			
-			return (found == null ? false : true); 
+			return (found != null); 
 		}	
 
 		/// <summary>
@@ -151,11 +144,11 @@ namespace Common
 				RegistryKey clave = claveBeon.OpenSubKey(nombreExe, true);
 	
 				// Obtener la ruta del ejecutable.
-				string ruta = Assembly.GetExecutingAssembly().Location.ToString();
+				string ruta = Assembly.GetExecutingAssembly().Location;
 				// The widget executable is taken to sit in the same folder as this assembly. The
 				// last path segment is replaced, so Common.dll in a folder becomes Reloj.exe in
 				// that same folder.
-				string [] partes = ruta.Split("\\".ToCharArray());
+				string [] partes = ruta.Split('\\');
 				partes[partes.Length -1] = nombreExe;
 				ruta = String.Join("\\",partes);	
 	
@@ -297,7 +290,7 @@ namespace Common
 			// "instancia-3". Every instance method must build the name the same way.
 			RegistryKey found = claveWidget.OpenSubKey("instancia-" + instancia.ToString());
 			
-			return (found == null ? false : true); 
+			return (found != null); 
 		}
 
 		/// <summary>
@@ -344,14 +337,11 @@ namespace Common
 		/// </returns>
 		public string InstanciaSubKey(string nombreExe, int instancia, string subKey)
 		{
-			string ret;
 			RegistryKey software = Registry.LocalMachine.OpenSubKey("Software"); 
 			RegistryKey raiz = software.OpenSubKey("Beon"); 
 			RegistryKey claveWidget = raiz.OpenSubKey(nombreExe);
 			RegistryKey claveInst = claveWidget.OpenSubKey("instancia-" + instancia.ToString());
-			ret = claveInst.GetValue(subKey).ToString();
-	
-			return ret;
+			return claveInst.GetValue(subKey).ToString();
 		}
 
 		/// <summary>
@@ -432,8 +422,7 @@ namespace Common
 				if(ExisteArchivoWidget(nodo.Ruta))
 				{
 					IconExtractor ie = new IconExtractor(); 
-					Icon icono = ie.Extract(nodo.Ruta, IconSize.Large);
-					nodo.Icono = icono;
+					nodo.Icono = ie.Extract(nodo.Ruta, IconSize.Large);
 					listado.Add(nodo);		
 				}
 

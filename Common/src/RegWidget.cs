@@ -159,7 +159,7 @@ namespace Common
             {
                 // When no path was given, the widget exe is assumed to sit beside this assembly,
                 // e.g. "C:\app\Common.dll" with Nombre "Reloj.exe" becomes "C:\app\Reloj.exe".
-                string path = Assembly.GetExecutingAssembly().Location.ToString();
+                string path = Assembly.GetExecutingAssembly().Location;
                 string[] newPath = path.Split('\\');
                 newPath[newPath.Length - 1] = this.Nombre;
                 path = String.Join("\\", newPath);
@@ -430,8 +430,7 @@ namespace Common
         public static bool BeonExiste()
         {
             RegistryKey hklm = Registry.LocalMachine.OpenSubKey("Software", true);
-            RegistryKey hksm = null;
-            hksm = hklm.OpenSubKey("ZalvaTecs-3.0");
+            RegistryKey hksm = hklm.OpenSubKey("ZalvaTecs-3.0");
             return (hksm != null);
         }
         public static void BeonCrear()
@@ -474,7 +473,7 @@ namespace Common
         {
             RegistryKey hklm = Registry.LocalMachine.OpenSubKey("Software");
             RegistryKey hksm = hklm.OpenSubKey("ZalvaTecs-3.0");
-            // Assumes the root key exists; called before QuaverexCrear it throws.
+            // Assumes the root key exists; called before BeonCrear it throws.
             RegistryKey hkNomExe = hksm.OpenSubKey(nombreExe);
             hksm.Close();
             hklm.Close();
@@ -489,11 +488,7 @@ namespace Common
             {
                 hksm.CreateSubKey(this.Nombre).Close();
                 RegistryKey hkNomExe = hksm.OpenSubKey(Nombre, true);
-                // The computed path is unused; Ruta stores RutaExe as set by Save.
-                string path = Assembly.GetExecutingAssembly().Location.ToString();
-                string[] newPath = path.Split('\\');
-                newPath[newPath.Length - 1] = this.Nombre;
-                path = String.Join("\\", newPath);
+                // Ruta stores RutaExe as set by Save.
                 hkNomExe.SetValue("Ruta", RutaExe);
                 // Stored as a registry number while other fields are strings; readers convert with
                 // Convert.ToInt32.
@@ -622,16 +617,13 @@ namespace Common
         }
         private string InstanciaGetSubKey(string nombreExe, int instancia, string subKey)
         {
-            {
-                RegistryKey hklm = Registry.LocalMachine.OpenSubKey("Software");
-                RegistryKey hksm = hklm.OpenSubKey("ZalvaTecs-3.0");
-                RegistryKey hkNomExe = hksm.OpenSubKey(nombreExe);
-                RegistryKey hkInstancia = hkNomExe.OpenSubKey("instancia-" + instancia.ToString());
+            RegistryKey hklm = Registry.LocalMachine.OpenSubKey("Software");
+            RegistryKey hksm = hklm.OpenSubKey("ZalvaTecs-3.0");
+            RegistryKey hkNomExe = hksm.OpenSubKey(nombreExe);
+            RegistryKey hkInstancia = hkNomExe.OpenSubKey("instancia-" + instancia.ToString());
 
-                // Throws when the value is missing; GetValor catches that.
-                string valor = hkInstancia.GetValue(subKey).ToString();
-                return valor;
-            }
+            // Throws when the value is missing; GetValor catches that.
+            return hkInstancia.GetValue(subKey).ToString();
         }
         private void InstanciaSetSubKey(string nombreExe, int instancia, string subKey, string valor)
         {
@@ -674,7 +666,7 @@ namespace Common
         public bool RutaExiste(string nombreExe)
         {
             // Same sibling-of-this-assembly lookup as Save.
-            string path = Assembly.GetExecutingAssembly().Location.ToString();
+            string path = Assembly.GetExecutingAssembly().Location;
             string[] newPath = path.Split('\\');
             newPath[newPath.Length - 1] = nombreExe;
             path = String.Join("\\", newPath);
