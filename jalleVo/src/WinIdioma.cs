@@ -241,8 +241,8 @@ namespace jalleVo
         {
             Int32 width  = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width;
             Int32 height = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height;
-            initX = (Int32)(width - this.BackgroundImage.Width - 10);
-            initY = (Int32) height;
+            initX = (width - this.BackgroundImage.Width - 10);
+            initY = height;
         }
 
         private void PosicionFinal()
@@ -252,8 +252,8 @@ namespace jalleVo
             // Screen height outside the working area. finY puts the bottom edge on top of that
             // strip, e.g. 1080 - 182 - 40 = 858.
             Int32 hWorkArea = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height - Screen.PrimaryScreen.WorkingArea.Height;
-            finX = (Int32)(width - this.BackgroundImage.Width - 10);
-            finY = (Int32)(height - this.BackgroundImage.Height - hWorkArea);
+            finX = (width - this.BackgroundImage.Width - 10);
+            finY = (height - this.BackgroundImage.Height - hWorkArea);
         }
 
         /// <summary>

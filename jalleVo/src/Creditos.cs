@@ -190,10 +190,8 @@ namespace jalleVo
 				// it at y 159. auxFondo keeps this composed image, and FondoNormal later restores
 				// it.
 				auxFondo = (Bitmap)this.BackgroundImage.Clone();
-				Bitmap bmpEn;
-				bmpEn = new Bitmap(this.GetType(), "imgcreditos.creditos_main_en.png");
-				Graphics canvas;
-				canvas = Graphics.FromImage(auxFondo);
+				Bitmap bmpEn = new Bitmap(this.GetType(), "imgcreditos.creditos_main_en.png");
+				Graphics canvas = Graphics.FromImage(auxFondo);
 				canvas.DrawImage(bmpEn,0,159,bmpEn.Width,bmpEn.Height);
 				canvas.Dispose();
 			}
@@ -309,10 +307,8 @@ namespace jalleVo
 		/// </summary>
 		private void CambiaIdioma()
 		{
-			Bitmap nuevoFondo = null;
-			nuevoFondo = (Bitmap)auxFondo.Clone();
-			Graphics canvas;
-			canvas = Graphics.FromImage(nuevoFondo);
+			Bitmap nuevoFondo = (Bitmap)auxFondo.Clone();
+			Graphics canvas = Graphics.FromImage(nuevoFondo);
 			mainFondo = new Bitmap(this.GetType(), "imgcreditos.creditos_main_en.png");			
 			canvas.DrawImage(mainFondo,0,159,mainFondo.Width,mainFondo.Height);
 			try
@@ -324,21 +320,20 @@ namespace jalleVo
 		private void FondoEnvioAmigo()
 		{
 			Bitmap fondoTexto = new System.Drawing.Bitmap(this.GetType(),"imgcreditos.fondo_cred_grande.png");
-			Bitmap bmpCoso;
-			Graphics canvas;
+			Bitmap bmpEnviar;
 			string fuente = "Arial";
 			string color = "666666";
 			int tam = 11;
 			bool negrita = false;
 			int x1texto = 30;
 			int x2texto = 167;
-			canvas = Graphics.FromImage(fondoTexto);
+			Graphics canvas = Graphics.FromImage(fondoTexto);
 			// Label y differs by language (185 in English, 187 in Spanish) to line up with each
 			// overlay.
 			if (Global.Idioma == "en")
 			{
-				bmpCoso = new System.Drawing.Bitmap(this.GetType(),"imgcreditos.creditos_enviar_en.png");			
-				canvas.DrawImage(bmpCoso,0,158,bmpCoso.Width,bmpCoso.Height);
+				bmpEnviar = new System.Drawing.Bitmap(this.GetType(),"imgcreditos.creditos_enviar_en.png");			
+				canvas.DrawImage(bmpEnviar,0,158,bmpEnviar.Width,bmpEnviar.Height);
 			}
 			base.zalvaTec_CambiarFondo(fondoTexto);
 
@@ -375,7 +370,6 @@ namespace jalleVo
 		private void FondoNormal()
 		{
 			//cambiar el fondo y eliminar las áreas clicables
-			Bitmap fondoPequeno = new System.Drawing.Bitmap(this.GetType(),"imgcreditos.fondo_cred_peq.png");
 			// The text boxes are removed before the background goes back to the small view.
 			LimpiaFormulario();
 			base.zalvaTec_CambiarFondo(auxFondo);
@@ -478,7 +472,6 @@ namespace jalleVo
 				WebRequest solicitud = WebRequest.Create(url);
 				WebResponse respuesta = solicitud.GetResponse();
 				Stream iStream = respuesta.GetResponseStream();            
-				UnicodeEncoding Codigo = new UnicodeEncoding(); 
 				// The response body is decoded with the system's default ANSI code page.
 				StreamReader reader = new StreamReader(iStream,System.Text.Encoding.Default);
 				string strResultado = reader.ReadToEnd();
@@ -671,17 +664,15 @@ namespace jalleVo
 		{
 			Common.DataClass data = (Common.DataClass) e.Data;
 
-			string p= data.CommandLine;
-			string c="";
+			string comando= data.CommandLine;
 			// Acts only when '|' appears after position 0. A bare "PRIMERPLANO" or "|PRIMERPLANO"
 			// is ignored, while "PRIMERPLANO|x" brings the window forward.
-			if (p.IndexOf("|")>0)
+			if (comando.IndexOf("|")>0)
 			{
-				c= p;
-				string[] tr = c.Split('|');
+				string[] campos = comando.Split('|');
 				// The command is the text before the first '|'. Every command other than
 				// PRIMERPLANO is ignored.
-				switch (tr[0]) 
+				switch (campos[0]) 
 				{
 					case "PRIMERPLANO": 
 						PrimerPlano();

@@ -287,8 +287,8 @@ namespace jalleVo
         {
             Int32 width  = Screen.PrimaryScreen.Bounds.Width;
             Int32 height = Screen.PrimaryScreen.Bounds.Height;
-            initX = (Int32)(width - this.BackgroundImage.Width - 10);
-            initY = (Int32) height;
+            initX = (width - this.BackgroundImage.Width - 10);
+            initY = height;
         }
 
         private void PosicionFinal()
@@ -298,8 +298,8 @@ namespace jalleVo
             // Screen height outside the working area, e.g. 1080 - 1040 = 40. With a 266 px image,
             // finY = 1080 - 266 - 40 = 774, so the bottom edge rests on top of that strip.
             Int32 hWorkArea = Screen.PrimaryScreen.Bounds.Height - Screen.PrimaryScreen.WorkingArea.Height;
-            finX = (Int32)(width - this.BackgroundImage.Width - 10);
-            finY = (Int32)(height - this.BackgroundImage.Height - hWorkArea);
+            finX = (width - this.BackgroundImage.Width - 10);
+            finY = (height - this.BackgroundImage.Height - hWorkArea);
         }
 
     }

@@ -7,7 +7,6 @@ using MetaClient;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
-using jalleVo;
 
 namespace jalleVo
 {
@@ -30,20 +29,7 @@ namespace jalleVo
 		/// <summary>
 		/// Delegate que se lanza para indicar que ha terminado de buscar actualizaciones
 		/// </summary>
-		public event DelegateFinUpdater FinBuscar
-		{
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add
-			{
-				f += value;
-			}
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove
-			{
-				f -= value;
-			}
-		}
-		private DelegateFinUpdater f;
+		public event DelegateFinUpdater FinBuscar;
 
 		private delegate void ThreadDelegateFinBuscar(FilesToUpdate[] ListaFicheros);
 		private ThreadDelegateFinBuscar DelegateFinThread;
@@ -133,7 +119,7 @@ namespace jalleVo
 
 				for (int j = 0; j < FilesToDownload.Count; j++) {
 					FilesToUpdate fileUpdate = new FilesToUpdate();
-					UpdateInfo UpFile = (Updater.UpdateInfo)FilesToDownload[j];
+					UpdateInfo UpFile = (UpdateInfo)FilesToDownload[j];
 					fileUpdate.NombreWidget = UpFile.Widget;
 					fileUpdate.Fichero = UpFile.Name;
 					fileUpdate.Carpeta = UpFile.Folder;
@@ -151,9 +137,9 @@ namespace jalleVo
 		/// <param name="ListaFicheros"></param>
 		private void EndBuscar(FilesToUpdate[] ListaFicheros)
 		{
-			if (f != null)
+			if (FinBuscar != null)
 			{
-				f(ListaFicheros);
+				FinBuscar(ListaFicheros);
 			}
 		}
 

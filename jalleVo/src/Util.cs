@@ -17,33 +17,32 @@ namespace jalleVo
 
         public System.Drawing.Point Posicionar(System.Windows.Forms.Form Padre, System.Drawing.Bitmap fondo)
         {
-            System.Drawing.Point result = new System.Drawing.Point(new int(), new int());
-            int Arriba = new int();
-            int Izquierda = new int();
+            System.Drawing.Point result = new System.Drawing.Point();
+            int Izquierda = Padre.Left;
+            int Arriba;
 
-            Arriba = Padre.Left;
             if ((Padre.Top - fondo.Height) < 0)
             {
-                Izquierda = (Padre.Top + Padre.Height);
+                Arriba = (Padre.Top + Padre.Height);
             }
             else
             {
-                Izquierda = (Padre.Top - fondo.Height);
+                Arriba = (Padre.Top - fondo.Height);
             }
 
             if ((Padre.Left + fondo.Width) > Screen.PrimaryScreen.Bounds.Width)
             {
-                Arriba = (Padre.Left - (fondo.Width - Padre.Width));
+                Izquierda = (Padre.Left - (fondo.Width - Padre.Width));
             }
 
-            result.X = Arriba;
-            result.Y = Izquierda;
+            result.X = Izquierda;
+            result.Y = Arriba;
             return result;
         }
 
         public System.Drawing.Point PosicionarLado(System.Windows.Forms.Form Padre, System.Drawing.Bitmap fondo)
         {
-            System.Drawing.Point result = new Point(new int(), new int());
+            System.Drawing.Point result = new Point();
             int Arriba;
             int Izquierda;
 
@@ -68,16 +67,15 @@ namespace jalleVo
         public string ColorFuenteFondo(string colorFondo)
         {
             ////ColorFondo
-            string ColorFondo = colorFondo;
-            string rojoHx = ColorFondo.Substring(0, 2);
-            string verdeHx = ColorFondo.Substring(2, 2);
-            string azuHx = ColorFondo.Substring(4, 2);
+            string rojoHx = colorFondo.Substring(0, 2);
+            string verdeHx = colorFondo.Substring(2, 2);
+            string azuHx = colorFondo.Substring(4, 2);
             string ColorFuente;
             string RF, VF, AF;
             int F = 0;
             int B = 0;
 
-            if ((Convert.ToUInt32(rojoHx, 16)) > (Convert.ToUInt32("7F", 16)))
+            if ((Convert.ToUInt32(rojoHx, 16)) > 0x7F)
             {
                 RF = "00";
             }
@@ -86,7 +84,7 @@ namespace jalleVo
                 RF = "FF";
             }
 
-            if ((Convert.ToUInt32(verdeHx, 16)) > (Convert.ToUInt32("7F", 16)))
+            if ((Convert.ToUInt32(verdeHx, 16)) > 0x7F)
             {
                 VF = "00";
             }
@@ -95,7 +93,7 @@ namespace jalleVo
                 VF = "FF";
             }
 
-            if ((Convert.ToUInt32(azuHx, 16)) > (Convert.ToUInt32("7F", 16)))
+            if ((Convert.ToUInt32(azuHx, 16)) > 0x7F)
             {
                 AF = "00";
             }
@@ -178,15 +176,14 @@ namespace jalleVo
         public Bitmap ImageFromWeb(string archivo)
         {
             byte[] Datos;
-            System.Net.WebClient prueba = new System.Net.WebClient();
+            System.Net.WebClient cliente = new System.Net.WebClient();
             Bitmap foto = null;
             try
             {
-                Datos = prueba.DownloadData(archivo);
+                Datos = cliente.DownloadData(archivo);
                 System.IO.MemoryStream Stream = new System.IO.MemoryStream();
                 Stream.Write(Datos, 0, Datos.Length);
-                Bitmap resultado = (Bitmap)Bitmap.FromStream(Stream);
-                foto = resultado;
+                foto = (Bitmap)Bitmap.FromStream(Stream);
             }
             catch
             {
@@ -205,7 +202,7 @@ namespace jalleVo
         public byte[] StreamFromWeb(string URL, string archivo)
         {
             byte[] Datos = new byte[256];
-            System.Net.WebClient prueba = new System.Net.WebClient();
+            System.Net.WebClient cliente = new System.Net.WebClient();
 
             try
             {
@@ -213,7 +210,7 @@ namespace jalleVo
                 {
                     return null;
                 }
-                prueba.DownloadFile(URL + archivo, archivo);
+                cliente.DownloadFile(URL + archivo, archivo);
                 Datos = System.Text.Encoding.ASCII.GetBytes(archivo);
             }
             catch
@@ -269,20 +266,16 @@ namespace jalleVo
 
         public Color ColorRGB(string txtColor)
         {
-            Color ret;
-
             try
             {
                 int red = Convert.ToInt32(Convert.ToUInt32(txtColor.Substring(0, 2), 16));
                 int green = Convert.ToInt32(Convert.ToUInt32(txtColor.Substring(2, 2), 16));
                 int blue = Convert.ToInt32(Convert.ToUInt32(txtColor.Substring(4, 2), 16));
-                ret = Color.FromArgb(red, green, blue);
-                return ret;
+                return Color.FromArgb(red, green, blue);
             }
             catch
             {
-                ret = Color.Gray;
-                return ret;
+                return Color.Gray;
             }
 
         }
@@ -303,7 +296,7 @@ namespace jalleVo
 
         public Bitmap ImagenDeRecursos(string nombreRecurso)
         {
-            string rutaComplementos = Assembly.GetExecutingAssembly().Location.ToString();
+            string rutaComplementos = Assembly.GetExecutingAssembly().Location;
 
             rutaComplementos = rutaComplementos.Substring(0, rutaComplementos.LastIndexOf(Path.DirectorySeparatorChar) + 1);
 
@@ -320,7 +313,7 @@ namespace jalleVo
 
         public byte[] SonidoDeRecursos(string nombreRecurso)
         {
-            string rutaComplementos = Assembly.GetExecutingAssembly().Location.ToString();
+            string rutaComplementos = Assembly.GetExecutingAssembly().Location;
 
             rutaComplementos = rutaComplementos.Substring(0, rutaComplementos.LastIndexOf("\\") + 1);
 
@@ -426,8 +419,7 @@ namespace jalleVo
 
         public string LimpiaCadena(string str)
         {
-            string cadena = "";
-            cadena = str.Trim();
+            string cadena = str.Trim();
             cadena = cadena.Replace("'", "''");
 
             return cadena;
@@ -435,8 +427,7 @@ namespace jalleVo
 
         public string LimpiaCadenaDB(string str)
         {
-            string cadena = "";
-            cadena = str.Trim();
+            string cadena = str.Trim();
             cadena = cadena.Replace("'", "''");
 
             return cadena;

@@ -6,7 +6,6 @@ using MetaClient;
 using Microsoft.Win32;
 using zenriVia;
 using Common;
-using jalleVo;
 using Microsoft.VisualBasic.ApplicationServices;
 
 namespace jalleVo

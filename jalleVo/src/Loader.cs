@@ -64,8 +64,7 @@ namespace jalleVo
 
 		public Loader()
 		{
-			Point pu;
-			pu = new Point();
+			Point pu = new Point();
 			// The form is placed 300 px past the primary screen, e.g. (2220, 1380) on 1920x1080.
 			// With zero opacity and no taskbar entry, it only hosts the tray icon and the IPC
 			// channel.
@@ -324,10 +323,10 @@ namespace jalleVo
 		
 		private string MiFileExe()
 		{
-			string rutaexe = Assembly.GetExecutingAssembly().Location.ToString();
-			string[] ss = rutaexe.Split('\\');
+			string rutaexe = Assembly.GetExecutingAssembly().Location;
+			string[] partes = rutaexe.Split('\\');
 			// This takes the last path segment, e.g. "loader.exe" from C:\Apps\loader.exe.
-			string miFileExe= ss[ss.Length-1];
+			string miFileExe= partes[partes.Length-1];
 			return miFileExe;
 		}
 		
@@ -347,14 +346,13 @@ namespace jalleVo
 		
 		private string rutaExe(string fileExe)
 		{
-			string r = Assembly.GetExecutingAssembly().Location.ToString();
+			string ruta = Assembly.GetExecutingAssembly().Location;
 			
-			string[] s = r.Split('\\');
+			string[] partes = ruta.Split('\\');
 			// The widget exe is expected next to this assembly. C:\Apps\loader.exe with
 			// "clock.exe" gives C:\Apps\clock.exe.
-			s[s.Length-1] = fileExe;
-			r = String.Join("\\",s);
-			return r;
+			partes[partes.Length-1] = fileExe;
+			return String.Join("\\",partes);
 		}
 		
 		private void LanzarAplicacion(string fileExe, int instancia){
@@ -381,11 +379,11 @@ namespace jalleVo
 			if (contextSalir != null) { contextSalir.Dispose();}
 			
 			contextSalir = new System.Windows.Forms.ContextMenu();
-			MenuItem menuItem2 = new MenuItem();
-			if (Global.Idioma == "en") { menuItem2.Text = "Go to beon website";}else{menuItem2.Text = "Ir a la web de beon";}
-			menuItem2.Index = 2;
-			menuItem2.Click += new System.EventHandler(this.menuItem2_Click);			
-			contextSalir.MenuItems.Add(menuItem2);
+			MenuItem itemWeb = new MenuItem();
+			if (Global.Idioma == "en") { itemWeb.Text = "Go to beon website";}else{itemWeb.Text = "Ir a la web de beon";}
+			itemWeb.Index = 2;
+			itemWeb.Click += new System.EventHandler(this.itemWeb_Click);			
+			contextSalir.MenuItems.Add(itemWeb);
 			
 			
 			ItemViejos = new MenuItem();
@@ -420,11 +418,11 @@ namespace jalleVo
 			CheckIdioma();
 			contextSalir.MenuItems.Add(new MenuItem("-"));
 			
-			MenuItem menuItem1 = new MenuItem();
-			if (Global.Idioma == "en") {menuItem1.Text = "Close beon";}else{menuItem1.Text = "Cerrar beon";}
-			menuItem1.Index = 0;
-			menuItem1.Click += new System.EventHandler(this.menuItem1_Click);
-			contextSalir.MenuItems.Add(menuItem1);
+			MenuItem itemCerrar = new MenuItem();
+			if (Global.Idioma == "en") {itemCerrar.Text = "Close beon";}else{itemCerrar.Text = "Cerrar beon";}
+			itemCerrar.Index = 0;
+			itemCerrar.Click += new System.EventHandler(this.itemCerrar_Click);
+			contextSalir.MenuItems.Add(itemCerrar);
 			
 			
 			// On the first build from the constructor the tray icon does not exist yet, so
@@ -747,11 +745,10 @@ namespace jalleVo
 				this.Invoke(voidDelegado, new object[]{ ListaFicheros });
 			}else
 			{
-				Updater.FilesToUpdate[] lista = ListaFicheros;
-				int longVector = lista.Length;
+				int longVector = ListaFicheros.Length;
 				System.Console.WriteLine(">> LongListaFicheros=" + longVector);
 				if (longVector > 0) {
-					ComprobarActualizaciones objWin = new ComprobarActualizaciones(this, lista);
+					ComprobarActualizaciones objWin = new ComprobarActualizaciones(this, ListaFicheros);
 					int alto = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Height;
 					int ancho = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Width;
 					// The window sits 10 px in from the bottom-right of the working area. A
@@ -1182,16 +1179,13 @@ namespace jalleVo
            
             Common.DataClass data = (Common.DataClass)e.Data;
             
-            string[] ss;
-            
             string comando = data.CommandLine;
-			string[] sss;
-            char[] splitchar = {'|'};
+			string[] partes;
             
             // Messages have the form "COMMAND|exe*instance", e.g. "MECIERRO|clock.exe*1". Every
             // command except INICIADO reads the second '|' field.
-            ss = comando.Split(splitchar);
-            switch (ss[0])
+            string[] campos = comando.Split('|');
+            switch (campos[0])
             {
 				case "INICIADO":
 					// Each INICIADO counts down the visible instances still loading. At zero the
@@ -1203,33 +1197,32 @@ namespace jalleVo
 					break;
 				case "DESINSTALA":
 	    			
-		    		char[] splitchar2={'*'};
-		    		sss = ss[1].Split(splitchar2);
+		    		partes = campos[1].Split('*');
 		    		
 		    		Common.RegWidget registro =new Common.RegWidget();
 		    		// Total is counted before the entry is deleted. For example, 3 registered
 		    		// widgets leave Total at 2 after the decrement below.
 		    		int Total = registro.ListaWidgets().Length;
-		    		registro.Load(sss[0],0);
+		    		registro.Load(partes[0],0);
             		// Non-zero instances are hidden first. Instance 0 is always sent OCULTAR,
             		// whether the widget is multi-instance or not.
             		if (registro.MultiInstancia) {
-            			int[] instancias=registro.ListaInstancias(sss[0]);
+            			int[] instancias=registro.ListaInstancias(partes[0]);
             			for(int i=0;i<instancias.Length;i++){
             				if (instancias[i]!=0) {
-            					MensajeOcultar(sss[0],instancias[i]);
+            					MensajeOcultar(partes[0],instancias[i]);
             				}
             			}
             		}
-            		MensajeOcultar(sss[0],0);
+            		MensajeOcultar(partes[0],0);
             		
-            		registro.Delete(sss[0]);
+            		registro.Delete(partes[0]);
             		
             		// Uninstalling the loader's own widget while others remain closes everything
             		// instead of reloading the menu. The name comparison ignores case.
-            		if ((Total>1) && (sss[0].ToLower() ==Global.exeFile.ToLower())) {
+            		if ((Total>1) && (partes[0].ToLower() ==Global.exeFile.ToLower())) {
             			
-            			MensajeDesinstalaAdvierte(sss[0]);
+            			MensajeDesinstalaAdvierte(partes[0]);
             			CerrarBeon();
             			return;
             		}
@@ -1247,7 +1240,7 @@ namespace jalleVo
             			//Nos cargamos el icono
             			iconoSistema.Dispose();
             			//Le mandamos un mensaje al desinstalador
-            			MensajeDesinstalacion(sss[0]);
+            			MensajeDesinstalacion(partes[0]);
             			//Salimos
             			Application.Exit();
             			return;
@@ -1258,16 +1251,13 @@ namespace jalleVo
             			}
             			// When other widgets remain, the menu is reloaded first and then the
             			// uninstaller is told with OKDES.
-            			MensajeDesinstalacion(sss[0]);
+            			MensajeDesinstalacion(partes[0]);
             		}
 	    			
 	    			break;
 				case "NUEVOWIDGET":
-					string[] trozos = ss[1].Split('*');
-					string nombreExe=trozos[0];
-					// Only the menu reload acts on this message. The split parts are not used
-					// further.
-					sss = nombreExe.Split('.');
+					// Only the menu reload acts on this message.
+					string[] trozos = campos[1].Split('*');
 					
 					if (Global.crisMenu != null) {
 						ReiniciarMenu();
@@ -1276,19 +1266,19 @@ namespace jalleVo
 					
 				case "MECIERRO":
 					
-					Console.WriteLine(">> >> Me llega el mensaje " + ss[1].ToString());
+					Console.WriteLine(">> >> Me llega el mensaje " + campos[1]);
 					
 					/*trozos[0] nombre del exe
 					 * trozos[1] número de instancia en registro
 					 * */
-			    	trozos = ss[1].Split('*');
+			    	trozos = campos[1].Split('*');
 			    	string plainExe = trozos[0];
 			        // Credits belonging to the closing widget are closed, matched by the exe name
 			        // stored in the Creditos Tag.
 			        CerrarCreditos(plainExe);
 			        
 			        //Comprobamos si era el siguiente en mostrar update
-			        Console.WriteLine(lisActualizando[0].ToString() + "=" + plainExe.ToString());
+			        Console.WriteLine(lisActualizando[0] + "=" + plainExe);
 			        // ProcesoActualizacion stores the exe and its instance count, and each
 			        // MECIERRO from that exe counts down. With {"clock.exe", "2"}, the first
 			        // message leaves "1". The second resets the name to "X", applies the files and
@@ -1313,9 +1303,9 @@ namespace jalleVo
 					
 				case "VERCREDITOS":
 				    //nomexe*instancia*exepath
-				    string[] trozos0 =ss[1].Split('*');
+				    string[] trozos0 =campos[1].Split('*');
 				    //titulo*version*descripcion
-			    	string[] trozos1 =ss[2].Split('*');
+			    	string[] trozos1 =campos[2].Split('*');
 			    	
 			    	// The message is expected as
 			    	// "VERCREDITOS|exe*instance*path|title*version*description".
@@ -1424,7 +1414,7 @@ namespace jalleVo
 		
 		#region Menú del icono del sistema
 		
-		private void menuItem1_Click(object sender, System.EventArgs e)
+		private void itemCerrar_Click(object sender, System.EventArgs e)
 		{
 			
 			// This blocks tray clicks while shutting down.
@@ -1433,7 +1423,7 @@ namespace jalleVo
 			
 		}
 		
-		void menuItem2_Click(object sender, System.EventArgs e)
+		void itemWeb_Click(object sender, System.EventArgs e)
 		{
 			System.Diagnostics.Process.Start( "http://www.widgetsite.example" );
 		}
@@ -1480,12 +1470,12 @@ namespace jalleVo
 			try {
 				// Old widgets are the subkeys of HKLM\Software\ZalvaTecs. The result is null
 				// when the key is missing or unreadable.
-				RegistryKey RK1 = Registry.LocalMachine.OpenSubKey("Software");
+				RegistryKey software = Registry.LocalMachine.OpenSubKey("Software");
 					
-				RegistryKey RK2 = RK1.OpenSubKey("ZalvaTecs");
+				RegistryKey antiguos = software.OpenSubKey("ZalvaTecs");
 					
 					
-				subkeyNames = RK2.GetSubKeyNames();
+				subkeyNames = antiguos.GetSubKeyNames();
 			}catch {}
 			return subkeyNames;
 		}
@@ -1554,13 +1544,13 @@ namespace jalleVo
 		{
 			string ruta="";
 			try {
-				RegistryKey RK1 = Registry.LocalMachine.OpenSubKey("Software");
-				RegistryKey RK2 = RK1.OpenSubKey("ZalvaTecs");
-				RegistryKey RK3 = RK2.OpenSubKey(nombreExe);
+				RegistryKey software = Registry.LocalMachine.OpenSubKey("Software");
+				RegistryKey antiguos = software.OpenSubKey("ZalvaTecs");
+				RegistryKey claveWidget = antiguos.OpenSubKey(nombreExe);
 				
 				// The result is an empty string when any key or the Ruta value is missing.
-				ruta = RK3.GetValue("Ruta").ToString();
-				RK3.Close();
+				ruta = claveWidget.GetValue("Ruta").ToString();
+				claveWidget.Close();
 			} catch{return ruta;}
 			
 			return ruta;
@@ -1583,11 +1573,11 @@ namespace jalleVo
 		private void PonerCierreUsuario(){
 			try {
 				// This needs write access to HKLM. Any failure is ignored.
-				RegistryKey RK1 = Registry.LocalMachine.OpenSubKey("Software", true);
-				RegistryKey RK2 = RK1.OpenSubKey("ZalvaTecs",true);
-				RK2.SetValue("CierreUsuario","S");
-				RK2.Close();
-				RK1.Close();
+				RegistryKey software = Registry.LocalMachine.OpenSubKey("Software", true);
+				RegistryKey antiguos = software.OpenSubKey("ZalvaTecs",true);
+				antiguos.SetValue("CierreUsuario","S");
+				antiguos.Close();
+				software.Close();
 			}catch{}
 
 		}

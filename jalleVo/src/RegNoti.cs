@@ -18,10 +18,9 @@ namespace jalleVo
         {
             // Comprobar si la variable de registro existe
 
-            RegistryKey k = Registry.LocalMachine;
-            RegistryKey softw = k.OpenSubKey("SoftWare");
-            RegistryKey Notif = null;
-            Notif = softw.OpenSubKey(RegRoot);
+            RegistryKey maquina = Registry.LocalMachine;
+            RegistryKey software = maquina.OpenSubKey("SoftWare");
+            RegistryKey Notif = software.OpenSubKey(RegRoot);
 
             if (Notif == null)
                 return false;
@@ -36,14 +35,14 @@ namespace jalleVo
 
             try
             {
-                RegistryKey k = Registry.LocalMachine;
-                RegistryKey SOFW = k.OpenSubKey("Software", true);
-                RegistryKey nuevoNotif = SOFW.CreateSubKey(RegRoot);
+                RegistryKey maquina = Registry.LocalMachine;
+                RegistryKey software = maquina.OpenSubKey("Software", true);
+                RegistryKey nuevoNotif = software.CreateSubKey(RegRoot);
 
                 nuevoNotif.SetValue("Contador", 1000);
 
                 nuevoNotif.Close();
-                SOFW.Close();
+                software.Close();
 
             }
             catch { }
@@ -58,22 +57,22 @@ namespace jalleVo
                 string Contador;
                 int intContador;
 
-                RegistryKey r = Registry.LocalMachine;
-                RegistryKey SOFW = r.OpenSubKey("Software", true);
-                RegistryKey Notif = SOFW.OpenSubKey(RegRoot, true);
+                RegistryKey maquina = Registry.LocalMachine;
+                RegistryKey software = maquina.OpenSubKey("Software", true);
+                RegistryKey Notif = software.OpenSubKey(RegRoot, true);
                 Contador = Notif.GetValue("Contador").ToString();
                 intContador = Convert.ToInt32(Contador);
                 Notif.SetValue("Contador", intContador + 1);
                 Notif.CreateSubKey(intContador.ToString());
-                RegistryKey Not = Notif.OpenSubKey(intContador.ToString(), true);
-                Not.SetValue("ID", ID);
-                Not.SetValue("Fecha", Fecha);
-                Not.SetValue("URL", URL);
-                Not.SetValue("Mostrada", "N");
+                RegistryKey nuevaNotif = Notif.OpenSubKey(intContador.ToString(), true);
+                nuevaNotif.SetValue("ID", ID);
+                nuevaNotif.SetValue("Fecha", Fecha);
+                nuevaNotif.SetValue("URL", URL);
+                nuevaNotif.SetValue("Mostrada", "N");
 
-                Not.Close();
+                nuevaNotif.Close();
                 Notif.Close();
-                SOFW.Close();
+                software.Close();
             }
             catch { }
         }
@@ -85,15 +84,15 @@ namespace jalleVo
 
             try
             {
-                RegistryKey r = Registry.LocalMachine;
-                RegistryKey SOFW = r.OpenSubKey("Software", true);
-                RegistryKey Notif = SOFW.OpenSubKey(RegRoot, true);
+                RegistryKey maquina = Registry.LocalMachine;
+                RegistryKey software = maquina.OpenSubKey("Software", true);
+                RegistryKey Notif = software.OpenSubKey(RegRoot, true);
 
                 Contador = Notif.GetValue("Contador").ToString();
                 intContador = Convert.ToInt32(Contador);
 
                 Notif.Close();
-                SOFW.Close();
+                software.Close();
 
                 return intContador;
             }
@@ -103,30 +102,30 @@ namespace jalleVo
         public void PonerMostrada(string IDNotificacion)
         {
             string[] carpetas;
-            RegistryKey CSF;
+            RegistryKey claveNotif;
 
             try
             {
-                RegistryKey softw = Registry.LocalMachine;
-                RegistryKey SOFW = softw.OpenSubKey("Software", true);
-                RegistryKey Notif = SOFW.OpenSubKey(RegRoot, true);
+                RegistryKey maquina = Registry.LocalMachine;
+                RegistryKey software = maquina.OpenSubKey("Software", true);
+                RegistryKey Notif = software.OpenSubKey(RegRoot, true);
                 carpetas = Notif.GetSubKeyNames();
 
                 for (int n = 0; n < carpetas.Length; n++)
                 {
-                    CSF = Notif.OpenSubKey(carpetas[n], true);
+                    claveNotif = Notif.OpenSubKey(carpetas[n], true);
 
-                    if ((string)CSF.GetValue("ID") == IDNotificacion)
+                    if ((string)claveNotif.GetValue("ID") == IDNotificacion)
                     {
-                        CSF.SetValue("Mostrada", "S");
-                        CSF.Close();
+                        claveNotif.SetValue("Mostrada", "S");
+                        claveNotif.Close();
                         // Me salgo
                         break;
                     }
                 }
 
                 Notif.Close();
-                SOFW.Close();
+                software.Close();
             }
             catch
             { }
@@ -135,33 +134,33 @@ namespace jalleVo
         public bool ExisteNotificacion(string ID)
         {
             string[] carpetas;
-            RegistryKey CSF;
+            RegistryKey claveNotif;
 
             try
             {
-                RegistryKey softw = Registry.LocalMachine;
-                RegistryKey SOFW = softw.OpenSubKey("Software");
-                RegistryKey Notif = SOFW.OpenSubKey(RegRoot);
+                RegistryKey maquina = Registry.LocalMachine;
+                RegistryKey software = maquina.OpenSubKey("Software");
+                RegistryKey Notif = software.OpenSubKey(RegRoot);
 
 
                 carpetas = Notif.GetSubKeyNames();
 
                 for (int n = 0; n < carpetas.Length; n++)
                 {
-                    CSF = Notif.OpenSubKey(carpetas[n]);
+                    claveNotif = Notif.OpenSubKey(carpetas[n]);
 
-                    if ((string)CSF.GetValue("ID") == ID)
+                    if ((string)claveNotif.GetValue("ID") == ID)
                     {
-                        CSF.Close();
+                        claveNotif.Close();
                         Notif.Close();
-                        SOFW.Close();
+                        software.Close();
                         return true;
                     }
-                    CSF.Close();
+                    claveNotif.Close();
                 }
 
                 Notif.Close();
-                SOFW.Close();
+                software.Close();
 
                 return false;
             }
@@ -172,23 +171,23 @@ namespace jalleVo
         public bool Mostrada(string ID)
         {
             string[] carpetas;
-            RegistryKey CSF;
+            RegistryKey claveNotif;
 
             try
             {
-                RegistryKey softw = Registry.LocalMachine;
-                RegistryKey SOFW = softw.OpenSubKey("Software");
-                RegistryKey Notif = SOFW.OpenSubKey(RegRoot);
+                RegistryKey maquina = Registry.LocalMachine;
+                RegistryKey software = maquina.OpenSubKey("Software");
+                RegistryKey Notif = software.OpenSubKey(RegRoot);
 
                 carpetas = Notif.GetSubKeyNames();
 
                 for (int n = 0; n < carpetas.Length; n++)
                 {
-                    CSF = Notif.OpenSubKey(carpetas[n]);
+                    claveNotif = Notif.OpenSubKey(carpetas[n]);
 
-                    if ((string)CSF.GetValue("ID") == ID)
+                    if ((string)claveNotif.GetValue("ID") == ID)
                     {
-                        if ((string)CSF.GetValue("Mostrada") == "S")
+                        if ((string)claveNotif.GetValue("Mostrada") == "S")
                         {
                             return true;
                         }
@@ -204,9 +203,9 @@ namespace jalleVo
             string[] carpetas = null;
             try
             {
-                RegistryKey softw = Registry.LocalMachine;
-                RegistryKey SOFW = softw.OpenSubKey("Software", true);
-                RegistryKey Notif = SOFW.OpenSubKey(RegRoot, true);
+                RegistryKey maquina = Registry.LocalMachine;
+                RegistryKey software = maquina.OpenSubKey("Software", true);
+                RegistryKey Notif = software.OpenSubKey(RegRoot, true);
 
                 carpetas = Notif.GetSubKeyNames();
 
@@ -221,9 +220,9 @@ namespace jalleVo
         {
             try
             {
-                RegistryKey softw = Registry.LocalMachine;
-                RegistryKey SOFW = softw.OpenSubKey("Software", true);
-                RegistryKey Notif = SOFW.OpenSubKey(RegRoot, true);
+                RegistryKey maquina = Registry.LocalMachine;
+                RegistryKey software = maquina.OpenSubKey("Software", true);
+                RegistryKey Notif = software.OpenSubKey(RegRoot, true);
 
                 string[] carpetas = Notif.GetSubKeyNames();
                 Array.Sort(carpetas);
@@ -246,12 +245,12 @@ namespace jalleVo
             string[] res ={ "", "", "" };
             // ID, Fecha, URL
 
-            RegistryKey softw, SOFW, Notificacion;
+            RegistryKey maquina, software, Notificacion;
             try
             {
-                softw = Registry.LocalMachine;
-                SOFW = softw.OpenSubKey("Software", true);
-                Notificacion = SOFW.OpenSubKey(RegRoot, true);
+                maquina = Registry.LocalMachine;
+                software = maquina.OpenSubKey("Software", true);
+                Notificacion = software.OpenSubKey(RegRoot, true);
                 Notificacion = Notificacion.OpenSubKey(Carpeta);
 
                 res[0] = (string)Notificacion.GetValue("ID");
@@ -267,11 +266,11 @@ namespace jalleVo
         public void LimpiarAntiguas()
         {
             DateTime hoy = DateTime.Now;
-            RegistryKey CSF = null;
+            RegistryKey claveNotif = null;
 
-            RegistryKey softw = Registry.LocalMachine;
-            RegistryKey SOFW = softw.OpenSubKey("Software", true);
-            RegistryKey Notif = SOFW.OpenSubKey(RegRoot, true);
+            RegistryKey maquina = Registry.LocalMachine;
+            RegistryKey software = maquina.OpenSubKey("Software", true);
+            RegistryKey Notif = software.OpenSubKey(RegRoot, true);
 
             string[] carpetas = Notif.GetSubKeyNames();
 
@@ -279,8 +278,8 @@ namespace jalleVo
             {
                 for (int n = 0; n < carpetas.Length; n++)
                 {
-                    CSF = Notif.OpenSubKey(carpetas[n], true);
-                    string fechaStr = (string)CSF.GetValue("Fecha");
+                    claveNotif = Notif.OpenSubKey(carpetas[n], true);
+                    string fechaStr = (string)claveNotif.GetValue("Fecha");
 
                     // Formato de la fecha 27-03-2005
                     string[] fecha = fechaStr.Split('-');
@@ -293,9 +292,9 @@ namespace jalleVo
 
                 }
             }
-            if (CSF != null) CSF.Close();
+            if (claveNotif != null) claveNotif.Close();
             Notif.Close();
-            SOFW.Close();
+            software.Close();
         }
 
         #endregion GESTION REGISTRO

@@ -165,12 +165,11 @@ namespace jalleVo
 
 		private void InitializeGraphics(bool mostrar) {
 
-			Graphics miGraph;
 			Bitmap miNuevo = (Bitmap)auxFondo.Clone();
-			miGraph = Graphics.FromImage(miNuevo);
+			Graphics miGraph = Graphics.FromImage(miNuevo);
 			System.Console.WriteLine(">> Mostramos el botón: " + mostrar);
 
-			if (mostrar == true)
+			if (mostrar)
 			{
 				miGraph.DrawImage (btmAceptar, AceptarX, AceptarY, btmAceptar.Width, btmAceptar.Height);
 				this.zalvaTec_AddAreaClick("Continuar", AceptarX, AceptarY, AceptarX + btmAceptar.Width, AceptarY + btmAceptar.Height);
@@ -191,7 +190,6 @@ namespace jalleVo
 				string NombreWidget = CurrentUpdate.NombreWidget;
 				Common.RegWidget WidgetConfig = new Common.RegWidget();
 				WidgetConfig.Load(NombreWidget, 0);
-				string FichUpdate = WidgetConfig.RutaExe;
 				FileInfo fiUpdate = new FileInfo(WidgetConfig.RutaExe);
 				if (fiUpdate.Exists)
 				{
@@ -234,7 +232,7 @@ namespace jalleVo
 		private int GetFilesSize(string widget) {
 			int iTam = 0;
 			for(int i = 0; i < miListaFicheros.Length;i++) {
-				Updater.FilesToUpdate up = (Updater.FilesToUpdate)miListaFicheros.GetValue(i);
+				Updater.FilesToUpdate up = miListaFicheros[i];
 				if (up.NombreWidget == widget) {
 					iTam = iTam + up.Tamano;
 				}

@@ -11,12 +11,7 @@ namespace jalleVo
     {
         //Evento
         private RegNoti objRegNoti;
-        private DelegateHayNotificacion d;
-        public event DelegateHayNotificacion HayNotificacion
-        {
-            add { d += value; }
-            remove { d -= value; }
-        }
+        public event DelegateHayNotificacion HayNotificacion;
 
         //Variables
         private System.Timers.Timer crono;
@@ -103,13 +98,13 @@ namespace jalleVo
                 Array.Sort(carpetas);
                 Array.Reverse(carpetas);
 
-                if (d != null)
+                if (HayNotificacion != null)
                 {
                     datosNot = objReg.DatosNotificacion(carpetas[0]);
                     Console.WriteLine("Mostrando Notificacion:" + carpetas[0]);
 
                     if (datosNot[0] != "")
-                        d(datosNot[0], datosNot[1], datosNot[2]);
+                        HayNotificacion(datosNot[0], datosNot[1], datosNot[2]);
                 }
             }
         }
@@ -147,7 +142,6 @@ namespace jalleVo
             // Funcion que abre el archivo indicado en la URL y muestra el resultado
             // por la variable miDataSet de tipo DataSet
 
-            System.Data.DataSet Forecast = miDataSet;
             HttpWebResponse ResponsePID = null;
 
             try
@@ -163,8 +157,8 @@ namespace jalleVo
                 System.IO.Stream StreamPID = ResponsePID.GetResponseStream();
 
                 // Each poll reads the schema again, so the tables of the last one go first.
-                Forecast.Reset();
-                Forecast.ReadXml(StreamPID, System.Data.XmlReadMode.ReadSchema);
+                miDataSet.Reset();
+                miDataSet.ReadXml(StreamPID, System.Data.XmlReadMode.ReadSchema);
 
                 StreamPID.Close();
                 ResponsePID.Close();
@@ -198,7 +192,7 @@ namespace jalleVo
             string URL = "";
             DateTime fechaAux;
 
-            if (d != null)
+            if (HayNotificacion != null)
             {
                 DataTable dTable = datosNot.Tables[0];
                 foreach (DataRow row in dTable.Rows)
@@ -224,7 +218,7 @@ namespace jalleVo
                     if (!objRegNoti.Mostrada(ID))
                     {
                         Console.WriteLine("Evento hay notificacion");
-                        d(ID, Fecha, URL);
+                        HayNotificacion(ID, Fecha, URL);
                         return;
                     }
                 }
