@@ -100,10 +100,8 @@ namespace MetaClases {
 
           public string Enviar(  string tipoMensaje , string XMLMensaje , ref string XMLRespuesta )
         {
-            string TIMESTAMP ; string bufferEnvio ; byte[] dataS ;
-            TIMESTAMP = System.DateTime.Now.Hour + ":" + System.DateTime.Now.Minute + ":" + System.DateTime.Now.Second ;
-            // The third field is the literal "IDENT" here, where the async link sends a time; the
-            // TIMESTAMP built above goes unused.
+            string bufferEnvio ; byte[] dataS ;
+            // The third field is the literal "IDENT" here, where the async link sends a time.
             bufferEnvio = tipoMensaje + "|" + XMLMensaje.Length + "|" + "IDENT" + "|" + XMLMensaje;
 
             System.Console.WriteLine("Mensaje : " + bufferEnvio );

@@ -885,12 +885,11 @@ namespace MetaClient
 		public void GetImage(Form Formulario, string rutaServidor, string varRetorno)
 		{
 			//Utilizar el objeto de transferencia de archivos y enviar el archivo
-			ClientTransfer objClientTransfer = null;
-			objClientTransfer = new ClientTransfer() ;
+			ClientTransfer objClientTransfer = new ClientTransfer();
 
 			//Cancelar la transferencia al cerrarse el formulario
-			MyEvent oMyEventCambiadoNombre = new MyEvent(new MyDelegate(UnDelegado), objClientTransfer);
-			Formulario.Closed += new System.EventHandler(oMyEventCambiadoNombre.DoIt);
+			CierreFormulario cierreFormulario = new CierreFormulario(new CancelarTransferenciaHandler(CancelarTransferencia), objClientTransfer);
+			Formulario.Closed += new System.EventHandler(cierreFormulario.Cerrado);
 
 			//Indicar que eventos queremos escuchar para manejar localmente
 			objClientTransfer.GetImageFin += new FileTransfer.GetImageFinHandler(objClientTransfer_GetImageFin);
@@ -913,12 +912,11 @@ namespace MetaClient
 		public void GetImage(Form Formulario, string rutaServidor, int anchura, int altura, string varRetorno)
 		{
 			//Utilizar el objeto de transferencia de archivos y enviar el archivo
-			ClientTransfer objClientTransfer = null;
-			objClientTransfer = new ClientTransfer() ;
+			ClientTransfer objClientTransfer = new ClientTransfer();
 
 			//Cancelar la transferencia al cerrarse el formulario
-			MyEvent oMyEventCambiadoNombre = new MyEvent(new MyDelegate(UnDelegado), objClientTransfer);
-			Formulario.Closed += new System.EventHandler(oMyEventCambiadoNombre.DoIt);
+			CierreFormulario cierreFormulario = new CierreFormulario(new CancelarTransferenciaHandler(CancelarTransferencia), objClientTransfer);
+			Formulario.Closed += new System.EventHandler(cierreFormulario.Cerrado);
 
 			//Indicar que eventos queremos escuchar para manejar localmente
 			objClientTransfer.GetImageFin += new FileTransfer.GetImageFinHandler(objClientTransfer_GetImageFin);
@@ -948,12 +946,11 @@ namespace MetaClient
 		public void GetImage(Form Formulario, string rutaServidor, string varRetorno, GetImageFinHandler ImageFin)
 		{
 			//Utilizar el objeto de transferencia de archivos y enviar el archivo
-			ClientTransfer objClientTransfer = null;
-			objClientTransfer = new ClientTransfer() ;
+			ClientTransfer objClientTransfer = new ClientTransfer();
 
 			//Cancelar la transferencia al cerrarse el formulario
-			MyEvent oMyEventCambiadoNombre = new MyEvent(new MyDelegate(UnDelegado), objClientTransfer);
-			Formulario.Closed += new System.EventHandler(oMyEventCambiadoNombre.DoIt);
+			CierreFormulario cierreFormulario = new CierreFormulario(new CancelarTransferenciaHandler(CancelarTransferencia), objClientTransfer);
+			Formulario.Closed += new System.EventHandler(cierreFormulario.Cerrado);
 
 			//Indicar que eventos queremos escuchar para manejar localmente
 			objClientTransfer.GetImageFin += new FileTransfer.GetImageFinHandler(ImageFin.Invoke);
@@ -978,12 +975,11 @@ namespace MetaClient
 		public void GetImage(Form Formulario, string rutaServidor, int anchura, int altura, string varRetorno, GetImageFinHandler ImageFin)
 		{
 			//Utilizar el objeto de transferencia de archivos y enviar el archivo
-			ClientTransfer objClientTransfer = null;
-			objClientTransfer = new ClientTransfer() ;
+			ClientTransfer objClientTransfer = new ClientTransfer();
 
 			//Cancelar la transferencia al cerrarse el formulario
-			MyEvent oMyEventCambiadoNombre = new MyEvent(new MyDelegate(UnDelegado), objClientTransfer);
-			Formulario.Closed += new System.EventHandler(oMyEventCambiadoNombre.DoIt);
+			CierreFormulario cierreFormulario = new CierreFormulario(new CancelarTransferenciaHandler(CancelarTransferencia), objClientTransfer);
+			Formulario.Closed += new System.EventHandler(cierreFormulario.Cerrado);
 
 			//Indicar que eventos queremos escuchar para manejar localmente
 			objClientTransfer.GetImageFin += new FileTransfer.GetImageFinHandler(ImageFin.Invoke);
@@ -1004,12 +1000,11 @@ namespace MetaClient
 		public void GetFile(Form Formulario, string rutaServidor, string carpetaLocal)
 		{
 			//Utilizar el objeto de transferencia de archivos y enviar el archivo
-			ClientTransfer objClientTransfer = null;
-			objClientTransfer = new ClientTransfer() ;
+			ClientTransfer objClientTransfer = new ClientTransfer();
 
 			//Cancelar la transferencia al cerrarse el formulario
-			MyEvent oMyEventCambiadoNombre = new MyEvent(new MyDelegate(UnDelegado), objClientTransfer);
-			Formulario.Closed += new System.EventHandler(oMyEventCambiadoNombre.DoIt);
+			CierreFormulario cierreFormulario = new CierreFormulario(new CancelarTransferenciaHandler(CancelarTransferencia), objClientTransfer);
+			Formulario.Closed += new System.EventHandler(cierreFormulario.Cerrado);
 
 			//Indicar que eventos queremos escuchar para manejar localmente
 			objClientTransfer.GetFileFin += new FileTransfer.GetFileFinHandler(objClientTransfer_GetFileFin);
@@ -1045,12 +1040,11 @@ namespace MetaClient
 		public void GetFile(Form Formulario, string rutaServidor, string carpetaLocal, GetFileProgressHandler Progress, GetFileFinHandler Fin)
 		{
 			//Utilizar el objeto de transferencia de archivos y enviar el archivo
-			ClientTransfer objClientTransfer = null;
-			objClientTransfer = new ClientTransfer() ;
+			ClientTransfer objClientTransfer = new ClientTransfer();
 
 			//Cancelar la transferencia al cerrarse el formulario
-			MyEvent oMyEventCambiadoNombre = new MyEvent(new MyDelegate(UnDelegado), objClientTransfer);
-			Formulario.Closed += new System.EventHandler(oMyEventCambiadoNombre.DoIt);
+			CierreFormulario cierreFormulario = new CierreFormulario(new CancelarTransferenciaHandler(CancelarTransferencia), objClientTransfer);
+			Formulario.Closed += new System.EventHandler(cierreFormulario.Cerrado);
 
 			//Indicar que eventos queremos escuchar para manejar localmente
 			objClientTransfer.GetFileFin += new FileTransfer.GetFileFinHandler(Fin.Invoke);
@@ -1078,8 +1072,7 @@ namespace MetaClient
 		{
 			string objCarpetaServidor = carpetaServidor;
 			//Utilizar el objeto de transferencia de archivos y enviar el archivo
-			ClientTransfer objClientTransfer = null;
-			objClientTransfer = new ClientTransfer() ;
+			ClientTransfer objClientTransfer = new ClientTransfer();
 			//Verificar que el path está bien formado para evitar excepciones FileNotFoundException 
 			//en el Server de Aplicaciones
 			if (objCarpetaServidor.LastIndexOf("\\") == (objCarpetaServidor.Length -1))
@@ -1109,8 +1102,8 @@ namespace MetaClient
 			}
 
 			//Cancelar la transferencia al cerrarse el formulario
-			MyEvent oMyEventCambiadoNombre = new MyEvent(new MyDelegate(UnDelegado), objClientTransfer);
-			Formulario.Closed += new System.EventHandler(oMyEventCambiadoNombre.DoIt);
+			CierreFormulario cierreFormulario = new CierreFormulario(new CancelarTransferenciaHandler(CancelarTransferencia), objClientTransfer);
+			Formulario.Closed += new System.EventHandler(cierreFormulario.Cerrado);
 
 			//Indicar que eventos queremos escuchar para manejar localmente
 			objClientTransfer.SendFileFin += new FileTransfer.SendFileFinHandler(objClientTransfer_SendFileFin);
@@ -1155,8 +1148,7 @@ namespace MetaClient
 		{
 			string objCarpetaServidor = carpetaServidor;
 			//Utilizar el objeto de transferencia de archivos y enviar la imagen
-			ClientTransfer objClientTransfer = null;
-			objClientTransfer = new ClientTransfer() ;
+			ClientTransfer objClientTransfer = new ClientTransfer();
 			//Verificar que el path está bien formado para evitar excepciones FileNotFoundException 
 			//en el Server de Aplicaciones
 			if (objCarpetaServidor.LastIndexOf("\\") == (objCarpetaServidor.Length -1))
@@ -1186,8 +1178,8 @@ namespace MetaClient
 			}
 
 			//Cancelar la transferencia al cerrarse el formulario
-			MyEvent oMyEventCambiadoNombre = new MyEvent(new MyDelegate(UnDelegado), objClientTransfer);
-			Formulario.Closed += new System.EventHandler(oMyEventCambiadoNombre.DoIt);
+			CierreFormulario cierreFormulario = new CierreFormulario(new CancelarTransferenciaHandler(CancelarTransferencia), objClientTransfer);
+			Formulario.Closed += new System.EventHandler(cierreFormulario.Cerrado);
 
 			//Indicar que eventos queremos escuchar para manejar localmente
 			objClientTransfer.SendImageFin += new SendImagenFinHandler(objClientTransfer_SendImageFin);
@@ -1255,8 +1247,7 @@ namespace MetaClient
 		/// <returns></returns>
 		public bool ChatConectar(string miIdUsuario)
 		{
-			bool r = false;
-			r = this.ASyncConectar();
+			bool r = this.ASyncConectar();
 			if(r)
 			{
 				System.Threading.Thread.Sleep(80);
@@ -1677,33 +1668,33 @@ namespace MetaClient
 		}
 		#endregion
 
-		private void UnDelegado(object sender, MyEventArgs e) //delegado para cancelar la transferencia de archivos al cerrar el formulario
+		private void CancelarTransferencia(object sender, TransferenciaEventArgs e) //delegado para cancelar la transferencia de archivos al cerrar el formulario
 		{ 
 			e.objClient.Cancelar();
 		}
 
-		private delegate void MyDelegate(object sender, MyEventArgs e);
+		private delegate void CancelarTransferenciaHandler(object sender, TransferenciaEventArgs e);
 
-		private class MyEventArgs : System.EventArgs 
+		private class TransferenciaEventArgs : System.EventArgs 
 		{
 			public ClientTransfer objClient;
-			public MyEventArgs(ClientTransfer myClient)
+			public TransferenciaEventArgs(ClientTransfer myClient)
 			{
 				this.objClient = myClient;
 			}
 		}
-		private class MyEvent
+		private class CierreFormulario
 		{
-			private MyDelegate YouDoIt;
+			private CancelarTransferenciaHandler cancelar;
 			private ClientTransfer miClient;
-			public MyEvent(MyDelegate d, ClientTransfer p)
+			public CierreFormulario(CancelarTransferenciaHandler cancelar, ClientTransfer cliente)
 			{
-				YouDoIt = d;
-				miClient = p;
+				this.cancelar = cancelar;
+				miClient = cliente;
 			}
-			public void DoIt(object sender, System.EventArgs e)
+			public void Cerrado(object sender, System.EventArgs e)
 			{
-				YouDoIt(sender, new MyEventArgs(miClient));
+				cancelar(sender, new TransferenciaEventArgs(miClient));
 			}
 		}
 

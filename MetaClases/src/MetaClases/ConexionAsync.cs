@@ -67,9 +67,8 @@ namespace MetaClases
                 Byte[] bMsg = Encoding.Unicode.GetBytes(myMsg);
                 comSocket.Send(bMsg, bMsg.Length, 0);
             }
-            catch (SocketException e)
+            catch (SocketException)
             {
-                string mensaje = e.Message;
             }
 
             // The keep-alive timer is started even when the connection failed, so its first tick
