@@ -56,13 +56,11 @@ namespace FenriRen
 
 			try 
 			{
-				System.Drawing.Color color;
 				int R = Convert.ToInt32 (Convert.ToUInt32(txtColor.Substring(0,2),16) );
 				int G = Convert.ToInt32 (Convert.ToUInt32(txtColor.Substring(2,2),16) );
 				int B = Convert.ToInt32 (Convert.ToUInt32(txtColor.Substring(4,2),16) );
 
-				color = System.Drawing.Color.FromArgb(R, G, B);
-				return color;
+				return System.Drawing.Color.FromArgb(R, G, B);
 			}	
 			catch
 			{
@@ -103,13 +101,11 @@ namespace FenriRen
 	
 			Color rgb = ColorRGB(color);
 			Graphics Grafico = Graphics.FromImage(BitBase);
-			Pen miLapiz = new Pen(rgb);
-			SolidBrush Pincel = new SolidBrush(ColorRGB(color));
+			SolidBrush Pincel = new SolidBrush(rgb);
 			// The square is always 15x15 px, placed 5 px right of the current text position set by
 			// Posicionar.
 			Grafico.FillRectangle(Pincel, PosX + 5, PosY, 15, 15);
 			Grafico.Dispose();		
-			miLapiz.Dispose();
 			Pincel.Dispose();
 			return BitBase;
 		}
@@ -129,11 +125,9 @@ namespace FenriRen
 
 			Color rgb = ColorRGB(color);
 			Graphics Grafico = Graphics.FromImage(BitBase);
-			Pen miLapiz = new Pen(rgb);
-			SolidBrush Pincel = new SolidBrush(ColorRGB(color));
+			SolidBrush Pincel = new SolidBrush(rgb);
 			Grafico.FillRectangle(Pincel,iniX , iniY, finX - iniX, finY - iniY);
 			Grafico.Dispose();
-			miLapiz.Dispose();
 			Pincel.Dispose();
 			
 			return BitBase;
@@ -205,7 +199,7 @@ namespace FenriRen
 				
                 // In wrap mode the text is laid out in a fixed 240x30 box at (PosX, PosY), and
                 // anything outside that box is clipped.
-                RectangleF cuadro = new RectangleF(new Point(PosX,PosY), new SizeF(new Point(240,30)));
+                RectangleF cuadro = new RectangleF(PosX, PosY, 240, 30);
 				
 				Grafico.DrawString(Texto, drawFont, pincel, cuadro, drawformat);
 
@@ -233,9 +227,8 @@ namespace FenriRen
 			drawSFont = new Font(this.Fuente, Tamano, FontStyle.Bold);
 			drawFont = new Font(this.Fuente, Tamano, FontStyle.Bold);
 
-			SizeF drawSize;
 			Graphics Grafico = Graphics.FromImage(bitmap);		
-			drawSize = Grafico.MeasureString(texto, drawSFont);
+			SizeF drawSize = Grafico.MeasureString(texto, drawSFont);
 			Grafico.Dispose();
 			return (drawSize);
             

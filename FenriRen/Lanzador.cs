@@ -196,30 +196,30 @@ namespace FenriRen
 
         private void InitializeGraphics()
         {
-            jalleVo.Util comollamar = new jalleVo.Util();
-            auxFondo = comollamar.ImagenDeRecursos("Complementos.imagenes.buscador.png");
-            FondoBuscador = comollamar.ImagenDeRecursos("Complementos.imagenes.buscador.png");
-            FondoResultados = comollamar.ImagenDeRecursos("Complementos.imagenes.resultados.png");
-            CerrarBuscador = comollamar.ImagenDeRecursos("Complementos.imagenes.cerrar.png");
-            CerrarResultados = comollamar.ImagenDeRecursos("Complementos.imagenes.cerrar_extendido.png");
-            RecogerBuscador = comollamar.ImagenDeRecursos("Complementos.imagenes.btn_arriba.png");
-            btmPrevioOn = comollamar.ImagenDeRecursos("Complementos.imagenes.previo_on.png");
-            btmPrevioOff = comollamar.ImagenDeRecursos("Complementos.imagenes.previo_off.png");
-            btmSiguienteOn = comollamar.ImagenDeRecursos("Complementos.imagenes.siguiente_on.png");
-            btmSiguienteOff = comollamar.ImagenDeRecursos("Complementos.imagenes.siguiente_off.png");
-            btmEstrellasB = comollamar.ImagenDeRecursos("Complementos.imagenes.estrellas.tapa_estrellas_blanca.png");
-            btmEstrellasG = comollamar.ImagenDeRecursos("Complementos.imagenes.estrellas.tapa_estrellas_gris.png");
+            jalleVo.Util util = new jalleVo.Util();
+            auxFondo = util.ImagenDeRecursos("Complementos.imagenes.buscador.png");
+            FondoBuscador = util.ImagenDeRecursos("Complementos.imagenes.buscador.png");
+            FondoResultados = util.ImagenDeRecursos("Complementos.imagenes.resultados.png");
+            CerrarBuscador = util.ImagenDeRecursos("Complementos.imagenes.cerrar.png");
+            CerrarResultados = util.ImagenDeRecursos("Complementos.imagenes.cerrar_extendido.png");
+            RecogerBuscador = util.ImagenDeRecursos("Complementos.imagenes.btn_arriba.png");
+            btmPrevioOn = util.ImagenDeRecursos("Complementos.imagenes.previo_on.png");
+            btmPrevioOff = util.ImagenDeRecursos("Complementos.imagenes.previo_off.png");
+            btmSiguienteOn = util.ImagenDeRecursos("Complementos.imagenes.siguiente_on.png");
+            btmSiguienteOff = util.ImagenDeRecursos("Complementos.imagenes.siguiente_off.png");
+            btmEstrellasB = util.ImagenDeRecursos("Complementos.imagenes.estrellas.tapa_estrellas_blanca.png");
+            btmEstrellasG = util.ImagenDeRecursos("Complementos.imagenes.estrellas.tapa_estrellas_gris.png");
 
             // The button language comes from Start.idioma, not from this instance's idioma field.
             if (Start.idioma == "es")
             {
-                btnDescargar = comollamar.ImagenDeRecursos("Complementos.imagenes.btn_descargar_es.png");
-                btnIrWeb = comollamar.ImagenDeRecursos("Complementos.imagenes.btn_irweb_es.png");
+                btnDescargar = util.ImagenDeRecursos("Complementos.imagenes.btn_descargar_es.png");
+                btnIrWeb = util.ImagenDeRecursos("Complementos.imagenes.btn_irweb_es.png");
             }
             else
             {
-                btnDescargar = comollamar.ImagenDeRecursos("Complementos.imagenes_en.btn_descargar_en.png");
-                btnIrWeb = comollamar.ImagenDeRecursos("Complementos.imagenes_en.btn_irweb_en.png");
+                btnDescargar = util.ImagenDeRecursos("Complementos.imagenes_en.btn_descargar_en.png");
+                btnIrWeb = util.ImagenDeRecursos("Complementos.imagenes_en.btn_irweb_en.png");
             }
             
             btmBuscando = new Bitmap[8];
@@ -228,7 +228,7 @@ namespace FenriRen
                 // Frame names are built as "f0" plus 1 to 8, giving engra_ani_f01 to
                 // engra_ani_f08. This pattern only holds up to 9 frames; a tenth would be named
                 // f010.
-                btmBuscando[i] = comollamar.ImagenDeRecursos("Complementos.imagenes.engranajes.engra_ani_f0" + (i + 1).ToString() + ".png");
+                btmBuscando[i] = util.ImagenDeRecursos("Complementos.imagenes.engranajes.engra_ani_f0" + (i + 1).ToString() + ".png");
             }
         }
 
@@ -252,40 +252,39 @@ namespace FenriRen
 
         public void DibujaBase()
         {
-            Bitmap dibu;
-            Dibuja comollamar = new Dibuja();
-            jalleVo.Util comollamar2 = new jalleVo.Util();
+            Bitmap fondo;
+            Dibuja dibujo = new Dibuja();
 
 
             if (Extendido)
             {
                 //Fondo
-                dibu = new Bitmap(FondoResultados.Width + CerrarBuscador.Width, FondoResultados.Height);
-                dibu = comollamar.PonImagen(dibu, FondoResultados, 0, 0);
+                fondo = new Bitmap(FondoResultados.Width + CerrarBuscador.Width, FondoResultados.Height);
+                fondo = dibujo.PonImagen(fondo, FondoResultados, 0, 0);
 
                 //Recoger
-                comollamar.PosX = BarraEstadoX1;
-                comollamar.PosY = BarraEstadoY1;
+                dibujo.PosX = BarraEstadoX1;
+                dibujo.PosY = BarraEstadoY1;
                 // Font, colour and size set here also apply to the page label drawn further down,
                 // which does not set them again.
-                comollamar.Fuente = "Arial";
-                comollamar.ColorFuente = "666666";
-                comollamar.Tamano = 9;
+                dibujo.Fuente = "Arial";
+                dibujo.ColorFuente = "666666";
+                dibujo.Tamano = 9;
                 
-                dibu = comollamar.PonImagen(dibu, RecogerBuscador, BotonRecogerX1, BotonRecogerY1);
+                fondo = dibujo.PonImagen(fondo, RecogerBuscador, BotonRecogerX1, BotonRecogerY1);
 
                 //Buscando
                 if (Buscando)
                 {
-                    dibu = comollamar.PonImagen(dibu, btmBuscando[ContadorBuscando], 180, 200);
+                    fondo = dibujo.PonImagen(fondo, btmBuscando[ContadorBuscando], 180, 200);
                 }
 
                 if (errorMsg != null && errorMsg != "")
                 {
-                    comollamar.Sombra = false;
-                    comollamar.PosX = 130;
-                    comollamar.PosY = 200;
-                    dibu = comollamar.PonTexto(dibu, errorMsg);
+                    dibujo.Sombra = false;
+                    dibujo.PosX = 130;
+                    dibujo.PosY = 200;
+                    fondo = dibujo.PonTexto(fondo, errorMsg);
                 }
 
 
@@ -303,11 +302,11 @@ namespace FenriRen
                         texto = "page " + actPagina.ToString();
                     }
 
-                    comollamar.Sombra = false;
+                    dibujo.Sombra = false;
                     // Centres the page label on BarraEstadoX1. For example, a text 50 px wide
                     // gives PosX = 203 - 25 = 178.
-                    comollamar.PosX = BarraEstadoX1 - Convert.ToInt32(comollamar.AnchoFuente(dibu, texto).Width / 2);
-                    dibu = comollamar.PonTexto(dibu, texto);
+                    dibujo.PosX = BarraEstadoX1 - Convert.ToInt32(dibujo.AnchoFuente(fondo, texto).Width / 2);
+                    fondo = dibujo.PonTexto(fondo, texto);
 
                 }
 
@@ -315,55 +314,55 @@ namespace FenriRen
                 //Boton anterior 
                 if (PonerBotAnterior())
                 {
-                    dibu = comollamar.PonImagen(dibu, btmPrevioOn, botPrevioX1, botPrevioY1);
+                    fondo = dibujo.PonImagen(fondo, btmPrevioOn, botPrevioX1, botPrevioY1);
                 }
                 else
                 {
-                    dibu = comollamar.PonImagen(dibu, btmPrevioOff, botPrevioX1, botPrevioY1);
+                    fondo = dibujo.PonImagen(fondo, btmPrevioOff, botPrevioX1, botPrevioY1);
                 }
 
                 //Boton siguiente
                 if (PonerBotSiguiente())
                 {
-                    dibu = comollamar.PonImagen(dibu, btmSiguienteOn, botSiguienteX1, botSiguienteY1);
+                    fondo = dibujo.PonImagen(fondo, btmSiguienteOn, botSiguienteX1, botSiguienteY1);
                 }
                 else
                 {
-                    dibu = comollamar.PonImagen(dibu, btmSiguienteOff, botSiguienteX1, botSiguienteY1);
+                    fondo = dibujo.PonImagen(fondo, btmSiguienteOff, botSiguienteX1, botSiguienteY1);
                 }
 
             }
             else
             {
-                dibu = new Bitmap(FondoBuscador.Width + CerrarBuscador.Width, FondoBuscador.Height);
-                dibu = comollamar.PonImagen(dibu, FondoBuscador, 0, 0);
+                fondo = new Bitmap(FondoBuscador.Width + CerrarBuscador.Width, FondoBuscador.Height);
+                fondo = dibujo.PonImagen(fondo, FondoBuscador, 0, 0);
             }
 
             // The provider name is drawn at (107, 28), inside the menu hot zone 93–170 × 24–40.
-            comollamar.PosX = MenuBuscarX1 + 14;
-            comollamar.PosY = MenuBuscarY1 + 4;
-            comollamar.Fuente = "Arial";
-            comollamar.Tamano = 8;
-            comollamar.Sombra = false;
-            comollamar.ColorFuente = "ffffff";
-            dibu = comollamar.PonTexto(dibu, VideoProvider);
+            dibujo.PosX = MenuBuscarX1 + 14;
+            dibujo.PosY = MenuBuscarY1 + 4;
+            dibujo.Fuente = "Arial";
+            dibujo.Tamano = 8;
+            dibujo.Sombra = false;
+            dibujo.ColorFuente = "ffffff";
+            fondo = dibujo.PonTexto(fondo, VideoProvider);
 
 
             if (MostrarTab)
             {
                 if (Extendido)
                 {
-                    dibu = comollamar.PonImagen(dibu, CerrarResultados, TabX1, TabY1);
+                    fondo = dibujo.PonImagen(fondo, CerrarResultados, TabX1, TabY1);
                 }
                 else
                 {
                     // The collapsed tab image is drawn 2 px further left than the extended one.
-                    dibu = comollamar.PonImagen(dibu, CerrarBuscador, TabX1 - 2, TabY1);
+                    fondo = dibujo.PonImagen(fondo, CerrarBuscador, TabX1 - 2, TabY1);
                 }
                 
             }
 
-            base.zalvaTec_CambiarFondo(dibu);
+            base.zalvaTec_CambiarFondo(fondo);
 
         }
 
@@ -613,7 +612,7 @@ namespace FenriRen
                     // Shows at most three results starting at indice, and stops early on a short
                     // list. index ends as the last shown position and totVideos as the count,
                     // which the next-button check depends on.
-                    for (int i = indice; i < lisVideosYouTube.Length && i < indice + 3; i++)
+                    for (int i = indice; i < lisVideosYouTube.Length && i < indice + tamPagina; i++)
                     {
                         VideosYouTube.video vid = lisVideosYouTube[i];
                         ContYouTube con = new ContYouTube(this, vid);
@@ -638,7 +637,7 @@ namespace FenriRen
 
                 case "Google":
 
-                    for (int i = indice; i < lisVideosGoogle.Length && i < indice + 3; i++)
+                    for (int i = indice; i < lisVideosGoogle.Length && i < indice + tamPagina; i++)
                     {
                         VideosGoogle.video vid = lisVideosGoogle[i];
 
@@ -686,7 +685,7 @@ namespace FenriRen
                 // The next button is enabled only when the last page was full. For example, three
                 // results on page 2 enable it; two results do not. If the next page then comes
                 // back empty, the "no more videos" message is shown.
-                if (totVideos == 3)
+                if (totVideos == tamPagina)
                 {
                     return true;
                 }

@@ -153,8 +153,6 @@ namespace NorroNia
         private void CrearFondo()
         {
             //Creo un Bitmap del fondo de Venga, y genero un textGraphics para volcar texto sobre él;
-            Graphics textGraphics;
-            Font fuente;
             Bitmap fondoSuperior = (Bitmap)pictureSup.Image;
             Bitmap fondoInferior = (Bitmap)pictureInf.Image;
             Bitmap fondoIntermedio = (Bitmap)pictureMed.Image;
@@ -170,7 +168,7 @@ namespace NorroNia
 
             Image imagenVacia = new Bitmap(1, 1);
             Graphics graficos = Graphics.FromImage(imagenVacia);
-            fuente = new Font(this.Fuente, this.Tamano, FontStyle.Regular);
+            Font fuente = new Font(this.Fuente, this.Tamano, FontStyle.Regular);
 
             SizeF sizeString = graficos.MeasureString(texto, fuente);
 
@@ -192,7 +190,7 @@ namespace NorroNia
             xFondo = fondoSuperior.Width;
             Bitmap fondoVenga = new Bitmap(xFondo, yFondo);
 
-            textGraphics = Graphics.FromImage(fondoVenga);
+            Graphics textGraphics = Graphics.FromImage(fondoVenga);
 
             //limpio toda la imágen.
             SolidBrush trans = new SolidBrush(System.Drawing.Color.Transparent);

@@ -138,14 +138,14 @@ namespace FenriRen
 				myResponse = (HttpWebResponse)myRequest.GetResponse();
 				Stream st = myResponse.GetResponseStream();
 				UTF8Encoding enc = new System.Text.UTF8Encoding();                                                                           
-				TextReader tr = new StreamReader(st, enc);				
+				TextReader lector = new StreamReader(st, enc);				
 				XmlSerializer xmls =new XmlSerializer(typeof(YouTubeResponse));
 				
-				YouTubeResponse y =(YouTubeResponse)xmls.Deserialize(tr);
+				YouTubeResponse respuesta =(YouTubeResponse)xmls.Deserialize(lector);
 				myResponse.Close();
 				
 				avisado = true;
-				DelegateFinThread(y);	
+				DelegateFinThread(respuesta);	
 	
 			}
 			catch
@@ -199,7 +199,7 @@ namespace FenriRen
 			{
 				if (res == Resultado.Ok)
 				{
-					jalleVo.Util ut = new jalleVo.Util();
+					jalleVo.Util util = new jalleVo.Util();
 					for (int i = 0; i < resLista.Length; i++)
 					{
 						video vid = resLista[i];
@@ -223,10 +223,9 @@ namespace FenriRen
 
 						try 
 						{
-						Bitmap img ;
-						img = ut.ImageFromWeb(vid.thumbnailUrl);
+						Bitmap img = util.ImageFromWeb(vid.thumbnailUrl);
 						// On any failure the image stays null but the video is still reported.
-						vid.image = (Bitmap)ut.FixedSize(img, 100, 74);
+						vid.image = (Bitmap)util.FixedSize(img, 100, 74);
 						}
 						catch 
 						{

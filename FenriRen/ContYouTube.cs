@@ -225,20 +225,20 @@ namespace FenriRen
         public Point PosicionarLado(zalvaTec Padre, zalvaTec Hijo)
         {
             Point Posicion = new Point();
-            int PosH, PosW;
-            PosW = Padre.Top;
+            int PosX;
+            int PosY = Padre.Top;
 
             // The child goes left of the parent only if it fits with room to spare. Otherwise it
             // goes to the right edge. Parent Left 300 and child Width 400 gives the right side.
             if (Padre.Left - Hijo.Width > 0)
             {
-                PosH = Padre.Left - Hijo.Width;
+                PosX = Padre.Left - Hijo.Width;
             }         
             else
-                PosH = Padre.Left + Padre.Width;
+                PosX = Padre.Left + Padre.Width;
 
-            Posicion.X = PosH;
-            Posicion.Y = PosW;
+            Posicion.X = PosX;
+            Posicion.Y = PosY;
             return Posicion;
         }
         private Bitmap CajaEstrellasPeque(double puntuacion)
@@ -249,15 +249,15 @@ namespace FenriRen
             int imgHeight = 17;
             Bitmap bmpBarra = new Bitmap(imgWidth, imgHeight);
             Graphics drawingArea = Graphics.FromImage(bmpBarra);
-            System.Drawing.SolidBrush blueBrush = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(214, 214, 214));
-            drawingArea.FillRectangle(blueBrush, 0, 0, imgWidth, imgHeight);
+            System.Drawing.SolidBrush brushFondo = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(214, 214, 214));
+            drawingArea.FillRectangle(brushFondo, 0, 0, imgWidth, imgHeight);
 
             // Scales a 0–5 rating to a percentage, then to the 72 px bar width. For example, 3.5
             // gives 350 / 5 = 70, and 72 * 70 / 100 = 50 px.
             int puntBarra = ((int)(puntuacion * 100)) / 5;
-            int AnchoBarra = (72* puntBarra)/ 100;
-            System.Drawing.SolidBrush blueBrush2 = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(255, 0, 0));
-            drawingArea.FillRectangle(blueBrush2, 0, 0, AnchoBarra, bmpBarra.Height);
+            int AnchoBarra = (imgWidth* puntBarra)/ 100;
+            System.Drawing.SolidBrush brushBarra = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(255, 0, 0));
+            drawingArea.FillRectangle(brushBarra, 0, 0, AnchoBarra, bmpBarra.Height);
 
             
             if (this.BackColor == ColorBlanco)
@@ -269,8 +269,8 @@ namespace FenriRen
                 drawingArea.DrawImage(Padre.btmEstrellasG, 0, 0, Padre.btmEstrellasG.Width, Padre.btmEstrellasG.Height);
             }
             drawingArea.Dispose();
-            blueBrush.Dispose();
-            blueBrush2.Dispose();
+            brushFondo.Dispose();
+            brushBarra.Dispose();
 
             return bmpBarra;
         }

@@ -86,7 +86,7 @@ namespace FenriRen
 			this.pageSize = pageSize;
 			
 			threadBuscar = new Thread(new ThreadStart(this.BeginBuscar));
-			threadBuscar.Name = "YouTube";
+			threadBuscar.Name = "GoogleVideo";
 			threadBuscar.Start();
 		}
 
@@ -113,10 +113,9 @@ namespace FenriRen
 			myURL = myURL + "&page=" + this.pageIndex.ToString();
 			myURL = myURL + "&num=" + this.pageSize.ToString();
 			myURL = myURL + "&output=rss";
-			System.Collections.ArrayList Lista;
-			Lista = new ArrayList();
+			System.Collections.ArrayList Lista = new ArrayList();
 			video vid;
-			jalleVo.Util ut = new jalleVo.Util();
+			jalleVo.Util util = new jalleVo.Util();
 			// isItem is true while the reader is inside an item. The start index and total count
 			// read outside items are copied into every video.
 			bool isItem = false;
@@ -133,32 +132,32 @@ namespace FenriRen
 			
 				myResponse = (HttpWebResponse)myRequest.GetResponse();
 				Stream myStream = myResponse.GetResponseStream();
-				XmlTextReader tr  = new XmlTextReader(myStream);
+				XmlTextReader lector  = new XmlTextReader(myStream);
 				// Whitespace between elements is skipped, so each Read below lands on an element.
-				tr.WhitespaceHandling = WhitespaceHandling.None;
+				lector.WhitespaceHandling = WhitespaceHandling.None;
 				// With no resolver, DTDs and external entities referenced by the feed are not
 				// fetched.
-				tr.XmlResolver = null;
-				while(tr.Read())
+				lector.XmlResolver = null;
+				while(lector.Read())
 				{
-					switch(tr.NodeType)
+					switch(lector.NodeType)
 					{
 						case XmlNodeType.Element:
 							// A new item starts with none of the previous item's values.
-							if (tr.Name == "item") { isItem = true; vidTitulo = vidImagen = vidLink = vidCode = vidDescripcion = vidDescargaFLV = vidDescargaAVI = vidDescargaMP4 = ""; }
+							if (lector.Name == "item") { isItem = true; vidTitulo = vidImagen = vidLink = vidCode = vidDescripcion = vidDescargaFLV = vidDescargaAVI = vidDescargaMP4 = ""; }
 							if (!isItem)
 							{	
-								switch(tr.Name)
+								switch(lector.Name)
 								{
 									case "openSearch:startIndex":
 										// Read steps from the start tag to its text node, whose
 										// Value is the element content.
-										tr.Read();
-										vidPagina = tr.Value;
+										lector.Read();
+										vidPagina = lector.Value;
 										break;
 									case "openSearch:totalResults":
-										tr.Read();
-										vidTotalRegs = tr.Value;
+										lector.Read();
+										vidTotalRegs = lector.Value;
 										// A total of zero ends the search at once with
 										// VideosNoEncontrados. A non-numeric total throws and is
 										// reported as SinRespuesta.
@@ -174,58 +173,58 @@ namespace FenriRen
 							}
 	
 							if (isItem)
-								switch(tr.Name)
+								switch(lector.Name)
 							{
 								case "openSearch:startIndex":
-									tr.Read();
-									vidPagina = tr.Value;
+									lector.Read();
+									vidPagina = lector.Value;
 									break;
 								case "openSearch:totalResults":
-									tr.Read();
-									vidTotalRegs = tr.Value;
+									lector.Read();
+									vidTotalRegs = lector.Value;
 									break;
 								// Only titles inside an item are kept; the channel title is
 								// ignored because isItem is still false there.
 								case "title":
-									tr.Read();
-									System.Console.WriteLine("TITLE=>" + tr.Value);
-									vidTitulo = tr.Value;
+									lector.Read();
+									System.Console.WriteLine("TITLE=>" + lector.Value);
+									vidTitulo = lector.Value;
 									break;
 								case "guid":
-									tr.Read();
-									vidLink =tr.Value;
+									lector.Read();
+									vidLink =lector.Value;
 									// Removing the videoplay?docid= prefix from the guid leaves
 									// the docid, which the player markup needs.
-									vidCode = tr.Value.Replace("http://video.google.com/videoplay?docid=","");
+									vidCode = lector.Value.Replace("http://video.google.com/videoplay?docid=","");
 									break;
 								// This expects three consecutive child nodes and takes the first
 								// attribute of each, in the order FLV, AVI, MP4. A different order
 								// or count shifts the values.
 								case "media:content":
-									tr.Read();
-									tr.MoveToFirstAttribute();
-									vidDescargaFLV = tr.Value;
-									tr.Read();
-									tr.MoveToFirstAttribute();
-									vidDescargaAVI = tr.Value;			
-									tr.Read();
-									tr.MoveToFirstAttribute();
-									vidDescargaMP4 = tr.Value;						
+									lector.Read();
+									lector.MoveToFirstAttribute();
+									vidDescargaFLV = lector.Value;
+									lector.Read();
+									lector.MoveToFirstAttribute();
+									vidDescargaAVI = lector.Value;			
+									lector.Read();
+									lector.MoveToFirstAttribute();
+									vidDescargaMP4 = lector.Value;						
 									break;
 								case "media:description":
-									tr.Read();
-									vidDescripcion =tr.Value;
+									lector.Read();
+									vidDescripcion =lector.Value;
 									break;
 								case "media:thumbnail":
 									// The thumbnail URL comes from the element's first attribute,
 									// not from its text.
-									tr.MoveToFirstAttribute();
-									vidImagen =tr.Value;
+									lector.MoveToFirstAttribute();
+									vidImagen =lector.Value;
 								   break;									
 							}
 							break;
 						case XmlNodeType.EndElement:
-							if (tr.Name == "item")
+							if (lector.Name == "item")
 							{
 								isItem = false;
                                 vidHTML = "<embed style=\"width:332px; height:272px;\"  id=\"VideoPlayback\" align=\"middle\" type=\"application/x-shockwave-flash\"";
@@ -251,9 +250,8 @@ namespace FenriRen
 								// On failure vidBitmap stays null and the video is still added.
 								try 
 								{
-									Bitmap img ;
-									img = ut.ImageFromWeb(vidImagen);
-									vid.vidBitmap = (Bitmap)ut.FixedSize(img, 100, 74);
+									Bitmap img = util.ImageFromWeb(vidImagen);
+									vid.vidBitmap = (Bitmap)util.FixedSize(img, 100, 74);
 								}
 								catch 
 								{

@@ -16,10 +16,8 @@ namespace FenriRen
             this.Video = Video;
             this.Padre = Padre;
 
-            jalleVo.Util Util = new jalleVo.Util();
-
             InitializeComponent();
-            this.Imagen.Image = (Image)Video.vidBitmap;
+            this.Imagen.Image = Video.vidBitmap;
             this.labTitle.Text = TruncaTexto.Truncar(this.labTitle, Video.vidTitulo);
             this.labDescrip.Text = TruncaTexto.Truncar(this.labDescrip, Video.vidDescripcion);
 
@@ -47,16 +45,16 @@ namespace FenriRen
         void miControl_Click(object sender, EventArgs e)
         {
             int i;
-            Point objPos = new Point(0, 0); ;
+            Point objPos = new Point(0, 0);
 
             //Cierra la ventana ya abierta para abrir la nueva.
             if (Global.objWidgetVideo != null)
             {
                 // The old player's location is reused so the new one opens in the same place. With
                 // no player open, objPos stays (0,0), and only X is tested below.
-                objPos = ((Form)Global.objWidgetVideo).Location;
+                objPos = Global.objWidgetVideo.Location;
 
-                ((Form)Global.objWidgetVideo).Close();
+                Global.objWidgetVideo.Close();
             }
 
             //Es el id del video, lo pásamos al Player e indicamos el tipo de vídeo
@@ -68,17 +66,17 @@ namespace FenriRen
             if (objPos.X == 0)
             {
                 //Abrimos el player por primera vez a un lado de la ventana padre
-                ((Form)Global.objWidgetVideo).Location = PosicionarLado(Padre, Global.objWidgetVideo);
+                Global.objWidgetVideo.Location = PosicionarLado(Padre, Global.objWidgetVideo);
             }
             else
             {
                 //Abrimos el player ya en la última posición y sin pasar por el padre.
-                ((Form)Global.objWidgetVideo).Location = objPos;
+                Global.objWidgetVideo.Location = objPos;
             }
 
             //Comprobamos que se ha cerrado el player
-            ((Component)Global.objWidgetVideo).Disposed += new EventHandler(objWidgetVideo_Disposed);
-            ((Control)Global.objWidgetVideo).Show();
+            Global.objWidgetVideo.Disposed += new EventHandler(objWidgetVideo_Disposed);
+            Global.objWidgetVideo.Show();
 
         }
 

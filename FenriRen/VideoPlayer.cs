@@ -23,30 +23,30 @@ namespace FenriRen
         private int indexVideo;
         private int tipoVideo;
         private ContextMenu downMenu;
-        private int LogoX1 = 0x129;
-        private int LogoX2 = 0x150;
-        private int LogoY1 = 0x1a;
-        private int LogoY2 = 0x2a;
-        private int CreditosX1 = 0x156;
+        private int LogoX1 = 297;
+        private int LogoX2 = 336;
+        private int LogoY1 = 26;
+        private int LogoY2 = 42;
+        private int CreditosX1 = 342;
         private int CreditosX2 = 352;
         private int CreditosY1 = 28;
         private int CreditosY2 = 40;
-        private int WebX1 = 0xca;
-        private int WebX2 = 0x12e;
-        private int WebY1 = 0x156;
+        private int WebX1 = 202;
+        private int WebX2 = 302;
+        private int WebY1 = 342;
         private int WebY2 = 364;
-        private int desX = 0x30;
+        private int desX = 48;
         private int desY = 340;
-        private int irX = 0xb5;
+        private int irX = 181;
         private int irY = 340;
-        private int botDescargarX1 = 0x47;
+        private int botDescargarX1 = 71;
         private int botDescargarY1 = 340;
-        private int botDescargarX2 = 0x94;
-        private int botDescargarY2 = 0x16a;
-        private int botIrWebX1 = 0xcc;
+        private int botDescargarX2 = 148;
+        private int botDescargarY2 = 362;
+        private int botIrWebX1 = 204;
         private int botIrWebY1 = 340;
-        private int botIrWebX2 = 0x12d;
-        private int botIrWebY2 = 0x16b;
+        private int botIrWebX2 = 301;
+        private int botIrWebY2 = 363;
         private IContainer components = null;
         private MiWebBrowser webBrowser;
         private System.Windows.Forms.Label labContext;
@@ -60,7 +60,7 @@ namespace FenriRen
             this.InitializeGraphics();
             base.CerrarX1 = 1;
             this.cronoExtender = new Timer();
-            this.cronoExtender.Interval = 0x3e8;
+            this.cronoExtender.Interval = 1000;
             this.cronoExtender.Tick += new EventHandler(this.cronoExtender_Tick);
             this.cronoEsperar = new Timer();
             this.cronoEsperar.Interval = 100;
@@ -72,23 +72,23 @@ namespace FenriRen
             if (tipoVideo == 2)
             {
                 base.zalvaTec_AddAreaClick("Descargar", this.botDescargarX1, this.botDescargarY1, this.botDescargarX2, this.botDescargarY2);
-                string text1;
-                string text2;
-                string text3;
+                string textoAVI;
+                string textoFLV;
+                string textoMP4;
                 if (Start.idioma == "es")
                 {
-                    text1 = "Descargar video en formato \"avi\"";
-                    text2 = "Descargar video en formato \"flv\"";
-                    text3 = "Descargar video en formato \"MP4\"";
+                    textoAVI = "Descargar video en formato \"avi\"";
+                    textoFLV = "Descargar video en formato \"flv\"";
+                    textoMP4 = "Descargar video en formato \"MP4\"";
                 }
                 else
                 {
-                    text1 = "Download video in \"avi\" format. ";
-                    text2 = "Download video in  \"flv\" format. ";
-                    text3 = "Download video in  \"MP4\" format. ";
+                    textoAVI = "Download video in \"avi\" format. ";
+                    textoFLV = "Download video in  \"flv\" format. ";
+                    textoMP4 = "Download video in  \"MP4\" format. ";
                 }
                 this.downMenu = new ContextMenu();
-                this.downMenu.MenuItems.AddRange(new MenuItem[] { new MenuItem(text1, new EventHandler(this.OpcionDes_Click)), new MenuItem(text2, new EventHandler(this.OpcionDes_Click)), new MenuItem(text3, new EventHandler(this.OpcionDes_Click)) });
+                this.downMenu.MenuItems.AddRange(new MenuItem[] { new MenuItem(textoAVI, new EventHandler(this.OpcionDes_Click)), new MenuItem(textoFLV, new EventHandler(this.OpcionDes_Click)), new MenuItem(textoMP4, new EventHandler(this.OpcionDes_Click)) });
             }
             base.zalvaTec_AddAreaClick("IrWeb", this.botIrWebX1, this.botIrWebY1, this.botIrWebX2, this.botIrWebY2);
         }
@@ -107,11 +107,11 @@ namespace FenriRen
 
         private void VideoPlayer_Load(object sender, EventArgs e)
         {
-            base.CerrarX1 = 0x15c;
+            base.CerrarX1 = 348;
             base.CerrarY1 = 15;
             Dibuja drw = new Dibuja();
-            Bitmap b = new Bitmap(this.btmVisor.Width + this.btmCerrar.Width, this.btmVisor.Height);
-            b = drw.PonImagen(b, this.btmVisor, 0, 0);
+            Bitmap fondo = new Bitmap(this.btmVisor.Width + this.btmCerrar.Width, this.btmVisor.Height);
+            fondo = drw.PonImagen(fondo, this.btmVisor, 0, 0);
             switch (this.tipoVideo)
             {
                 case 1:
@@ -119,15 +119,15 @@ namespace FenriRen
                     break;
 
                 case 2:
-                    b = drw.PonImagen(b, Lanzador.btnDescargar, this.desX, this.desY);
+                    fondo = drw.PonImagen(fondo, Lanzador.btnDescargar, this.desX, this.desY);
                     this.VideoGoogle = Lanzador.lisVideosGoogle[this.indexVideo];
                     break;
 
                 default:
                     break;
             }
-            drw.PonImagen(b, Lanzador.btnIrWeb, this.irX, this.irY);
-            this.btmVisor = (Bitmap) b.Clone();
+            drw.PonImagen(fondo, Lanzador.btnIrWeb, this.irX, this.irY);
+            this.btmVisor = (Bitmap) fondo.Clone();
             this.BackgroundImage = this.btmVisor;
             this.cronoEsperar.Start();
         }
@@ -141,14 +141,14 @@ namespace FenriRen
 
         private void DibujaBase()
         {
-            Bitmap b = new Bitmap(this.btmVisor.Width + this.btmCerrar.Width, this.btmVisor.Height);
+            Bitmap fondo = new Bitmap(this.btmVisor.Width + this.btmCerrar.Width, this.btmVisor.Height);
             Dibuja drw = new Dibuja();
-            b = drw.PonImagen(b, this.btmVisor, 0, 0);
+            fondo = drw.PonImagen(fondo, this.btmVisor, 0, 0);
             if (this.MostrarTab)
             {
-                b = drw.PonImagen(b, this.btmCerrar, base.CerrarX1, base.CerrarY1);
+                fondo = drw.PonImagen(fondo, this.btmCerrar, base.CerrarX1, base.CerrarY1);
             }
-            base.zalvaTec_CambiarFondo(b);
+            base.zalvaTec_CambiarFondo(fondo);
         }
 
         private void cronoExtender_Tick(object sender, EventArgs e)
@@ -168,7 +168,6 @@ namespace FenriRen
 
         private void cronoEsperar_Tick(object sender, EventArgs e)
         {
-            string str;
             string texto = "";
             this.cronoEsperar.Stop();
             switch (this.tipoVideo)
@@ -184,17 +183,17 @@ namespace FenriRen
                 default:
                     break;
             }
-            str = "<html><head></head><body style=\" margin: 0; padding: 0; background-color: #000000\">";
-            str = str + texto;
-            str = str + "</body></html>";
-            this.webBrowser.DocumentText = str;
+            string html = "<html><head></head><body style=\" margin: 0; padding: 0; background-color: #000000\">";
+            html = html + texto;
+            html = html + "</body></html>";
+            this.webBrowser.DocumentText = html;
         }
 
         private void VideoPlayer_zalvaTec_AreaClick(string nombre)
         {
             if (nombre != null)
             {
-                if (!(nombre == "IrWeb"))
+                if (nombre != "IrWeb")
                 {
                     if (nombre == "Descargar")
                     {
@@ -226,39 +225,39 @@ namespace FenriRen
 
         private void OpcionDes_Click(object sender, EventArgs e)
         {
-            string vidDescargaAVI = "";
+            string vidDescarga = "";
             MenuItem item = (MenuItem) sender;
             switch (item.Index)
             {
                 case 0:
-                    vidDescargaAVI = this.VideoGoogle.vidDescargaAVI;
+                    vidDescarga = this.VideoGoogle.vidDescargaAVI;
                     break;
 
                 case 1:
-                    vidDescargaAVI = this.VideoGoogle.vidDescargaFLV;
+                    vidDescarga = this.VideoGoogle.vidDescargaFLV;
                     break;
 
                 case 2:
-                    vidDescargaAVI = this.VideoGoogle.vidDescargaMP4;
+                    vidDescarga = this.VideoGoogle.vidDescargaMP4;
                     break;
 
                 default:
                     break;
             }
-            this.webDownload.Navigate(vidDescargaAVI);
+            this.webDownload.Navigate(vidDescarga);
         }
 
         private void VideoPlayer_zalvaTec_MouseEvent(Message m)
         {
-            if (m.Msg == 0xa1)
+            if (m.Msg == 0xA1)
             {
                 if (this.MostrarTab)
                 {
                     Point position = Cursor.Position;
-                    if ((position.X - base.Left) > (base.CerrarX1 + 0x17))
+                    if ((position.X - base.Left) > (base.CerrarX1 + 23))
                     {
                         position = Cursor.Position;
-                        if ((position.X - base.Left) < (base.CerrarX1 + 0x21))
+                        if ((position.X - base.Left) < (base.CerrarX1 + 33))
                         {
                             position = Cursor.Position;
                             if ((position.Y - base.Top) > (base.CerrarY1 + 5))
@@ -273,17 +272,17 @@ namespace FenriRen
                         }
                     }
                 }
-                Point point3 = Cursor.Position;
-                if ((point3.X - base.Left) > this.LogoX1)
+                Point raton = Cursor.Position;
+                if ((raton.X - base.Left) > this.LogoX1)
                 {
-                    point3 = Cursor.Position;
-                    if ((point3.X - base.Left) < this.LogoX2)
+                    raton = Cursor.Position;
+                    if ((raton.X - base.Left) < this.LogoX2)
                     {
-                        point3 = Cursor.Position;
-                        if ((point3.Y - base.Top) > this.LogoY1)
+                        raton = Cursor.Position;
+                        if ((raton.Y - base.Top) > this.LogoY1)
                         {
-                            point3 = Cursor.Position;
-                            if ((point3.Y - base.Top) < this.LogoY2)
+                            raton = Cursor.Position;
+                            if ((raton.Y - base.Top) < this.LogoY2)
                             {
                                 Process.Start(Global.organizacionURL);
                                 return;
@@ -291,17 +290,17 @@ namespace FenriRen
                         }
                     }
                 }
-                point3 = Cursor.Position;
-                if ((point3.X - base.Left) > this.CreditosX1)
+                raton = Cursor.Position;
+                if ((raton.X - base.Left) > this.CreditosX1)
                 {
-                    point3 = Cursor.Position;
-                    if ((point3.X - base.Left) < this.CreditosX2)
+                    raton = Cursor.Position;
+                    if ((raton.X - base.Left) < this.CreditosX2)
                     {
-                        point3 = Cursor.Position;
-                        if ((point3.Y - base.Top) > this.CreditosY1)
+                        raton = Cursor.Position;
+                        if ((raton.Y - base.Top) > this.CreditosY1)
                         {
-                            point3 = Cursor.Position;
-                            if ((point3.Y - base.Top) < this.CreditosY2)
+                            raton = Cursor.Position;
+                            if ((raton.Y - base.Top) < this.CreditosY2)
                             {
                                 Lanzador.MostrarCreditos();
                                 return;
@@ -310,7 +309,7 @@ namespace FenriRen
                     }
                 }
             }
-            if (m.Msg == 160)
+            if (m.Msg == 0xA0)
             {
                 if (!this.MostrarTab)
                 {
@@ -321,51 +320,51 @@ namespace FenriRen
                 {
                     this.cronoExtender.Start();
                 }
-                Point point4 = Cursor.Position;
-                if ((point4.X - base.Left) > this.LogoX1)
+                Point raton = Cursor.Position;
+                if ((raton.X - base.Left) > this.LogoX1)
                 {
-                    point4 = Cursor.Position;
-                    if ((point4.X - base.Left) < this.LogoX2)
+                    raton = Cursor.Position;
+                    if ((raton.X - base.Left) < this.LogoX2)
                     {
-                        point4 = Cursor.Position;
-                        if ((point4.Y - base.Top) > this.LogoY1)
+                        raton = Cursor.Position;
+                        if ((raton.Y - base.Top) > this.LogoY1)
                         {
-                            point4 = Cursor.Position;
-                            if ((point4.Y - base.Top) < this.LogoY2)
+                            raton = Cursor.Position;
+                            if ((raton.Y - base.Top) < this.LogoY2)
                             {
                                 this.Cursor = Cursors.Hand;
                             }
                         }
                     }
                 }
-                point4 = Cursor.Position;
-                if ((point4.X - base.Left) > this.CreditosX1)
+                raton = Cursor.Position;
+                if ((raton.X - base.Left) > this.CreditosX1)
                 {
-                    point4 = Cursor.Position;
-                    if ((point4.X - base.Left) < this.CreditosX2)
+                    raton = Cursor.Position;
+                    if ((raton.X - base.Left) < this.CreditosX2)
                     {
-                        point4 = Cursor.Position;
-                        if ((point4.Y - base.Top) > this.CreditosY1)
+                        raton = Cursor.Position;
+                        if ((raton.Y - base.Top) > this.CreditosY1)
                         {
-                            point4 = Cursor.Position;
-                            if ((point4.Y - base.Top) < this.CreditosY2)
+                            raton = Cursor.Position;
+                            if ((raton.Y - base.Top) < this.CreditosY2)
                             {
                                 this.Cursor = Cursors.Hand;
                             }
                         }
                     }
                 }
-                point4 = Cursor.Position;
-                if ((point4.X - base.Left) > this.WebX1)
+                raton = Cursor.Position;
+                if ((raton.X - base.Left) > this.WebX1)
                 {
-                    point4 = Cursor.Position;
-                    if ((point4.X - base.Left) < this.WebX2)
+                    raton = Cursor.Position;
+                    if ((raton.X - base.Left) < this.WebX2)
                     {
-                        point4 = Cursor.Position;
-                        if ((point4.Y - base.Top) > this.WebY1)
+                        raton = Cursor.Position;
+                        if ((raton.Y - base.Top) > this.WebY1)
                         {
-                            point4 = Cursor.Position;
-                            if ((point4.Y - base.Top) < this.WebY2)
+                            raton = Cursor.Position;
+                            if ((raton.Y - base.Top) < this.WebY2)
                             {
                                 this.Cursor = Cursors.Hand;
                             }
@@ -374,17 +373,17 @@ namespace FenriRen
                 }
                 if (this.MostrarTab)
                 {
-                    point4 = Cursor.Position;
-                    if ((point4.X - base.Left) > (base.CerrarX1 + 0x17))
+                    raton = Cursor.Position;
+                    if ((raton.X - base.Left) > (base.CerrarX1 + 23))
                     {
-                        point4 = Cursor.Position;
-                        if ((point4.X - base.Left) < (base.CerrarX1 + 0x21))
+                        raton = Cursor.Position;
+                        if ((raton.X - base.Left) < (base.CerrarX1 + 33))
                         {
-                            point4 = Cursor.Position;
-                            if ((point4.Y - base.Top) > (base.CerrarY1 + 5))
+                            raton = Cursor.Position;
+                            if ((raton.Y - base.Top) > (base.CerrarY1 + 5))
                             {
-                                point4 = Cursor.Position;
-                                if ((point4.Y - base.Top) < (base.CerrarY1 + 14))
+                                raton = Cursor.Position;
+                                if ((raton.Y - base.Top) < (base.CerrarY1 + 14))
                                 {
                                     this.Cursor = Cursors.Hand;
                                 }
@@ -412,28 +411,28 @@ namespace FenriRen
             this.webBrowser = new MiWebBrowser();
             this.SuspendLayout();
             this.labContext.BackColor = Color.Transparent;
-            this.labContext.Location = new Point(0x11, 0x14b);
+            this.labContext.Location = new Point(17, 331);
             this.labContext.Name = "labContext";
-            this.labContext.Size = new Size(0x1d, 14);
+            this.labContext.Size = new Size(29, 14);
             this.labContext.TabIndex = 1;
-            this.webDownload.Location = new Point(0x5b, 0x16);
+            this.webDownload.Location = new Point(91, 22);
             this.webDownload.MinimumSize = new Size(20, 20);
             this.webDownload.Name = "webDownload";
             this.webDownload.ScrollBarsEnabled = false;
-            this.webDownload.Size = new Size(0x34, 0x16);
+            this.webDownload.Size = new Size(52, 22);
             this.webDownload.TabIndex = 2;
             this.webDownload.Visible = false;
             this.webBrowser.IsWebBrowserContextMenuEnabled = false;
-            this.webBrowser.Location = new Point(20, 0x38);
+            this.webBrowser.Location = new Point(20, 56);
             this.webBrowser.MinimumSize = new Size(20, 20);
             this.webBrowser.Name = "webBrowser";
             this.webBrowser.ScrollBarsEnabled = false;
-            this.webBrowser.Size = new Size(0x14c, 0x110);
+            this.webBrowser.Size = new Size(332, 272);
             this.webBrowser.TabIndex = 0;
             base.AutoScaleDimensions = new SizeF(6f, 13f);
             base.AutoScaleMode = AutoScaleMode.Font;
             this.BackgroundImage = (Image) manager.GetObject("$this.BackgroundImage");
-            base.ClientSize = new Size(0x174, 0x17d);
+            base.ClientSize = new Size(372, 381);
             base.Controls.Add(this.webDownload);
             base.Controls.Add(this.labContext);
             base.Controls.Add(this.webBrowser);
